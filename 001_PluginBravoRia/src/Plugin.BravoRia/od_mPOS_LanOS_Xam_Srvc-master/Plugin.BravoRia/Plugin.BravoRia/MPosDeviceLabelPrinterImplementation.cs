@@ -1,0 +1,278 @@
+using System;
+using System.Threading.Tasks;
+using System.Text;
+using Plugin.BravoRia.Abstractions;
+
+namespace Plugin.BravoRia
+{
+    internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
+    {
+        async Task<int> lockRFID()
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : START");
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : END");
+                return 1002;
+            }
+
+            String printCommand = ">RFLK,";
+            printCommand += "\r\n";
+            MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : printCommand = " + printCommand);
+
+            int iResult = await _MPosConnection.writeAsync(DeviceID, System.Text.Encoding.ASCII.GetBytes(printCommand), true, true, 3000);
+            MPosDebug.WriteLine("PrinterImplementation lockRFID : written bytes = " + iResult);
+
+            MPosDebug.WriteLine("PrinterImplementation lockRFID : END");
+            return (iResult <= 0) ? 1000 : 0;
+        }
+
+
+
+        async void onConnectedEvent()
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation onConnectedEvent");
+
+            byte[] cmdAry = null;
+            if (CommandMode == MPosCommandMode.CmdModeApgDds)
+            {
+                cmdAry = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.BGATE_DEVICE_READMODE_DATA);
+            }
+            else if (DeviceID < 255)
+            {
+                cmdAry = new byte[] { 0x08, 0x7E, 0x52, (byte)DeviceID, 0x01 };
+            }
+            await _MPosConnection.writeAsync(DeviceID, cmdAry, false, false, 3000);
+        }
+
+
+        async Task<int> openService(int deviceId, uint timeout)
+        {
+            int result;
+            MPosDebug.WriteLine("LabelPrinterImplementation openService : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation openService : ConnectionString = " + _ConnectionString);
+            MPosDebug.WriteLine("LabelPrinterImplementation openService : CommandMode = " + CommandMode);
+
+            _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
+            if (_MPosConnection == null)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation openService : MPosConnectionBuilder.Current.Build failed.");
+                MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
+                return 1006;
+            }
+
+            try
+            {
+                _DeviceDataProcessor.initDataStream();
+                _MPosConnection.addDataReadEvent(onDataReadEvent);
+                _MPosConnection.addDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.addConnectedEvent(onConnectedEvent);
+
+                bool bConnect = await _MPosConnection.openAsync(DeviceType, timeout);
+                if (bConnect == true)
+                {
+                    IsOpen = true;
+                    DeviceID = deviceId;
+                    onConnectedEvent();
+
+                    if (IsOpen == true)
+                    {
+                        _ModelName = "";
+                        if (await getModelName(null) == 0)
+                        {
+                            MPosDebug.WriteLine("LabelPrinterImplementation openService : _ModelName = " + _ModelName);
+                            if (_ModelName.Contains("SLP") || _ModelName.Contains("SRP") || _ModelName.Contains("SPP") || _ModelName.Contains("XL5-") || _ModelName.Contains("XT5-") || _ModelName.Contains("XD3-") || _ModelName.Contains("XD5-") || _ModelName.Contains("XQ-") || _ModelName.Contains("XM7-") || _ModelName.Contains("XT3-"))
+                            {
+                                IsOpen = true;
+                            }
+                            else
+                            {
+                                IsOpen = false;
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation openService : ex.Message = " + ex.Message);
+                IsOpen = false;
+            }
+
+            if (!IsOpen)
+            {
+                await _MPosConnection.closeAsync(10);
+                _MPosConnection = null;
+                result = 1006;
+            }
+            else
+            {
+                result = 0;
+            }
+
+            if ((CommandMode == MPosCommandMode.CmdModeApgDds) && (result == 0))
+            {
+                MPosConnectionBuilderImplementation.AddDevice(DeviceID);
+            }
+
+            MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
+            return result;
+        }
+
+        async Task<int> connect(uint timeout)
+        {
+            int result;
+            if (IsOpen == true)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
+                result = 1;
+            }
+            else
+            {
+                result = await openService(DeviceID, timeout);
+            }
+            return result;
+        }
+
+        async Task<int> printBuffer(int numberOfCopies)
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : numberOfCopies = " + numberOfCopies);
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : END");
+                return 1002;
+            }
+
+            if (1 > numberOfCopies)
+            {
+                numberOfCopies = 1;
+            }
+
+            if (65535 < numberOfCopies)
+            {
+                numberOfCopies = 65535;
+            }
+
+            String printCommand = "P";
+            printCommand += numberOfCopies.ToString();
+
+            int iResult = await _MPosConnection.writeAsync(DeviceID, System.Text.Encoding.ASCII.GetBytes(printCommand + "\r\n"), true, true, 3000);
+            MPosDebug.WriteLine("PrinterImplementation printBuffer : written bytes = " + iResult);
+
+            MPosDebug.WriteLine("PrinterImplementation printBuffer : END");
+            return (iResult <= 0) ? 1000 : 0;
+        }
+
+        async Task<int> printRawData(byte[] data)
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation printRawData : START");
+
+            int result = await directIO(data);
+
+            MPosDebug.WriteLine("LabelPrinterImplementation printRawData : END");
+
+            return result;
+        }
+
+        async Task<int> setAutoCutter(bool enable, int period)
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : enable = " + enable + ", period = " + period);
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : END");
+                return 1002;
+            }
+
+            if (period <= 0)
+            {
+                period = 1;
+            }
+
+            String printCommand = "CUT";
+            if (enable == true)
+            {
+                printCommand += "y,";
+                printCommand += period;
+            }
+            else
+            {
+                printCommand += "n";
+            }
+
+            int iResult = await _MPosConnection.writeAsync(DeviceID, System.Text.Encoding.ASCII.GetBytes(printCommand + "\r\n"), true, true, 3000);
+            MPosDebug.WriteLine("PrinterImplementation setAutoCutter : written bytes = " + iResult);
+
+            MPosDebug.WriteLine("PrinterImplementation setAutoCutter : END");
+            return (iResult <= 0) ? 1000 : 0;
+        }
+
+        async Task<int> setBackFeedOption(bool bEnable, int stepQuantity)
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : bEnable = " + bEnable);
+            MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : stepQuantity = " + stepQuantity);
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : END");
+                return 1002;
+            }
+
+            String printCommand = "SF";
+            if (bEnable == true)
+            {
+                printCommand += "1,";
+                printCommand += stepQuantity;
+            }
+            else
+            {
+                printCommand += "0";
+            }
+
+            int iResult = await _MPosConnection.writeAsync(DeviceID, System.Text.Encoding.ASCII.GetBytes(printCommand + "\r\n"), true, true, 3000);
+            MPosDebug.WriteLine("PrinterImplementation setBackFeedOption : written bytes = " + iResult);
+
+            MPosDebug.WriteLine("PrinterImplementation setBackFeedOption : END");
+            return (iResult <= 0) ? 1000 : 0;
+        }
+
+        async Task<int> setBufferMode(bool doubleBufferEnable)
+        {
+            MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : doubleBufferEnable = " + doubleBufferEnable);
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : END");
+                return 1002;
+            }
+
+            String printCommand = "SB";
+            if (doubleBufferEnable == true)
+            {
+                printCommand += "1";
+            }
+            else
+            {
+                printCommand += "0";
+            }
+
+            int iResult = await _MPosConnection.writeAsync(DeviceID, System.Text.Encoding.ASCII.GetBytes(printCommand + "\r\n"), true, true, 3000);
+            MPosDebug.WriteLine("PrinterImplementation setBufferMode : written bytes = " + iResult);
+
+            MPosDebug.WriteLine("PrinterImplementation setBufferMode : END");
+            return (iResult <= 0) ? 1000 : 0;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Plugin.BravoRia.Abstractions
+{
+    public interface IMPosDeviceFactory
+    {
+        MPosControllerDevices createDevice(MPosDeviceType deviceType);
+    }
+}

@@ -1,0 +1,25 @@
+namespace Plugin.BravoRia.Abstractions
+{
+    public enum MPosLabelBitmapFont
+    {
+        MPOS_LABEL_DEVICE_FONT_6PT = '0',
+        MPOS_LABEL_DEVICE_FONT_8PT = '1',
+        MPOS_LABEL_DEVICE_FONT_10PT = '2',
+        MPOS_LABEL_DEVICE_FONT_12PT = '3',
+        MPOS_LABEL_DEVICE_FONT_15PT = '4',
+        MPOS_LABEL_DEVICE_FONT_20PT = '5',
+        MPOS_LABEL_DEVICE_FONT_30PT = '6',
+        MPOS_LABEL_DEVICE_FONT_14PT = '7',
+        MPOS_LABEL_DEVICE_FONT_18PT = '8',
+        MPOS_LABEL_DEVICE_FONT_24PT = '9',
+        MPOS_LABEL_DEVICE_FONT_KOREAN1 = 'a',
+        MPOS_LABEL_DEVICE_FONT_KOREAN2 = 'b',
+        MPOS_LABEL_DEVICE_FONT_KOREAN3 = 'c',
+        MPOS_LABEL_DEVICE_FONT_KOREAN4 = 'd',
+        MPOS_LABEL_DEVICE_FONT_KOREAN5 = 'e',
+        MPOS_LABEL_DEVICE_FONT_KOREAN6 = 'f',
+        MPOS_LABEL_DEVICE_FONT_GB2312 = 'm',
+        MPOS_LABEL_DEVICE_FONT_BIG5 = 'n',
+        MPOS_LABEL_DEVICE_FONT_SHIFT_JIS = 'j'
+    }
+}
