@@ -10,7 +10,7 @@ namespace Plugin.BravoRia
         public int DeviceID { get; private set; } = 0;
         public MPosDeviceType DeviceType { get; private set; }
         public bool IsOpen { get; private set; } = false;
-        public MPosCommandMode CommandMode { get; private set; } = MPosCommandMode.MPOS_COMMAND_MODE_ONLINE;
+        public MPosCommandMode CommandMode { get; private set; } = MPosCommandMode.MPOS_COMMAND_MODE_BGATE;
         public IMPosConnection _MPosConnection { get; private set; }
         public string _ConnectionString { get; private set; }
         public Task<byte[]> getOccuredData()
@@ -19,7 +19,7 @@ namespace Plugin.BravoRia
             ;
         }
 
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.MPOS_INTERFACE_TYPE_NFC;
+        public MPosInterfaceType InterfaceType { get; private set; }
         public MPosControllerNFCImplementation(int deviceType, int deviceId)
         {
             MPosDebug.WriteLine("NFCImplementation Constructor : START");
@@ -78,6 +78,11 @@ namespace Plugin.BravoRia
                 }
                 if (IsOpen == false)
                 {
+                    MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                    _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                    _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                    _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                    _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                     await _MPosConnection.closeAsync(10);
                     _MPosConnection = null;
                     result = (int)MPosResult.MPOS_FAIL_INTERNAL;
@@ -86,7 +91,7 @@ namespace Plugin.BravoRia
                 {
                     result = (int)MPosResult.MPOS_OK;
                 }
-                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_ONLINE && result == (int)MPosResult.MPOS_OK)
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && result == (int)MPosResult.MPOS_OK)
                 {
                     MPosConnectionBuilderImplementation.AddDevice(DeviceID);
                 }
@@ -105,7 +110,7 @@ namespace Plugin.BravoRia
             try
             {
                 MPosDebug.WriteLine("NFCImplementation closeService : START");
-                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_ONLINE)
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                 {
                     MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
                 }
@@ -203,9 +208,9 @@ namespace Plugin.BravoRia
             try
             {
                 byte[] sendData = null;
-                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_ONLINE)
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                 {
-                    sendData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.MPOS_READ_MODE_SYNC);
+                    sendData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
                 }
                 else if (DeviceID < 255)
                 {
@@ -222,7 +227,6 @@ namespace Plugin.BravoRia
             catch (Exception ex)
             {
                 MPosDebug.WriteLine("NFCImplementation onConnectedEvent :" + ex.Message);
-                throw;
             }
         }
 

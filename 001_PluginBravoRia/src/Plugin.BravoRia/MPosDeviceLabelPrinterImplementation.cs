@@ -82,7 +82,7 @@ namespace Plugin.BravoRia
             return result;
         }
 
-        public async Task<int> drawImage(object bitmapSrc, int width, int startPosX, int startPosY, int brightness, bool isCompress, bool isDithering)
+        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int brightness, bool isDithering, bool isCompress)
         {
             int result = 1000;
 
@@ -234,7 +234,7 @@ namespace Plugin.BravoRia
             return result;
         }
 
-        public async Task<int> drawImage(object bitmapSrc, int width, int startPosX, int startPosY, int threshold, int ditheringType, int compressType)
+        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int threshold, int ditheringType, int compressType)
         {
             int result = 1000;
 

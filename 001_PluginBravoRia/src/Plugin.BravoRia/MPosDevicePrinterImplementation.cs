@@ -169,8 +169,8 @@ namespace Plugin.BravoRia {
             // 通過量制限を無効にする
             {
                 byte[] cmd = null;
-                if (CommandMode == MPosCommandMode.Compatible) {
-                    cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.Offline);
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) {
+                    cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
                 } else if (DeviceID < 0xFF) {
                     cmd = new byte[5] { 0x08, 0x7E, 0x52, (byte)DeviceID, 0x01 };
                 }
@@ -192,7 +192,7 @@ namespace Plugin.BravoRia {
             MPosDebug.WriteLine("PrinterImplementation onStatusUpdateEvent : deviceId = " + deviceId + ", DeviceID = " + DeviceID);
 
             if (data != null && data.Length >= 4) {
-                if ((CommandMode == MPosCommandMode.Compatible && deviceId != DeviceID)) {
+                if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID)) {
                     // 互換性モード時にデバイスIDが一致しない時は処理せず終了
                 } else {
                     uint status = interpreteStatusData(data);

@@ -165,6 +165,10 @@ namespace Plugin.BravoRia.Abstractions
                     return 8;
                 case MPosDeviceType.MPOS_DEVICE_SCALE:
                     return 9;
+                case MPosDeviceType.MPOS_DEVICE_HID:
+                    return 10;
+                case MPosDeviceType.MPOS_DEVICE_CONFIG:
+                    return 11;
                 default:
                     break;
             }

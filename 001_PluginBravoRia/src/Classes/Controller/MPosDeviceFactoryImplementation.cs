@@ -37,51 +37,51 @@ namespace Plugin.BravoRia
 
             switch (deviceType)
             {
-                case MPosDeviceType.Configuration:
+                case MPosDeviceType.MPOS_DEVICE_CONFIG:
                     device = new MposConfigurationImplementation(deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.LabelPrinter:
+                case MPosDeviceType.MPOS_DEVICE_LABEL_PRINTER:
                     device = new MPosDeviceLabelPrinterImplementation(deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.Printer:
+                case MPosDeviceType.MPOS_DEVICE_PRINTER:
                     device = new MPosDevicePrinterImplementation(deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.HID:
+                case MPosDeviceType.MPOS_DEVICE_HID:
                     device = new MPosControllerHIDImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.MSR:
+                case MPosDeviceType.MPOS_DEVICE_MSR:
                     device = new MPosControllerMSRImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.Scanner:
+                case MPosDeviceType.MPOS_DEVICE_SCANNER:
                     device = new MPosControllerScannerImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.RFID:
+                case MPosDeviceType.MPOS_DEVICE_RFID:
                     device = new MPosControllerRFIDImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.DallasKey:
+                case MPosDeviceType.MPOS_DEVICE_DALLAS_KEY:
                     device = new MPosControllerDallasKeyImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.NFC:
+                case MPosDeviceType.MPOS_DEVICE_NFC:
                     device = new MPosControllerNFCImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.BarcodeReader:
+                case MPosDeviceType.MPOS_DEVICE_DISPLAY:
                     device = new MPosControllerBCDImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.UsbSerial:
+                case MPosDeviceType.MPOS_DEVICE_USB_TO_SERIAL:
                     device = new MPosControllerUSBSerialImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
 
-                case MPosDeviceType.Scale:
+                case MPosDeviceType.MPOS_DEVICE_SCALE:
                     device = new MPosControllerScaleImplementation((int)deviceType, _uniqueDeviceId++);
                     break;
                 default:

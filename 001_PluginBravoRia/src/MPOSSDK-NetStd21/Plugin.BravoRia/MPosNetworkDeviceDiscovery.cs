@@ -46,11 +46,11 @@ namespace Plugin.BravoRia
 						{
 							case 6:
 							case 71:
-								if (this.InterfaceType == MPosInterfaceType.Ethernet)
+								if (this.InterfaceType == MPosInterfaceType.MPOS_INTERFACE_ETHERNET)
 								{
 									await this.sendMessage("FIND", 48780, 48781, hostname.IPInformation.NetworkAdapter);
 								}
-								else if (this.InterfaceType == MPosInterfaceType.Wifi)
+								else if (this.InterfaceType == MPosInterfaceType.MPOS_INTERFACE_WIFI)
 								{
 									await this.sendMessage("__[I_F]__[PRT_REG]", 9000, 3337, hostname.IPInformation.NetworkAdapter);
 								}
@@ -176,7 +176,7 @@ namespace Plugin.BravoRia
 				{
 					var sendNetworkInfo = new MPosEthernetInfo(byData);
 					MposConnectionInformation connectionInfo = new MposConnectionInformation();
-					connectionInfo.IntefaceType = MPosInterfaceType.Ethernet;
+					connectionInfo.IntefaceType = MPosInterfaceType.MPOS_INTERFACE_ETHERNET;
 					for (int inx = 0; inx < 4; inx++)
 					{
 						connectionInfo.IpAddress += sendNetworkInfo.Ip[inx] + ".";
@@ -208,7 +208,7 @@ namespace Plugin.BravoRia
 				{
 					MPosWifiInfo sendNetworkInfo = new MPosWifiInfo(byData);
 					MposConnectionInformation connectionInfo = new MposConnectionInformation();
-					connectionInfo.IntefaceType = MPosInterfaceType.Wifi;
+					connectionInfo.IntefaceType = MPosInterfaceType.MPOS_INTERFACE_WIFI;
 					for (int inx = 0; inx < 4; inx++)
 					{
 						connectionInfo.IpAddress += sendNetworkInfo.Ip[inx] + ".";

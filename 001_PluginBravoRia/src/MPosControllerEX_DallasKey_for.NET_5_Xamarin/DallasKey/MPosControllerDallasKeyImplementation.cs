@@ -9,7 +9,7 @@ namespace Plugin.BravoRia
     internal class MPosControllerDallasKeyImplementation : MPosControllerDallasKey
     {
         public int DeviceID { get; private set; }
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.MPOS_INTERFACE_EXTENTION;
+        public MPosInterfaceType InterfaceType { get; private set; }
         public MPosDeviceType DeviceType { get; private set; }
 
         public bool IsOpen { get; private set; }
@@ -85,12 +85,17 @@ namespace Plugin.BravoRia
 
             if (IsOpen == false)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 func_result = (int)FuncResult.MPOS_FAIL_INTERFACE;
             }
 
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_BGATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 if (func_result == (int)FuncResult.MPOS_SUCCESS)
                 {
@@ -108,7 +113,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("DallasKeyImplementation closeService : START");
 
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_BGATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -224,9 +229,9 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("DallasKeyImplementation onConnectedEvent");
 
             byte[] data = null;
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_BGATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                data = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.MPSLIB_BGATE_MODE_DIRECT_IO);
+                data = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if (DeviceID < 255)
             {

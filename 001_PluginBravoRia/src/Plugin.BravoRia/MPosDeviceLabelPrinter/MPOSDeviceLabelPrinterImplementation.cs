@@ -244,12 +244,12 @@ namespace Plugin.BravoRia
 
             if (this.CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                byte[] readMode = Abstractions.MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, Abstractions.BgateDeviceReadMode.MPOS_BGATE_READ_WITHTIMEOUT);
+                byte[] readMode = Abstractions.MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, Abstractions.BgateDeviceReadMode.AUTO_ENABLE);
                 byte[] bgateCmdOnly = Abstractions.MPosBgateCmdBuilder.addMPosHeaderData((uint)this.DeviceID, getFirmwareVersionCmd);
                 getFirmwareVersionCmd = Abstractions.MPosByteArrayHelper.concat(readMode, bgateCmdOnly);
             }
 
-            if (await this._MPosConnection.writeAsync(this.DeviceID, getFirmwareVersionCmd, true, true, 3000) != 0)
+            if (await this._MPosConnection.writeAsync(this.DeviceID, getFirmwareVersionCmd, true, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
             {
                 byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 1500);
 
@@ -353,13 +353,13 @@ namespace Plugin.BravoRia
 
                 if (this.CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                 {
-                    byte[] readMode = Abstractions.MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, Abstractions.BgateDeviceReadMode.MPOS_BGATE_READ_WITHTIMEOUT);
+                    byte[] readMode = Abstractions.MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, Abstractions.BgateDeviceReadMode.AUTO_ENABLE);
                     byte[] bgateCmdOnly = Abstractions.MPosBgateCmdBuilder.addMPosHeaderData((uint)this.DeviceID, getPrinterInformationCmd);
                     getPrinterInformationCmd = Abstractions.MPosByteArrayHelper.concat(readMode, bgateCmdOnly);
                 }
 
 
-                if (await this._MPosConnection.writeAsync(this.DeviceID, getPrinterInformationCmd, true, true, 3000) != 0)
+                if (await this._MPosConnection.writeAsync(this.DeviceID, getPrinterInformationCmd, true, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
                 {
                     byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 2000);
                     if (destBytes != null)

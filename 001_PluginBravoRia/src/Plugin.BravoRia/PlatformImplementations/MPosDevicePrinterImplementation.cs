@@ -32,7 +32,7 @@ namespace Plugin.BravoRia
     /// <param name="moduleHeight">モジュールサイズ（PDF417）</param>
     /// <param name="data">バーコードデータ（PDF417）</param>
     /// <returns>NaN：HResult.MPOS_FAIL_NO_OPEN, NaN：HResult.MPOS_FAIL_COMMUNICATION, NaN：HResult.MPOS_FAIL_INVALID_PARAMETER</returns>
-    internal override async Task<int> printPDF417(int symbology, int alignment, int eccLevel, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, string data)
+    internal async Task<int> printPDF417(int symbology, int alignment, int eccLevel, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, string data)
     {
       byte[] bcHeader;
       byte[] trailer;
@@ -64,10 +64,10 @@ namespace Plugin.BravoRia
 
       switch ((MPos2dCodeType)symbology)
       {
-        case MPos2dCodeType.BARCODE_PDF417:
+        case MPos2dCodeType.MPOS_BARCODE_PDF417:
           byteString[48] = 0x00;
           break;
-        case MPos2dCodeType.BARCODE_PDF417_TRUNC:
+        case MPos2dCodeType.MPOS_BARCODE_PDF417_SIMPLIFIED:
           byteString[48] = 0x01;
           break;
         default:
@@ -149,13 +149,13 @@ namespace Plugin.BravoRia
 
       switch ((MPosAlignment)alignment)
       {
-        case MPosAlignment.LEFT:
+        case MPosAlignment.MPOS_ALIGNMENT_LEFT:
           byteString[byteString.Length - 1] = 0x00;
           break;
-        case MPosAlignment.CENTER:
+        case MPosAlignment.MPOS_ALIGNMENT_CENTER:
           byteString[byteString.Length - 1] = 0x01;
           break;
-        case MPosAlignment.RIGHT:
+        case MPosAlignment.MPOS_ALIGNMENT_RIGHT:
           byteString[byteString.Length - 1] = 0x02;
           break;
         default:
@@ -213,7 +213,7 @@ namespace Plugin.BravoRia
     [SuppressMessage("Microsoft.Globalization", "CA1304:SpecifyCultureInfo", MessageId = "System.Uri.#ctor(System.String)")]
     [SuppressMessage("Microsoft.Globalization", "CA2234:PassSystemUriObjectsInsteadOfStrings", MessageId = "System.Uri.#ctor(System.String)")]
     [SuppressMessage("Microsoft.Globalization", "CA1307:SpecifyStringComparison", MessageId = "System.String.Replace(System.String,System.String)")]
-    internal override async Task<int> printPdfFile(string filePath, int width, int alignment, int brightness, bool isDithering, bool isCompress, int startPage, int endPage)
+    internal async Task<int> printPdfFile(string filePath, int width, int alignment, int brightness, bool isDithering, bool isCompress, int startPage, int endPage)
     {
       int result = (int)HResult.MPOS_FAIL_COMMUNICATION;
 
@@ -316,7 +316,6 @@ namespace Plugin.BravoRia
           }
         }
 
-        await fileToRead.DeleteAsync(StorageDeleteOption.PermanentDelete);
 
         readingStream = null;
         fileToRead = null;
@@ -354,7 +353,7 @@ namespace Plugin.BravoRia
     /// <param name="ditheringType">拡散（0：なし, 1：あり※デフォルト）</param>
     /// <param name="compressType">圧縮（0：なし, 1：あり※デフォルト）</param>
     /// <returns>NaN：0, NaN：HResult.MPOS_FAIL_NO_OPEN, NaN：HResult.MPOS_FAIL_COMMUNICATION, NaN：HResult.MPOS_FAIL_INVALID_PARAMETER, NaN：HResult.MPOS_FAIL_FILE_NOT_FOUND, NaN：HResult.MPOS_FAIL_UNAUTHORIZED</returns>
-    internal override async Task<int> printPdf(string filePath, int startPage, int endPage, int width, int alignment, int ditheringType, int compressType)
+    internal async Task<int> printPdf(string filePath, int startPage, int endPage, int width, int alignment, int ditheringType, int compressType)
     {
       return await this.printPdfFile(filePath, width, alignment, 50, (ditheringType == 0) ? false : true, (compressType == 0) ? false : true, startPage, endPage);
     }

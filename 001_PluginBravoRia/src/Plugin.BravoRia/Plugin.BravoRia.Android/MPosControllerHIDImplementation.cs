@@ -9,7 +9,7 @@ namespace Plugin.BravoRia
     {
         public int DeviceID { get; private set; }
         public MPosDeviceType DeviceType { get; private set; }
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.HID;
+        public MPosInterfaceType InterfaceType { get; private set; }
         public bool IsOpen { get; private set; }
         public MPosCommandMode CommandMode { get; private set; }
         public IMPosConnection _MPosConnection { get; private set; }
@@ -77,16 +77,21 @@ namespace Plugin.BravoRia
 
             if (IsOpen == false)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await  _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 ret = 1006;
             }
             else
             {
-                ret = MPosControllerDevices.MPOS_SUCCESS;
+                ret = MPosResult.MPOS_SUCCESS;
             }
 
-            if(CommandMode == MPosCommandMode.BGATE && ret == MPosControllerDevices.MPOS_SUCCESS)
+            if(CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == MPosResult.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -100,7 +105,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("HIDImplementation closeService : START");
 
-            if (CommandMode == MPosCommandMode.BGATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -124,7 +129,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("HIDImplementation closeService : END");
 
-            return MPosControllerDevices.MPOS_SUCCESS;
+            return MPosResult.MPOS_SUCCESS;
          }
 
         public bool isOpen()
@@ -220,9 +225,9 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("HIDImplementation onConnectedEvent");
 
             byte[] cmd = null;
-            if (CommandMode == MPosCommandMode.BGATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.PIPE);
+                cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if (DeviceID < 255)
             {

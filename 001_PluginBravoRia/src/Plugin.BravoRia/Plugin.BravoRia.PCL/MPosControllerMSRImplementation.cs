@@ -10,7 +10,7 @@ namespace Plugin.BravoRia
 		public int DeviceID { get; private set; }
 		public MPosDeviceType DeviceType { get; private set; }
 		public bool IsOpen { get; private set; }
-		public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.None;
+		public MPosInterfaceType InterfaceType { get; private set; }
 		public MPosCommandMode CommandMode { get; private set; }
 		public IMPosConnection _MPosConnection{ get; private set; }
 		public string _ConnectionString { get; private set; }
@@ -74,12 +74,17 @@ namespace Plugin.BravoRia
 
 			if (IsOpen == false)
 			{
+				MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+				_MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+				_MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+				_MPosConnection.removeConnectedEvent(this.onConnectedEvent);
+				_MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
 				await _MPosConnection.closeAsync(10);
 				_MPosConnection = null;
 				result = (int)MPosControllerMSRCommandResult.MPOS_FAIL_NO_SUCH_DEVICE;
 			}
 
-			if (CommandMode == MPosCommandMode.CMD_MODE_PREDEFINED)
+			if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
 			{
 				if (result == MPosControllerMSRCommandResult.MPOS_SUCCESS)
 				{
@@ -93,7 +98,7 @@ namespace Plugin.BravoRia
 		public async Task<int> closeService(uint closeTimeout = 0)
 		{
 			MPosDebug.WriteLine("MSRImplementation closeService : START");
-			if (CommandMode == MPosCommandMode.CMD_MODE_PREDEFINED)
+			if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
 			{
 				MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
 			}
@@ -185,12 +190,12 @@ namespace Plugin.BravoRia
 		{
 			MPosDebug.WriteLine("MSRImplementation onConnectedEvent");
 			byte[] cmd = null;
-			if (CommandMode == MPosCommandMode.CMD_MODE_PREDEFINED)
+			if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
 			{
 				// Set the device enable to read magnetic stripe card.
 				// This doesn't check the return value because keep a connection is important.
 
-				cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.READ_MODE_CARD_ONLY);
+				cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
 			}
 			else
 			{

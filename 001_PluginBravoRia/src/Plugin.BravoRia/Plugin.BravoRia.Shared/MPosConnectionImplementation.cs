@@ -21,7 +21,7 @@ namespace Plugin.BravoRia
 		private MPosDeviceType _DeviceType { get; set; }
 		public MPosDataParser _DataParser { get; private set; } = null;
 		public MPosInterfaceType _ConnectionType { get; private set; }
-		public MPosCommandMode _CommandMode { get; set; } = MPosCommandMode.BGATE;
+		public MPosCommandMode _CommandMode { get; set; } = MPosCommandMode.MPOS_COMMAND_MODE_BGATE;
 		private string _HostAddress { get; set; }
 		private string _ServiceName { get; set; }
 
@@ -54,10 +54,10 @@ namespace Plugin.BravoRia
 
 			switch ((MPosCommandMode)commandMode)
 			{
-				case MPosCommandMode.BGATE:
+				case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
 					this._DataParser = new MPosBgateDataParser(this.onStatusDataQueueUpdateEvent, this.onNormalDataQueueUpdateEvent);
 					break;
-				case MPosCommandMode.ESCPOS:
+				case MPosCommandMode.MPOS_COMMAND_MODE_DIRECT:
 					this._DataParser = new MPosDataParser(this.onStatusDataQueueUpdateEvent, this.onNormalDataQueueUpdateEvent);
 					break;
 				default:
@@ -87,8 +87,8 @@ namespace Plugin.BravoRia
 
 			switch (this._ConnectionType)
 			{
-				case MPosInterfaceType.ETHERNET:
-				case MPosInterfaceType.WIFI:
+				case MPosInterfaceType.MPOS_INTERFACE_ETHERNET:
+				case MPosInterfaceType.MPOS_INTERFACE_WIFI:
 					this._HostAddress = this._ConnectionInfo;
 					this._ServiceName = "9100";
 
@@ -99,7 +99,7 @@ namespace Plugin.BravoRia
 						this._ServiceName = strArray[1];
 					}
 					break;
-				case MPosInterfaceType.BTSPP:
+				case MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH:
 					this._HostAddress = this._ConnectionInfo;
 					this._ServiceName = "1";
 					break;
@@ -150,7 +150,7 @@ namespace Plugin.BravoRia
 			try
 			{
 				bool bResult = true;
-				if (this._ConnectionType == MPosInterfaceType.BTSPP)
+				if (this._ConnectionType == MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH)
 				{
 					bResult = await MPosRfcommBluetoothHelper.checkBluetoothPermission(hostName);
 				}
@@ -183,7 +183,7 @@ namespace Plugin.BravoRia
 
 				RfcommDeviceService service = null;
 
-				if (this._ConnectionType == MPosInterfaceType.BTSPP)
+				if (this._ConnectionType == MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH)
 				{
 					String deviceId = await MPosRfcommBluetoothHelper.getRfcommId(hostName);
 
@@ -206,7 +206,7 @@ namespace Plugin.BravoRia
 					cts.CancelAfter((int)timeout * 1000);
 
 					MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : ConnectAsync-1", this._DebugId);
-					if (this._ConnectionType == MPosInterfaceType.BTSPP && service != null)
+					if (this._ConnectionType == MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH && service != null)
 					{
 						await this._Streamsocket.ConnectAsync(service.ConnectionHostName, service.ConnectionServiceName).AsTask(cts.Token);
 					}
@@ -227,7 +227,7 @@ namespace Plugin.BravoRia
 				MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : NoDelay = " + _Streamsocket.Control.NoDelay, this._DebugId);
 
 				await Task.Delay(100);
-				fireConnectedEvent();
+				this._IsConnected = true;
 				iResult = 0;
 				service = null;
 			}
@@ -256,7 +256,7 @@ namespace Plugin.BravoRia
 		{
 			MPosDebug.WriteLine("ConnectionImplementation closeAsync : START");
 
-			if (_CommandMode == MPosCommandMode.BGATE)
+			if (_CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
 			{
 				if (MPosConnectionBuilderImplementation.GetDeviceCount() > 0)
 				{
@@ -324,7 +324,7 @@ namespace Plugin.BravoRia
 
 
 			  bool flag = false;
-			  if (this._DeviceType == MPosDeviceType.POS_PRINTER)
+			  if (this._DeviceType == MPosDeviceType.MPOS_DEVICE_PRINTER)
 			  {
 				  flag = true;
 			  }
@@ -500,24 +500,26 @@ namespace Plugin.BravoRia
 				{
 					if (deviceId < 255)
 					{
-						if (this._CommandMode == MPosCommandMode.BGATE)
+						if (this._CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
 						{
+							mPosHeaderLength = 22;
 							dataToWrite = MPosByteArrayHelper.concat(new[] {
-																	 MPosBgateCmdBuilder.getPageStartEndCmd((uint)deviceId, BgateMultiConnectionPage.DevPage_START ),
+																	 MPosBgateCmdBuilder.getPageStartEndCmd((uint)deviceId, BgateMultiConnectionPage.START ),
 																	 MPosBgateCmdBuilder.addMPosHeaderData((uint)deviceId, dataToWrite),
-																	 MPosBgateCmdBuilder.getPageStartEndCmd((uint)deviceId, BgateMultiConnectionPage.DevPage_END),
+																	 MPosBgateCmdBuilder.getPageStartEndCmd((uint)deviceId, BgateMultiConnectionPage.END),
 																	}
 													);
 						}
 						else
 						{
-							int dataLength = data.Length;
+							int dataLength = dataToWrite.Length;
+							mPosHeaderLength = 8;
 							Byte[] header = new[] { (Byte)0x08, (Byte)0x7E, (Byte)0x64, (Byte)deviceId,
 													(Byte)(dataLength % 256),
 													(Byte)((dataLength % 65536) / 256),
 													(Byte)((dataLength % 16777216) / 65536),
 													(Byte)(dataLength / 16777216) };
-							dataToWrite = MPosByteArrayHelper.concat(new[] { header, data });
+							dataToWrite = MPosByteArrayHelper.concat(new[] { header, dataToWrite });
 						}
 					}
 				}
@@ -539,9 +541,9 @@ namespace Plugin.BravoRia
 							await dataWriter.FlushAsync();
 
 							MPosDebug.WriteLine("ConnectionImplementation writeSocketAsync : writtenBytes = " + result, this._DebugId);
-							if (addHeader && this._CommandMode == MPosCommandMode.BGATE && result == dataToWrite.Length)
+							if (addHeader && result == dataToWrite.Length)
 							{
-								result -= 22;
+								result -= mPosHeaderLength;
 							}
 						}
 						catch (Exception ex)
@@ -982,18 +984,11 @@ namespace Plugin.BravoRia
 			Byte[] cmd = null;
 			switch (this._CommandMode)
 			{
-				case MPosCommandMode.BGATE:
+				case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
 					cmd = MPosBgateCmdBuilder.getPnpEnableDisableCmd(enable: true);
 					break;
 				default:
-					if (deviceType == MPosDeviceType.Cat)//DEVICE_CAT
-					{
-						cmd = MPosEscPosCmdBuilder.getSecurityCode();
-					}
-					else
-					{
-						cmd = new byte[] { };
-					}
+					cmd = new byte[] { };
 					break;
 			}
 
@@ -1076,7 +1071,7 @@ namespace Plugin.BravoRia
 					break;
 				}
 
-				if (this._ConnectionType != MPosInterfaceType.ETHERNET && this._ConnectionType != MPosInterfaceType.WIFI)
+				if (this._ConnectionType != MPosInterfaceType.MPOS_INTERFACE_ETHERNET && this._ConnectionType != MPosInterfaceType.MPOS_INTERFACE_WIFI)
 				{
 					MPosDebug.WriteLine("ConnectionImplementation connectableStateTask : END");
 					break;

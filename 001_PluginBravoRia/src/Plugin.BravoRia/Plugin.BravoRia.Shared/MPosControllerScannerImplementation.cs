@@ -15,7 +15,7 @@ namespace Plugin.BravoRia
         /// <inheritdoc/>
         public bool IsOpen { get; private set; }
         /// <inheritdoc/>
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.NOT_MODEL_BASE;
+        public MPosInterfaceType InterfaceType { get; private set; }
         /// <inheritdoc/>
         public MPosCommandMode CommandMode { get; private set; }
 
@@ -67,7 +67,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("ScannerImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("ScannerImplementation openService : CommandMode = " + CommandMode.ToString());
 
-            _MPosConnection = MPosConnectionBuilderImplementation.Build(deviceType: InterfaceType, address: _ConnectionString, commandMode: (int)CommandMode);
+            _MPosConnection = MPosConnectionBuilderImplementation.Build(connectionType: InterfaceType, connectionInfo: _ConnectionString, commandMode: (int)CommandMode);
             if (_MPosConnection == null)
             {
                 MPosDebug.WriteLine("ScannerImplementation openService : MPosConnectionBuilder.Current.Build failed.");
@@ -95,6 +95,11 @@ namespace Plugin.BravoRia
 
             if (IsOpen == false)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 ret = (int)MPosResults.MPOS_FAIL_CONNECT;
@@ -104,7 +109,7 @@ namespace Plugin.BravoRia
                 ret = (int)MPosResults.MPOS_OK;
             }
 
-            if (CommandMode == MPosCommandMode.MODE_CMD && ret == (int)MPosResults.MPOS_OK)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == (int)MPosResults.MPOS_OK)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -118,7 +123,7 @@ namespace Plugin.BravoRia
         public async  Task<int> closeService(uint closeTimeout = 0)
         {
             MPosDebug.WriteLine("ScannerImplementation closeService : START");
-            if (CommandMode == MPosCommandMode.MODE_CMD)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -203,7 +208,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScannerImplementation directIO : data.Length = " + data.Length.ToString());
 
-                written = await _MPosConnection.writeAsync(deviceId: DeviceID, data: data, isFire: false, isCounting: true);
+                written = await _MPosConnection.writeAsync(deviceId: DeviceID, data: data, storeData: false, addBgtHeader: true);
                 MPosDebug.WriteLine("ScannerImplementation directIO : written bytes = " + written.ToString());
             }
 
@@ -237,10 +242,10 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("ScannerImplementation onConnectedEvent");
 
             byte[] cmd = null;
-            if (CommandMode == MPosCommandMode.MODE_CMD)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // Set device to read mode.
-                cmd = MPosBgateCmdBuilder.getReadModeCmd(deviceId: (UInt32)DeviceID, readMode: Abstractions.BgateDeviceReadMode.READ_MODE_LINE);
+                cmd = MPosBgateCmdBuilder.getReadModeCmd(deviceId: (UInt32)DeviceID, mode: Abstractions.BgateDeviceReadMode.AUTO_ENABLE);
             }
             else
             {
@@ -249,7 +254,7 @@ namespace Plugin.BravoRia
                     cmd = new byte[] { 0x08, 0x7E, 0x52, (byte)DeviceID, 0x01 };
                 }
             }
-            await _MPosConnection.writeAsync(deviceId: DeviceID, data: cmd, isFire: false, isCounting: false);
+            await _MPosConnection.writeAsync(deviceId: DeviceID, data: cmd, storeData: false, addBgtHeader: false);
 
             if (statusUpdateEvent == null)
             {

@@ -40,56 +40,6 @@ namespace Plugin.BravoRia
             return 0;
         }
 
-        public async Task<int> setTransaction(int transactionMode)
-        {
-            await Task.Yield();
-
-            MPosDebug.WriteLine("PrinterImplementation setTransaction : START");
-
-            if(!IsOpen || _MPosConnection == null)
-            {
-                MPosDebug.WriteLine("PrinterImplementation setTransaction : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("PrinterImplementation setTransaction : END");
-                return MPosCommonValues.MPOS_ERR_NO_OPEN;
-            }
-
-            switch (transactionMode)
-            {
-                case MPosPrinterController.MPOS_TRANSACTION_NORMAL:
-                    if(_MPosConnection._Transaction)
-                    {
-                        byte[] cmdData = {0x07, 0x17, 0x04};
-                        _MPosConnection.setBufferStored(cmdData, true);
-                        _MPosConnection._Transaction = false;
-                    }
-                break;
-
-                case MPosPrinterController.MPOS_PAGEMODE_CANCEL:
-                    if(_MPosConnection._Transaction)
-                    {
-                        byte[] cmdData = {0x07, 0x17, 0x04};
-                        _MPosConnection.setBufferStored(cmdData, true);
-                        _MPosConnection._Transaction = false;
-                    }
-                    break;
-
-                case MPosPrinterController.MPOS_TRANSACTION_SUCCESS:
-                    if(_MPosConnection._Transaction)
-                    {
-                        byte[] cmdData = {0x07, 0x17, 0x01};
-                        _MPosConnection.setBufferStored(cmdData, true);
-                    }
-                break;
-
-                default:
-                    MPosDebug.WriteLine("PrinterImplementation setTransaction : MPOS_FAIL_INVALID_PARAM");
-                    MPosDebug.WriteLine("PrinterImplementation setTransaction : END");
-                    return MPosCommonValues.MPOS_ERR_PARAM;
-            }
-
-            MPosDebug.WriteLine("PrinterImplementation setTransaction : END");
-            return MPosCommonValues.MPOS_SUCCESS;
-        }
 
         private void fireDataEvent(byte[] dataArray)
         {
@@ -124,8 +74,8 @@ namespace Plugin.BravoRia
                     await dataWriter.StoreAsync();
                     #pragma warning restore 4014
 
-                    var decoder = await BitmapDecoder.CreateAsync(ras);
                     ras.Seek(0);
+                    var decoder = await BitmapDecoder.CreateAsync(ras);
                     var orgBmp = await decoder.GetSoftwareBitmapAsync();
 
                     MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : PixelHeight = " + orgBmp.PixelHeight.ToString() + ", PixelWidth = " + orgBmp.PixelWidth.ToString());

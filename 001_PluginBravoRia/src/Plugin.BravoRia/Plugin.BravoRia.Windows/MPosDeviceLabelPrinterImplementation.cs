@@ -11,7 +11,7 @@ namespace Plugin.BravoRia
         #region MPosController Label Printer
 
         
-        public async Task<int> drawImageFile(string filePath, int brightness, int startPosX, int startPosY, int width, bool isCompress, bool isDithering)
+        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width, int brightness, bool isDithering, bool isCompress)
         {
             #region DebugMessage
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : START");
@@ -143,7 +143,7 @@ namespace Plugin.BravoRia
         /// <param name="ditheringType">0 disables dithering.</param>
         /// <param name="compressType">1 for RLE, 2 for LZMA, otherwise uncompressed.</param>
         /// <returns></returns>
-        public async Task<int> drawImageFile(string filePath, int threshold, int startPosX, int startPosY, int width, int ditheringType, int compressType)
+        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width, int threshold, int ditheringType, int compressType)
         {
             #region DebugMessage
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : START");

@@ -35,7 +35,7 @@ namespace Plugin.BravoRia
         {
             get;
             private set;
-        } = MPosInterfaceType.TTYUSB;
+        }
         public IMPosConnection _MPosConnection
         {
             get;
@@ -135,16 +135,17 @@ namespace Plugin.BravoRia
                 if (await _MPosConnection.openAsync(DeviceType, timeout))
                 {
                     IsOpen = true;
-                    if (CommandMode == MPosCommandMode.BGATE)
+                    if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                     {
                         if (deviceId <= 0
                             || deviceId >= 255)
                         {
-                            deviceId=await _MPosConnection.getLowestDeviceId(timeout:1500,obj: this);
+                            deviceId=await _MPosConnection.getLowestDeviceId(timeout:1500,deviceType: this);
                         }
                         if (await _MPosConnection.isAvailableDeviceId(this,(uint)deviceId, 1000) == true)
                         {
                             DeviceID = deviceId;
+                            onConnectedEvent();
                         }
                         else
                         {
@@ -161,11 +162,16 @@ namespace Plugin.BravoRia
             }
             if (!IsOpen)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 ret = (int)MPosError.MPOS_FAIL_ALREADY_USED;
             }
-            if (CommandMode == MPosCommandMode.BGATE && ret == 0)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == 0)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -188,7 +194,7 @@ namespace Plugin.BravoRia
         public async Task<int> closeService(uint closeTimeout = 0)
         {
             MPosDebug.WriteLine("TTYUSBImplementation closeService : START");
-            if (CommandMode == MPosCommandMode.BGATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -315,9 +321,9 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("TTYUSBImplementation onConnectedEvent");
             byte[] transferData = null;
-            if (CommandMode == MPosCommandMode.BGATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                transferData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.DATA);
+                transferData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
                 await _MPosConnection.writeAsync(DeviceID, transferData, false, false, 3000);
             }
             if (statusUpdateEvent == null)
@@ -344,7 +350,7 @@ namespace Plugin.BravoRia
             {
                 return;
             }
-            if (CommandMode == MPosCommandMode.BGATE && deviceId != DeviceID)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID)
             {
                 return;
             }

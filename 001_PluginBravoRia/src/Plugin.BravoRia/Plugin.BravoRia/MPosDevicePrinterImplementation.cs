@@ -15,372 +15,6 @@ namespace Plugin.BravoRia
 {
     internal partial class MPosDevicePrinterImplementation : MPosControllerPrinter, MPosControllerDevices
     {
-        private async Task<byte[]> getPrintImageData(BitmapDecoder decoder, int width, int alignment, int threshold, bool isDithering = true, int compressType = 1)
-        {
-            const int DeviceColorModeMonochromeRaw = 105;
-            const int DeviceColorModeMonochromeDithering = 106;
-
-            try
-            {
-                GrayscaleConv grayscaleConv = new GrayscaleConv();
-
-                long pixelDataSize = 0;
-                int i = 0;
-
-                
-                int bitmapWidth;
-                int bitmapHeight;
-                int serectWidth;
-                int serectHeight;
-                int maxHeight;
-                int canvasWidth;
-                int canvasHeight;
-                int bitmapOffsetX;
-                int bitmapOffsetY;
-                uint pixelCount;
-                double f_len;
-                double aspectRatio;
-
-                int colorMode = DeviceColorModeMonochromeRaw;
-
-                /* Check colorMode id DeviceColorModeMonochromeRaw or DeviceColorModeMonochromeDithering*/
-                if (isDithering)
-                {
-                    colorMode = DeviceColorModeMonochromeDithering;
-                }
-
-                if (decoder == null)
-                {
-                    return null;
-                }
-
-                /* We start with the highest level of the bitmap */
-                bitmapWidth = (int)decoder.PixelWidth;
-                bitmapHeight = (int)decoder.PixelHeight;
-
-                f_len = bitmapHeight;
-                maxHeight = 20000;
-                pixelCount = 0;
-
-                
-                /* Calculate the aspect ratio if we want to resize */
-                aspectRatio = 1.0*bitmapWidth/bitmapHeight;
-                if (bitmapWidth == 0 || aspectRatio != 0)
-                {
-                    double resizeHeight;
-                    double resizeWidth;
-
-                    resizeHeight = width / aspectRatio;
-                    resizeWidth = width;
-                    {
-                        BitmapTransform transform = new BitmapTransform();
-
-                        transform.InterpolationMode = BitmapInterpolationMode.NearestNeighbor;
-
-                        transform.ScaledWidth = (uint)resizeWidth;
-                        transform.ScaledHeight = (uint)resizeHeight;
-
-                        PixelDataProvider pixelProvider = await decoder.GetPixelDataAsync(
-                                BitmapPixelFormat.Bgra8,
-                                BitmapAlphaMode.Ignore,
-                                transform,
-                                ExifOrientationMode.RespectExifOrientation,
-                                ColorManagementMode.ColorManageToSRgb);
-
-                        var tempPixelData = pixelProvider.DetachPixelData();
-                        pixelDataSize = tempPixelData.Length;
-                    }
-
-
-                    do
-                    {
-                        int setBytes;
-                        f_len = resizeHeight;
-                        pixelCount = (uint)(((Int32)resizeWidth + 7) >> 3) * (uint)resizeHeight;
-
-                        setBytes = (int)(((Int32)resizeWidth + 7) >> 3 & (0xFFFFFFFC));
-                        if ((setBytes == 4) || (setBytes == 8))
-                        {
-                            for (i = 0; i < 3; i++)
-                            {
-                                if ((resizeWidth - (pixelCount / ((pixelCount - pixelDataSize) - (setBytes * i)))) == 0)
-                                {
-                                    f_len = ((0.00051 * pixelCount) + resizeHeight);
-                                    break;
-                                }
-                            }
-                        }
-                        else
-                        {
-                            for (i = 0; i <= 3; i++)
-                            {
-                                if ((pixelDataSize - (i * setBytes)) <= 0)
-                                {
-                                    f_len = ((0.00051 * pixelCount) + resizeHeight);
-                                    break;
-                                }
-                            }
-                        }
-                    } while ((f_len <= maxHeight) && (--resizeHeight > 0));
-                }
-
-                serectWidth = (width < bitmapWidth) ? width : bitmapWidth;
-                serectHeight = (maxHeight < (int)f_len) ? maxHeight : (int)f_len;
-
-                if (alignment == 1)
-                {
-                    bitmapOffsetX = (width - serectWidth) / 2;
-                }
-                else if (alignment == 2)
-                {
-                    bitmapOffsetX = width - serectWidth;
-                }
-                else
-                {
-                    bitmapOffsetX = 0;
-                }
-
-                canvasWidth = serectWidth;
-                canvasHeight = serectHeight;
-                bitmapOffsetY = 0;
-
-                /* Check the height resieded */
-                if (serectHeight <= maxHeight)
-                {
-                    BitmapTransform transform = new BitmapTransform();
-
-                    transform.InterpolationMode = BitmapInterpolationMode.NearestNeighbor;
-
-                    int heightAddRemainder = serectHeight + (((serectHeight * width) + serectWidth) % 8) % 8;
-
-                    /* Change the resize the image size */
-                    transform.ScaledWidth = (uint)serectWidth;
-                    transform.ScaledHeight = (uint)heightAddRemainder;
-
-                    PixelDataProvider provider = await decoder.GetPixelDataAsync(
-                                          BitmapPixelFormat.Bgra8,
-                                          BitmapAlphaMode.Ignore,
-                                          transform,
-                                          ExifOrientationMode.RespectExifOrientation,
-                                          ColorManagementMode.ColorManageToSRgb);
-                    {
-                        var pixels = provider.DetachPixelData();
-
-                        if (Encoding.ASCII.GetString(pixels, 0, pixels.Length).Contains("PNG") && ImageConstants.PNG_ARGB == decoder.BitmapPixelFormat)
-                        {
-                            throw new MPosException(PrinterStatus.MPOS_E_ILLEGAL);
-                        }
-
-                        grayscaleConv = new GrayscaleConv(serectWidth, serectHeight);
-
-                        grayscaleConv.SetData(pixels, pixels.Length, bitmapOffsetX, bitmapOffsetY,
-                                                            canvasWidth, canvasHeight);
-                    }
-
-                }
-
-                if (colorMode == DeviceColorModeMonochromeRaw)
-                {
-                    return grayscaleConv.SaveImageAsMonochromeRAW();
-                }
-                else if (colorMode == DeviceColorModeMonochromeDithering)
-                {
-                    return grayscaleConv.SaveImageAsMonochromeDithering(compressType);
-                }
-            }
-            catch (Exception e)
-            {
-            }
-
-            return null;
-        }
-
-        // To process the data through getPixelData and to make image
-        private async Task<byte[]> getPrintImageData(BitmapDecoder decoder, int width, int alignment, int brightness, bool isDithering = true, bool isCompress = true)
-        {
-
-
-            const int DeviceColorModeMonochromeRaw = 105;
-            const int DeviceColorModeMonochromeDithering = 106;
-            
-            int i = 0;
-
-            int colorMode = DeviceColorModeMonochromeRaw;
-
-            if (isDithering)
-            {
-                colorMode = DeviceColorModeMonochromeDithering;
-            }
-
-            PixelDataProvider pixelProvider;
-
-            string formatName;
-            int resieseAlignment;
-
-            try
-            {
-                GrayscaleConv grayscaleConv = new GrayscaleConv();
-
-                SoftwareBitmap softwareBitmap = await decoder.GetSoftwareBitmapAsync();
-                long pixelDataSize = 0;
-
-                if (decoder == null)
-                {
-                    return null;
-                }
-
-                int resizeHeight = (int)softwareBitmap.PixelWidth;
-                int resizeWidth = (int)softwareBitmap.PixelWidth;
-                uint pixelCount = 0;
-                double heightIntensity;
-
-                formatName = decoder.DecoderInformation.CodecId.ToString();
-                float aspectRatio = (float)softwareBitmap.PixelWidth / (float)softwareBitmap.PixelHeight;
-
-
-                if ((softwareBitmap.PixelWidth > width) || (aspectRatio != 0))
-                {
-
-                    if (aspectRatio != 0)
-                    {
-                        resizeHeight = (int)((float)resizeWidth / aspectRatio);
-                        resizeWidth = width;
-                    }
-
-                    if ((softwareBitmap.PixelWidth == width) || (resizeHeight == 1))
-                    {
-                        resizeWidth = width;
-                    }
-
-                    BitmapTransform transform = new BitmapTransform();
-
-                    transform.InterpolationMode = BitmapInterpolationMode.NearestNeighbor;
-
-                    transform.ScaledWidth = (uint)resizeWidth;
-                    transform.ScaledHeight = (uint)resizeHeight;
-
-                    pixelProvider = await decoder.GetPixelDataAsync(
-                                                                BitmapPixelFormat.Bgra8,
-                                                                BitmapAlphaMode.Ignore,
-                                                                transform,
-                                                                ExifOrientationMode.RespectExifOrientation,
-                                                                ColorManagementMode.ColorManageToSRgb);
-
-                    var tempPixelData = pixelProvider.DetachPixelData();
-                    pixelDataSize = tempPixelData.Length;
-
-                    do
-                    {
-                        const int PixelCountOfOneByte = 8;
-                        const int TotalTwoByte = 2;
-
-                        heightIntensity = resizeHeight;
-                        pixelCount = (uint)(((Int32)resizeWidth + 7) >> 3) * (uint)resizeHeight;
-                        resieseAlignment = (int)((((Int32)resizeWidth + 7) >> 3) & 0xFFFFFFFC);
-
-                        var isModelTMP30 = (resieseAlignment % (PixelCountOfOneByte * TotalTwoByte) == 0);
-                        if (isModelTMP30)
-                        {
-                            for (i = 0; i < TotalTwoByte; i++)
-                            {
-                                if (pixelDataSize / (pixelCount - pixelDataSize - resieseAlignment * i) == resizeWidth)
-                                {
-                                    heightIntensity = .00051 * pixelCount + resizeHeight;
-                                    break;
-                                }
-                            }
-                        }
-                        else
-                        {
-                            for (i = 0; i <= 3; i++)
-                            {
-                                if ((pixelDataSize - (i * resieseAlignment)) <= 0)
-                                {
-                                    heightIntensity = .00051 * pixelCount + resizeHeight;
-                                    break;
-                                }
-                            }
-                        }
-                    } while ((heightIntensity <= (softwareBitmap.PixelHeight * 10)) && (--resizeHeight > 0));
-
-                    softwareBitmap = SoftwareBitmap.Convert(softwareBitmap, BitmapPixelFormat.Bgra8);
-
-                    if (isCompress)
-                    {
-                        List<SoftwareBitmap[]> bitmapSoftware;
-
-                        var serectHeight = softwareBitmap.PixelHeight;
-                        var serectWidth = softwareBitmap.PixelWidth;
-
-                        int bitmapOffsetX;
-                        int bitmapOffsetY = 0;
-                        int canvasWidth = serectWidth;
-
-
-                        if (alignment == 1)
-                        {
-                            bitmapOffsetX = (width - serectWidth) / 2;
-                        }
-                        else if (alignment == 2)
-                        {
-                            bitmapOffsetX = width - serectWidth;
-                        }
-                        else
-                        {
-                            bitmapOffsetX = 0;
-                        }
-
-                        int offsetDest = 0;
-                        bitmapSoftware = CrateBitmap(16000, softwareBitmap, 16000, softwareBitmap.PixelHeight, bitmapOffsetX, bitmapOffsetY, width);
-
-                        foreach (var item in bitmapSoftware)
-                        {
-                            // PNG, JPEG, TIFF, GIF, return null and MPOS_ERROR_ILIIGAL if this SoftwareBitmap is not supporting MonochormeRaw and MonochormeDhring
-                            if ((formatName.Contains("/png") || formatName.Contains("/jpeg") ||
-                        formatName.Contains("/tiff") || formatName.Contains("/gif")) && ImageConstants.PNG_ARGB == softwareBitmap.BitmapPixelFormat)
-                            {
-                                throw new MPosException(PrinterStatus.MPOS_E_ILLEGAL);
-                            }
-
-                            grayscaleConv = new GrayscaleConv(serectWidth, serectHeight);
-
-                            SoftwareBitmap sofBitent = item[0];
-                            softwareBitmap = item[1];
-
-                            for (var plateNumber = 0; plateNumber < bitmapSoftware.Count; plateNumber++)
-                            {
-                                SoftwareBitmap plateBitmap = SoftwareBitmap.Convert(softwareBitmap, decoder.BitmapPixelFormat, decoder.BitmapAlphaMode);
-                                byte[] plateBytes = new byte[4 * plateBitmap.PixelWidth * plateBitmap.PixelHeight];
-                                plateBitmap.CopyToBuffer(plateBytes.AsBuffer());
-
-                                grayscaleConv.SetDataPlate(plateBytes,
-                                                          plateBitmap.PixelWidth * plateBitmap.PixelHeight,
-                                                                                           bitmapOffsetX, bitmapOffsetY, canvasWidth, (int)sofBitent.PixelHeight, offsetDest);
-
-                            }
-                        }
-
-                    }
-                }
-                else
-                {
-                    throw new MPosException(PrinterStatus.MPOS_E_SPOOLSIZE);
-                }
-
-                if (colorMode == DeviceColorModeMonochromeRaw)
-                {
-                    return grayscaleConv.SaveImageAsMonochromeRAW();
-                }
-                else if (colorMode == DeviceColorModeMonochromeDithering)
-                {
-                    return grayscaleConv.SaveImageAsMonochromeDithering(1);
-                }
-            }
-            catch (Exception e)
-            {
-            }
-            return null;
-        }
 
 
         private event Action<byte[]> _dataEvent;
@@ -487,7 +121,7 @@ namespace Plugin.BravoRia
                     convertedStatus |= 0x02;
                 }
             }
-            else if ((statusBufferArray[2] & 0x08) != 0)
+            else if ((statusBufferArray[2] & 0x03) != 0)
             {
                 // Paper nearend
                 convertedStatus |= 0x04;
@@ -531,36 +165,7 @@ namespace Plugin.BravoRia
             _statusUpdateEvent?.Invoke(_lastStatus);
         }
 
-        private async void onStatusUpdateEvent(int deviceId, byte[] data)
-        {
-            await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation onStatusUpdateEvent");
-                MPosDebug.WriteLine("PrinterImplementation onStatusUpdateEvent : deviceId = " + deviceId + ", DeviceID = " + DeviceID + ", CommandMode = " + CommandMode);
 
-                if (data == null)
-                {
-                    return;
-                }
-
-                /* Update Status */
-                _DeviceDataProcessor.writeStatus(data);
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
-
-        private async void onConnectedEvent()
-        {
-            await Task.Run(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation onConnectedEvent");
-                _DeviceDataProcessor = new MPosDeviceDataProcessor(this);
-            });
-        }
 
         private void onDisconnectedEvent()
         {
@@ -581,7 +186,7 @@ namespace Plugin.BravoRia
 
             switch (CommandMode)
             {
-                case MPosCommandMode.Epos:
+                case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
                     if (deviceId != DeviceID && deviceId != -1)
                     {
                         return;
@@ -595,208 +200,57 @@ namespace Plugin.BravoRia
         }
 
         // MPosControllerDevices
-        public async Task<int> cutPaper(bool feed, bool fullCut)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation cutPaper : START");
-
-                uint param = 0;
-
-                if (fullCut)
-                {
-                    param |= _CutPara.FULL_CUT;
-                }
-                else
-                {
-                    param |= _CutPara.HALF_CUT;
-                }
-
-                if (feed)
-                {
-                    param |= _CutPara.CUT_FEED;
-                }
-
-                int ret = setData(_MPosCommand.CMD_TYPE_CUT, param, 0, 0, null, 0, 0, null, 0);
-
-                MPosDebug.WriteLine("PrinterImplementation cutPaper : END");
-
-                return ret;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-            
-        }
-
-        public async Task<int> asbEnable(bool enable)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                try
-                {
-                    _AsbEnable = enable;
-
-                    MPosDebug.WriteLine("PrinterImplementation asbEnable : Enable = " + _AsbEnable);
-                }
-                catch
-                {
-
-                }
-                finally
-                {
-                    MPosDebug.WriteLine("PrinterImplementation asbEnable : END");
-                }
-
-                return MPosResult.MPOS_SUCCESS;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
-
-        public async Task<uint> checkBattStatus()
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                return 0u;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
-
-        public async Task<uint> checkPrinterStatus()
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation checkPrinterStatus : START");
-                MPosDebug.WriteLine("PrinterImplementation checkPrinterStatus : _lastStatus = " + _lastStatus);
-                MPosDebug.WriteLine("PrinterImplementation checkPrinterStatus : END");
-
-                return _lastStatus;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
-
-        public async Task<int> openDrawer(int pinNumber, int onTimePulse, int offTimePulse)
-        {
-            return (int)MPosResult.MPOS_FAIL;
-        }
 
 
 
-        public async Task<int> getModelName(Action<string> modelDelegate)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                if (modelDelegate == null) return MPosResult.MPOS_FAIL;
 
-                try
-                {
-                    modelDelegate(getModelName(
-                                            setData(_MPosCommand.CMD_TYPE_TRANSMIT_MODEL_NAME, 0, 0, 0,
-                                            0, 0)));
-                }
-                catch (Exception e)
-                {
-                    modelDelegate(null);
 
-                    return (int)MPosResult.MPOS_FAIL;
-                }
 
-                return (int)MPosResult.MPOS_SUCCESS;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
-        public async Task<int> getFirmwareVersion(Action<string> versionDelegate)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                if (versionDelegate == null) return MPosResult.MPOS_FAIL;
 
-                try
-                {
-                    versionDelegate(getFirmwareVersion(setData(_MPosCommand.CMD_TYPE_TRANSMIT_FIRM_VERSION, 0, 0, 0,
-                                            0, 0)));
-                }
-                catch (Exception e)
-                {
-                    versionDelegate(null);
-
-                    return (int)MPosResult.MPOS_FAIL;
-                }
-
-                return (int)MPosResult.MPOS_SUCCESS;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
         public async Task<int> getPrintBufferSize(Action<int> bufferSizeDelegate)
         {
+            MPosDebug.WriteLine("PrinterImplementation getPrintBufferSize : START");
+            if (!IsOpen || _MPosConnection == null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation getPrintBufferSize : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("PrinterImplementation getPrintBufferSize : END");
+                return MPosResult.MPOS_FAIL_NO_OPEN;
+            }
+            byte[] stored = _MPosConnection.getBufferStored();
+            bufferSizeDelegate?.Invoke(stored == null ? 0 : stored.Length);
+            MPosDebug.WriteLine("PrinterImplementation getPrintBufferSize : END");
             return (int)MPosResult.MPOS_SUCCESS;
         }
 
         public async Task<int> clearPrintBuffer(Action<int> clearBufferResultDelegate)
         {
+            MPosDebug.WriteLine("PrinterImplementation clearPrintBuffer : START");
+            if (!IsOpen || _MPosConnection == null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation clearPrintBuffer : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("PrinterImplementation clearPrintBuffer : END");
+                return MPosResult.MPOS_FAIL_NO_OPEN;
+            }
+            int result = await _MPosConnection.clearBufferStored(DeviceID);
+            clearBufferResultDelegate?.Invoke(result);
+            MPosDebug.WriteLine("PrinterImplementation clearPrintBuffer : END");
+            if (result != MPosResult.MPOS_SUCCESS)
+                return result;
             return (int)MPosResult.MPOS_SUCCESS;
         }
 
-        public async Task<int> getCodePageName(Action<string> cpNameDelegate)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                if (cpNameDelegate == null) return MPosResult.MPOS_FAIL;
-
-                try
-                {
-                    cpNameDelegate(getCodePageName(setData(_MPosCommand.CMD_TYPE_TRANSMIT_CODEPAGE, 0, 0, 0,
-                                            0, 0)));
-                }
-                catch (Exception e)
-                {
-                    cpNameDelegate(null);
-
-                    return (int)MPosResult.MPOS_FAIL;
-                }
-
-                return (int)MPosResult.MPOS_SUCCESS;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
        
 
         public async Task<int> printDataMatrix(string data, int alignment, int moduleSize)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await await Task.Factory.StartNew(async () =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printDataMatrix : START");
 
-                int ret = setData(_MPosCommand.CMD_TYPE_PRINT_DATAMATRIX, 0, alignment, moduleSize, null, 0, 0, data, 0);
+                int ret = await writeDataMatrix(data, alignment, moduleSize);
 
                 MPosDebug.WriteLine("PrinterImplementation printDataMatrix : END");
 
@@ -805,42 +259,21 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
-        public async Task<int> printQRCode(string data, int model, int alignment, int moduleSize, int eccLevel)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation printQRCode : START");
-
-                /* QR Code info */
-                int[] param = { alignment, moduleSize, 0, eccLevel };
-
-                int ret = setData(_MPosCommand.CMD_TYPE_PRINT_QRCODE, model, 0, 0, param, 0, 0, data, 0);
-
-                MPosDebug.WriteLine("PrinterImplementation printQRCode : END");
-
-                return ret;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
         public async Task<int> printPDF417(string data, int symbology, int alignment, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, int eccLevel)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await await Task.Factory.StartNew(async () =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printPDF417 : START");
 
                 /* PDF417(Truncated PDF417) info */
                 int[] param = { alignment, columnNumber, rowNumber, moduleWidth, moduleHeight, eccLevel };
 
-                int ret = setData(_MPosCommand.CMD_TYPE_PRINT_PDF417, symbology, 0, 0, param, 0, 0, data, 0);
+                int ret = await printPDF417(symbology, alignment, eccLevel, columnNumber, rowNumber, moduleWidth, moduleHeight, data);
 
                 MPosDebug.WriteLine("PrinterImplementation printPDF417 : END");
 
@@ -849,101 +282,19 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
-        public async Task<int> print1DBarcode(string data, int symbology, int width, int height, int alignment, int textPosition)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation print1DBarcode : START");
 
-                /* 1Dbarcode(Linear Barcode) info */
-                int[] param = { width, height, alignment, textPosition };
-
-                int ret = setData(_MPosCommand.CMD_TYPE_PRINT_LINEARCODE, symbology, 0, 0, param, 0, 0, data, 0);
-
-                MPosDebug.WriteLine("PrinterImplementation print1DBarcode : END");
-
-                return ret;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
-
-        public async Task<int> printText(string data, MPosFontAttribute attribute)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation printText : START");
-
-                /* TEXT info */
-                int[] txtAttr =
-                {
-                    attribute.textFontName,
-                    attribute.textDirection,
-                    attribute.textScaleHeight,
-                    attribute.textScaleWidth,
-                    attribute.textReverse,
-                    attribute.textSmooth
-                };
-
-                int ret = setData(_MPosCommand.CMD_TYPE_BUFFER_STORED, 0, 0, 0, null, 0, 0,
-                        data, _TextEncoding, 0, txtAttr, 0, 0, 0, 0, 0, 0, null, 0);
-
-                MPosDebug.WriteLine("PrinterImplementation printText : END");
-
-                return ret;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
-
-        public async Task<int> printText(byte[] data, MPosFontAttribute attribute)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation printText : START");
-
-                /* TEXT info */
-                int[] txtAttr =
-                {
-                    attribute.textFontName,
-                    attribute.textDirection,
-                    attribute.textScaleHeight,
-                    attribute.textScaleWidth,
-                    attribute.textReverse,
-                    attribute.textSmooth
-                };
-
-                int ret = setData(_MPosCommand.CMD_TYPE_BUFFER_STORED, 0, 0, 0, null, 0, 0,
-                        null, 0, 0, txtAttr, 0, 0, 0, 0, 0, 0, data, data.Length);
-
-                MPosDebug.WriteLine("PrinterImplementation printText : END");
-
-                return ret;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
         public async Task<int> printBitmapFile(string filePath, int width, int alignment, int brightness, bool isDithering, bool isCompress)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await await Task.Factory.StartNew(async () =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : START");
 
-                int ret = setData(_MPosCommand.CMD_TYPE_BITMAP_FILE, 0, alignment, width, filePath);
+                int ret = await printBitmap(filePath, width, alignment, brightness, isDithering, isCompress);
 
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
 
@@ -952,17 +303,17 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
         public async Task<int> printBitmapFile(string filePath, int width, int alignment, int threshold, int ditheringType, int compressType)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await await Task.Factory.StartNew(async () =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : START");
 
-                int ret = setData(_MPosCommand.CMD_TYPE_BITMAP_FILE, 0, alignment, width, filePath);
+                int ret = await printBitmap(filePath, width, alignment, 50, (ditheringType == 0) ? false : true, (compressType == 0) ? false : true);
 
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
 
@@ -971,160 +322,15 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
-        public async Task<int> printBitmap(object platformImage, int width, int alignment, int brightness, bool isDithering, bool isCompress)
-        {
-            const int defaultThreshold = 160;
 
-            return await base.getTaskfactory().StartNew(async () =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
-
-                var softwareBitmap = platformImage;
-                var errCode = MPosResult.MPOS_FAIL;
-                switch (softwareBitmap)
-                {
-                    case SoftwareBitmap b:
-                        {
-
-                            SoftwareBitmap _softwareBitmap = b;
-
-                            if (_softwareBitmap.PixelWidth == 0 || _softwareBitmap.PixelHeight == 0)
-                            {
-                                return MPosResult.MPOS_FAIL;
-                            }
-
-                            errCode = MPosController.execPrintBitmap(_softwareBitmap, width, alignment, defaultThreshold, isDithering, isCompress);
-                        }
-                        break;
-                    default:
-                        {
-                            throw new ArgumentException(nameof(platformImage));
-                        }
-                }
-                MPosDebug.WriteLine("PrinterImplementation printBitmap : END");
-
-                return errCode;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            ).Unwrap();
-        }
-
-        public async Task<int> printBitmap(object platformImage, int width, int alignment, int threshold, int ditheringType, int compressType)
-        {
-            const int ditheringNone = 0;
-            const int ditheringErrorDiff = 3;
-
-            return await base.getTaskfactory().StartNew(async () =>
-            {
-                bool isDithering;
-
-                const int isTrue = 1;
-                const int isFalse = 0;
-
-                MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
-
-                if (ditheringType == ditheringErrorDiff)
-                {
-                    isDithering = true;
-                }
-                else if (ditheringType == ditheringNone)
-                {
-                    isDithering = false;
-                }
-                else
-                {
-                    isDithering = false;
-                }
-
-                bool isCompress;
-
-                switch (compressType)
-                {
-                    case isTrue:
-                        {
-                            isCompress = true;
-                        }
-                        break;
-                    case isFalse:
-                        {
-                            isCompress = false;
-                        }
-                        break;
-                    default:
-                        {
-                            isCompress = false;
-                        }
-                        break;
-                }
-
-                var softwareBitmap = platformImage;
-                var errCode = MPosResult.MPOS_FAIL;
-                switch (softwareBitmap)
-                {
-                    case SoftwareBitmap b:
-                        {
-
-                            SoftwareBitmap _softwareBitmap = b;
-
-                            if (_softwareBitmap.PixelWidth == 0 || _softwareBitmap.PixelHeight == 0)
-                            {
-                                return MPosResult.MPOS_FAIL;
-                            }
-
-                            errCode = MPosController.execPrintBitmap(_softwareBitmap, width, alignment, threshold, isDithering, isCompress);
-                        }
-                        break;
-                    
-                     case WriteableBitmap b:
-
-
-                        if (b.PixelWidth == 0 || b.PixelHeight == 0)
-                        {
-                            using (var stream = new InMemoryRandomAccessStream())
-                            using (Stream pixelStream = b.PixelBuffer.AsStream())
-                            {
-                                var bytes = new byte[pixelStream.Length];
-                                await pixelStream.ReadAsync(bytes, 0, bytes.Length);
-                                await stream.WriteAsync(bytes.AsBuffer());
-                                stream.Seek(0);
-                                var decoder = await BitmapDecoder.CreateAsync(stream);
-
-                                var bitmap = await decoder.GetSoftwareBitmapAsync();
-                                errCode = MPosController.execPrintBitmap(bitmap, width, alignment, threshold, isDithering, isCompress);
-                            }
-                        }
-                        else
-                        {
-                            errCode = MPosController.execPrintBitmap(b, width, alignment, threshold, isDithering, isCompress);
-                        }
-                        break;
-                   
-                    default:
-                        {
-                            throw new ArgumentException(nameof(platformImage));
-                        }
-                }
-                MPosDebug.WriteLine("PrinterImplementation printBitmap : END");
-
-                return errCode;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            ).Unwrap();
-        }
 
         public async Task<int> PrintBitmapWithBase64(string base64String, int width, int alignment, int brightness, bool isDithering, bool isCompress)
         {
-            return await base.getTaskfactory().StartNew(async () =>
+            return await Task.Factory.StartNew(async () =>
             {
                 const int defaultThreshold = 0;
 
@@ -1135,26 +341,7 @@ namespace Plugin.BravoRia
 
                 try
                 {
-                    // Converted from base64 to byte array.
-                    byte[] bytes = Convert.FromBase64String(softwareBitmap);
-
-                    // Reading from memory stream.
-                    var stream = new InMemoryRandomAccessStream();
-                    using (var writer = new DataWriter(stream.GetOutputStreamAt(0)))
-                    {
-
-                        // Writes the content of the array in the output stream.
-                        writer.WriteBytes(bytes);
-                        await writer.StoreAsync();
-
-                        // Create a decoder to the stream.
-                        var decoder = await BitmapDecoder.CreateAsync(stream);
-
-                        // Create software bitmap from decoder.
-                        var _softwareBitmap = await decoder.GetSoftwareBitmapAsync();
-
-                        errCode = MPosController.execPrintBitmap(_softwareBitmap, width, alignment, defaultThreshold, isDithering, isCompress);
-                    }
+                    errCode = await printBitmapWithBase64(width, alignment, brightness, isDithering, isCompress, softwareBitmap);
                 }
                 catch (Exception e)
                 {
@@ -1168,20 +355,20 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             ).Unwrap();
         }
 
         public async Task<int> printLine(int x1, int y1, int x2, int y2, int thickness)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printLine : START");
 
                 /* Draw line info */
                 int[] param = { x1, y1, x2, y2, 0, 0, 0, 0, 0 };
 
-                int ret = setData(_MPosCommand.CMD_TYPE_PRINT_DRAWLINE, thickness, 0, 0, param, 0, 0, null, 0);
+                int ret = setPagemodeDrawing(false, param, thickness);
 
                 MPosDebug.WriteLine("PrinterImplementation printLine : END");
 
@@ -1190,20 +377,20 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
         public async Task<int> printBox(int x1, int y1, int x2, int y2, int thickness)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printBox : START");
 
                 /* Draw box info */
                 int[] param = { x1, y1, x2, y2, 0, 0, 0, 0, 0 };
 
-                int ret = setData(_MPosCommand.CMD_TYPE_PRINT_DRAWBOX, thickness, 0, 0, param, 0, 0, null, 0);
+                int ret = setPagemodeDrawing(true, param, thickness);
 
 
                 MPosDebug.WriteLine("PrinterImplementation printBox : END");
@@ -1213,7 +400,7 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
@@ -1224,7 +411,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> printPdfFile(string filePath, int startPage, int endPage, int width, int alignment, int brightness, bool isDithering, bool isCompress)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await await Task.Factory.StartNew(async () =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printPdfFile : START");
 
@@ -1235,8 +422,7 @@ namespace Plugin.BravoRia
                     ditheringType = 3;
                 }
 
-                int ret = setData(_MPosCommand.CMD_TYPE_PDF_FILE, 0, alignment, width, filePath, startPage, endPage,
-                        ditheringType, isCompress ? 1 : 0);
+                int ret = await printPdfFile(filePath, width, alignment, brightness, isDithering, isCompress, startPage, endPage);
 
                 MPosDebug.WriteLine("PrinterImplementation printPdfFile : END");
 
@@ -1245,18 +431,17 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
         public async Task<int> printPdfFile(string filePath, int startPage, int endPage, int width, int alignment, int threshold, int ditheringType, int compressType)
         {
-            return await base.getTaskfactory().StartNew(() =>
+            return await await Task.Factory.StartNew(async () =>
             {
                 MPosDebug.WriteLine("PrinterImplementation printPdfFile : START");
 
-                int ret = setData(_MPosCommand.CMD_TYPE_PDF_FILE, 0, alignment, width, filePath, startPage, endPage,
-                        ditheringType, compressType);
+                int ret = await printPdf(filePath, startPage, endPage, width, alignment, ditheringType, compressType);
 
                 MPosDebug.WriteLine("PrinterImplementation printPdfFile : END");
 
@@ -1265,35 +450,10 @@ namespace Plugin.BravoRia
             ,
                 System.Threading.CancellationToken.None,
                 System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
+                TaskScheduler.Default
             );
         }
 
-        public async Task<int> setCharacterset(int characterset)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation setCharacterset : Characterset = " + characterset);
-
-                if (MPosCharacterset.CharacterSet_Values.Any(x => x == characterset))
-                {
-                    _CharacterSet = characterset;
-                    MPosDebug.WriteLine("PrinterImplementation Character = "
-                   + _CharacterSet);
-
-                    return setData(_MPosCommand.CMD_TYPE_SET_CHARACTERSET, 0, 0, (int)_CharacterSet, null, 0, 0, null, 0);
-                }
-                else
-                {
-                    return MPosResult.MPOS_INVALID_PARAM;
-                }
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
         public int setTextEncoding(int textEncoding)
         {
@@ -1327,47 +487,9 @@ namespace Plugin.BravoRia
             return 0;
         }
 
-        // Not supported, return MPOS_NOSUPPORT
-        public async Task<int> setInternationalCharacterset(int internationalCharacterset)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                return (int)MPosResult.MPOS_NOSUPPORT;
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
 
 
-        public async Task<int> setPagemode(int pageMode)
-        {
-            return await base.getTaskfactory().StartNew(() =>
-            {
-                MPosDebug.WriteLine("PrinterImplementation setPagemode : Mode = " + pageMode);
-
-                if (MPosPageMode.PageMode_Values.Any(x => x == pageMode))
-                {
-                    _PageMode = pageMode;
-                    MPosDebug.WriteLine("PrinterImplementation PageMode = "
-                     + _PageMode);
-
-                    return setData(_MPosCommand.CMD_TYPE_SET_PAGEMODE, 0, 0, (int)_PageMode, null, 0, 0, null, 0);
-                }
-                else
-                {
-                    return MPosResult.MPOS_INVALID_PARAM;
-                }
-            }
-            ,
-                System.Threading.CancellationToken.None,
-                System.Threading.Tasks.TaskCreationOptions.None,
-                SingleThreadTaskScheduler.SynchronizationContext
-            );
-        }
 
         public int setPagemodePrintArea(int x, int y, int width, int height)
         {

@@ -19,6 +19,9 @@ namespace Plugin.BravoRia
 
         private ObservableCollection<MposConnectionInformation> _networkDeviceCollection = new ObservableCollection<MposConnectionInformation>();
 
+        // Wi-Fi results; _networkDeviceCollection holds the Ethernet ones (each list its own interface's devices)
+        private ObservableCollection<MposConnectionInformation> _wifiDeviceCollection = new ObservableCollection<MposConnectionInformation>();
+
         private MposLookupImplementation()
         {
         }
@@ -94,7 +97,7 @@ namespace Plugin.BravoRia
                         {
                             _pairedDeviceCollection.Add(new MposConnectionInformation()
                             {
-                                IntefaceType = MPosInterfaceType.Bluetooth,
+                                IntefaceType = MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH,
                                 Name = bluetoothDevice.Name,
                                 BluetoohDeviceId = bluetoothDevice.DeviceId,
                                 MacAddress = strAddress
@@ -134,12 +137,14 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("MposLookupImplementation refreshWifiDevicesList : START");
 
-            _networkDeviceCollection.Clear();
+            _wifiDeviceCollection.Clear();
 
             MPosNetworkDeviceDiscovery discovery = 
-                new MPosNetworkDeviceDiscovery(MPosInterfaceType.Wifi, timeout);
+                new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_INTERFACE_WIFI, timeout);
 
             await discovery.startDiscover();
+            foreach (MposConnectionInformation info in MPosNetworkDeviceDiscovery.networkDeviceCollection.ToArray())
+                _wifiDeviceCollection.Add(info);
 
             MPosDebug.WriteLine("MposLookupImplementation refreshWifiDevicesList : Count = " +
                 MPosNetworkDeviceDiscovery.networkDeviceCollection.Count.ToString() );
@@ -155,9 +160,11 @@ namespace Plugin.BravoRia
             _networkDeviceCollection.Clear();
 
             MPosNetworkDeviceDiscovery discovery = 
-                new MPosNetworkDeviceDiscovery(MPosInterfaceType.Ethernet, timeout);
+                new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_INTERFACE_ETHERNET, timeout);
 
             await discovery.startDiscover();
+            foreach (MposConnectionInformation info in MPosNetworkDeviceDiscovery.networkDeviceCollection.ToArray())
+                _networkDeviceCollection.Add(info);
 
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : Count = " +
                 MPosNetworkDeviceDiscovery.networkDeviceCollection.Count.ToString() );
@@ -194,13 +201,13 @@ namespace Plugin.BravoRia
             {
                 switch((MPosInterfaceType)interfaceType)
                 {
-                    case MPosInterfaceType.Wifi:
+                    case MPosInterfaceType.MPOS_INTERFACE_WIFI:
                         count = await refreshWifiDevicesList(timeout);
                         break;
-                    case MPosInterfaceType.Ethernet:
+                    case MPosInterfaceType.MPOS_INTERFACE_ETHERNET:
                         count = await  refreshEthernetDevicesList(timeout);
                         break;
-                    case MPosInterfaceType.Bluetooth:
+                    case MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH:
                         count = await refreshBluetoothDevicesList(timeout); 
                         break;
                     default:
@@ -241,18 +248,18 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("MposLookupImplementation getEthernetDeviceList : START");
             MPosDebug.WriteLine("MposLookupImplementation getEthernetDeviceList : Count = " +
-                MPosNetworkDeviceDiscovery.networkDeviceCollection.Count.ToString() );
+                _networkDeviceCollection.Count.ToString() );
             MPosDebug.WriteLine("MposLookupImplementation getEthernetDeviceList : END");
 
-            if( MPosNetworkDeviceDiscovery.networkDeviceCollection.Count > 0)
+            if( _networkDeviceCollection.Count > 0)
             {
-                if( MPosNetworkDeviceDiscovery.networkDeviceCollection[0].IntefaceType != MPosInterfaceType.Ethernet)
+                if( _networkDeviceCollection[0].IntefaceType != MPosInterfaceType.MPOS_INTERFACE_ETHERNET)
                 {
                     return null;
                     
                 }
 
-                return MPosNetworkDeviceDiscovery.networkDeviceCollection;
+                return _networkDeviceCollection;
             }
             else
                 return null;
@@ -262,18 +269,18 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("MposLookupImplementation getWifiDevicesList : START");
             MPosDebug.WriteLine("MposLookupImplementation getWifiDevicesList : Count = " +
-                MPosNetworkDeviceDiscovery.networkDeviceCollection.Count.ToString() );
+                _wifiDeviceCollection.Count.ToString() );
             MPosDebug.WriteLine("MposLookupImplementation getWifiDevicesList : END");
 
-            if( MPosNetworkDeviceDiscovery.networkDeviceCollection.Count > 0)
+            if( _wifiDeviceCollection.Count > 0)
             {
-                if( MPosNetworkDeviceDiscovery.networkDeviceCollection[0].IntefaceType != MPosInterfaceType.Wifi)
+                if( _wifiDeviceCollection[0].IntefaceType != MPosInterfaceType.MPOS_INTERFACE_WIFI)
                 {
                     return null;
                     
                 }
 
-                return MPosNetworkDeviceDiscovery.networkDeviceCollection;
+                return _wifiDeviceCollection;
             }
             else
                 return null;
@@ -293,15 +300,15 @@ namespace Plugin.BravoRia
             
             switch((MPosInterfaceType)interfaceType)
             {
-                case MPosInterfaceType.Bluetooth:
+                case MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH:
                     result = getBluetoothDevicesList();
                     break;
 
-                case MPosInterfaceType.Ethernet:
+                case MPosInterfaceType.MPOS_INTERFACE_ETHERNET:
                     result = getEthernetDeviceList();
                     break;
 
-                case  MPosInterfaceType.Wifi:
+                case  MPosInterfaceType.MPOS_INTERFACE_WIFI:
                     result = getWifiDevicesList();
                     break;
 

@@ -25,7 +25,7 @@ namespace Plugin.BravoRia
 
         public String _ConnectionString { get; private set; } = null;
 
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.itNone;
+        public MPosInterfaceType InterfaceType { get; private set; }
 
         public Dictionary<byte, byte[]> _CmdDictionary { get; private set; } = new Dictionary<byte, byte[]>();
 
@@ -116,6 +116,8 @@ namespace Plugin.BravoRia
             }
             else {
                 result = MPosFunctionResultCode.Success;
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
+                    MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
 
             MPosDebug.WriteLine("ConfigurationImplementation openService : END");
@@ -126,7 +128,14 @@ namespace Plugin.BravoRia
         public async Task<int> closeService(uint closeTimeout = 0)
         {
             MPosDebug.WriteLine("ConfigurationImplementation closeService : START");
-            _MPosConnection.removeDataReadEvent(onDataReadEvent);
+            if (_MPosConnection != null)
+            {
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
+                    MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                await _MPosConnection.closeAsync(closeTimeout);
+                _MPosConnection = null;
+            }
 
             IsOpen = false;
 
@@ -595,7 +604,7 @@ namespace Plugin.BravoRia
 
             if (data == null) return;
 
-            if (CommandMode != MPosCommandMode.cmBGateRaw) return;
+            if (CommandMode != MPosCommandMode.MPOS_COMMAND_MODE_BGATE) return;
 
             if (deviceId != 0) return;
 

@@ -48,14 +48,14 @@ namespace Plugin.BravoRia
 			{
 				if (platformImage is WriteableBitmap)
 				{
-					writeData = await getPrintImageData(platformImage as WriteableBitmap, width, alignment, brightness, isDithering, isCompress);
+					writeData = await getPrintImageData(platformImage as WriteableBitmap, width, isCompress, brightness, alignment, isDithering);
 				}
 				else if (platformImage is BitmapImage)
 				{
 					using (IRandomAccessStream stream = await RandomAccessStreamReference.CreateFromUri((platformImage as BitmapImage).UriSource).OpenReadAsync())
 					{
 						var decoder = await BitmapDecoder.CreateAsync(stream);
-						writeData = await getPrintImageData(decoder, width, alignment, brightness, isDithering, isCompress);
+						writeData = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
 					}
 				}
 			}
@@ -194,7 +194,7 @@ namespace Plugin.BravoRia
 				{
 					IsOpen = true;
 
-					if (CommandMode == MPosCommandMode.ESC_POS)
+					if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
 					{
 						if ((deviceId <= 0) || (deviceId >= 255))
 						{
@@ -260,7 +260,7 @@ namespace Plugin.BravoRia
 				retcode = MPosDeviceErrorCode.MPOS_SUCCESS;
 			}
 
-			if ( (CommandMode == MPosCommandMode.ESC_POS)
+			if ( (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
 			  && (retcode == MPosDeviceErrorCode.MPOS_SUCCESS) )
 			{
 				MPosConnectionBuilderImplementation.AddDevice(DeviceID);

@@ -51,6 +51,10 @@ namespace Plugin.BravoRia.Abstractions
         Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width,
             int threshold = 128, int ditheringType = 1, int compressType = 1);
 
+        Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness, bool isDithering, bool isCompress);
+        Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width,
+            int brightness = 50, int ditheringType = 1, int compressType = 1);
+
         Task<int> drawPDFFile(string filePath, int xPos, int yPos, int width, int pageNumber, int threshold, int ditheringType, int compressType);
         Task<int> getFirmwareVersion(Action<string> versionDelegate);
         Task<int> getModelName(Action<string> modelDelegate);

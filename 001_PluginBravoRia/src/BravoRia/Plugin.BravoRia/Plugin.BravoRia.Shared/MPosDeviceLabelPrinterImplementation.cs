@@ -12,25 +12,6 @@ namespace Plugin.BravoRia
     partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
     {
 
-        /// <summary>
-        /// Open device service.
-        /// </summary>
-        /// <param name="connectionData">Connection configuration parameter.</param>
-        /// <param name="openEventData">Open event handling parameter.</param>
-        /// <param name="dataEventData">Data reception event handling parameter.</param>
-        /// <param name="statusUpdateEventData">Status change event handling parameter.</param>
-        /// <param name="informationEventData">Standard print event emulation parameter.</param>
-        /// <returns>Processing result. (0:Success / Not 0:Error)</returns>
-        public int openService(MPosConnectionData connectionData, MPosDeviceOpenEventData openEventData, MPosDataEventData dataEventData, MPosStatusUpdateEventData statusUpdateEventData, MPosInformationMessageEventData informationEventData)
-        {
-            int retVal = base.openService(connectionData, openEventData, dataEventData, statusUpdateEventData, informationEventData);
-            if (retVal == 0)
-            {
-                return initPrinter();
-            }
-
-            return retVal;
-        }
 
 
         /// <summary>
@@ -80,9 +61,9 @@ namespace Plugin.BravoRia
             }
 
             byte[] apiCommand = Encoding.ASCII.GetBytes("^cp" + "\r\n");
-            if (CommandMode == MPosCommandMode.MPosS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                byte[] readModeCmdData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.STX_ETX);
+                byte[] readModeCmdData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
                 byte[] mposHeaderID = MPosBgateCmdBuilder.addMPosHeaderData((uint)DeviceID, apiCommand);
                 apiCommand = MPosByteArrayHelper.concat(new byte[][] { readModeCmdData, mposHeaderID });
             }
@@ -1774,7 +1755,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("LabelPrinterImplementation closeService : START");
 
-            if (CommandMode == MPosCommandMode.MPosS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // Performs MPosS release processing
                 MPosConnectionBuilderImplementation.RemoveDevice(this.DeviceID);

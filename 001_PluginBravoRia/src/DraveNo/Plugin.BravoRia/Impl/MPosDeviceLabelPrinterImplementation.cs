@@ -27,7 +27,7 @@ namespace Plugin.BravoRia
         public bool TransactionModeInOut { private set; get; }
 
 
-        public MPosInterfaceType InterfaceType { private set; get; } = MPosInterfaceType.USB;
+        public MPosInterfaceType InterfaceType { private set; get; } = MPosInterfaceType.MPOS_INTERFACE_USB;
         public MPosCommandMode CommandMode { private set; get; }
         public MPosLabelCodePage CodePage { get; set; } = MPosLabelCodePage.MULTILINGUAL;
         public string _ConnectionString { private set; get; }
@@ -96,30 +96,15 @@ namespace Plugin.BravoRia
         }
         #endregion
         #region Intarface Implementation
-        public async Task<int> openService(int deviceId = 0, uint timeout = 5)
-        {
-            int result = MPosResult.MPOS_SUCCESS;
-                this.DeviceID = deviceId;
-
-            await Task.Delay(100);
-            return result;
-        }
             
         public async Task<int> openService(uint timeout = 5)
         {
             int result = MPosResult.MPOS_SUCCESS;
 
-            await Task.Delay(100);
+            result = await connect(timeout);
             return result;
         }
 
-        public async Task<int> closeService(uint closeTimeout = 0)
-        {
-            int result = MPosResult.MPOS_SUCCESS;
-
-            await Task.Delay(10);
-            return result;
-        }
 
         public int selectCommandMode(int commandMode)
         {
@@ -175,30 +160,10 @@ namespace Plugin.BravoRia
         }
 
 
-        public async Task<int> directIO(byte[] data)
-        {
-            int result = MPosResult.MPOS_FAIL_NO_OPEN;
 
-
-            await Task.Delay(10);
-            return result;
-        }
-
-        public async Task<int> printRawData(byte[] data)
-        {
-            int result = MPosResult.MPOS_FAIL_WRITE;
-
-            await Task.Delay(10);
-
-            return result;
-        }
         #endregion
         #region Event Handler
 
-        private async void onConnectedEvent()
-        {
-            await Task.Delay(10);
-        }
 
         private void onDisconnectedEvent()
         {
@@ -219,18 +184,7 @@ namespace Plugin.BravoRia
         }
         #endregion
         #region normal method
-        public async Task<int> printBuffer(int numberOfCopies)
-        {
-            await Task.Delay(10);
-            int result = MPosResult.MPOS_SUCCESS;
-            return result;
-        }
 
-        public async Task<uint> checkPrinterStatus()
-        {
-            await Task.Delay(10);
-            return MPosLabelStatus.NONE;
-        }
 
         private string getCharSetSelectCommand(int internationalCharSet, int codepage)
         {
@@ -323,6 +277,8 @@ namespace Plugin.BravoRia
 
             if (codepage == (int)MPosLabelCodePage.CHINA)
                 encodedData = System.Text.Encoding.GetEncoding((int)MPosLabelCodePage.GREECE).GetBytes(data);
+            else if (codepage == (int)MPosLabelCodePage.MPOS_CODEPAGE_CP865_WPC1252)
+                encodedData = System.Text.Encoding.GetEncoding((int)MPosLabelCodePage.MULTILINGUAL).GetBytes(data);
             else
                 encodedData = System.Text.Encoding.GetEncoding(codepage).GetBytes(data);
 
@@ -333,32 +289,11 @@ namespace Plugin.BravoRia
             return encodedData;
         }
 
-        public async Task<int> getModelName(Action<string> modelDelegate)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> getFirmwareVersion(Action<string> versionDelegate)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-           
-        }
 
-        public async Task<int> getPrinterInformation(int item, Action<string> infoDelegate)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
         #endregion
         #region set command
 
-        public async Task<int> setTransaction(int transactionMode)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
         public int setTextEncoding(int textEncoding)
         {
@@ -388,29 +323,41 @@ namespace Plugin.BravoRia
 
         public async Task<int> setCharacterset(int charset, int internationalCharset)
         {
-            await Task.Delay(10);
+            MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : charset = " + charset.ToString() + ", internationalCharset = " + internationalCharset.ToString());
+            if (this.IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : END");
+                return MPosResult.MPOS_FAIL_NO_OPEN;
+            }
+
+            string printCommand = getCharSetSelectCommand(internationalCharset, charset);
+            if ((System.Enum.GetValues(typeof(MPosLabelICS)).Cast<int>().Any(x => x == internationalCharset)) == false || printCommand.Length == 0)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : END");
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+            }
+
+            this.ICS = (MPosLabelICS)internationalCharset;
+            this.CodePage = (MPosLabelCodePage)charset;
+
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : written bytes = " + writtenBytes.ToString());
+            MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : END");
+            if (writtenBytes <= 0)
+            {
+                return MPosResult.MPOS_FAIL_WRITE;
+            }
+
             return MPosResult.MPOS_SUCCESS;
         }
 
-        public async Task<int> setPrintingType(char printingType)
-        {
-            await Task.Delay(100);
-            return MPosResult.MPOS_SUCCESS;
-        }
-
-        public async Task<int> setMargin(int horizontalMargin, int verticalMargin)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
 
 
-        public async Task<int> setBackFeedOption(bool bEnable, int stepQuantity = 0)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
+
 
 
 
@@ -622,58 +569,18 @@ namespace Plugin.BravoRia
         public async Task<int> setLength(int labelLength, int gapLength, char mediaType, int offsetLength)
         {
 
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
+            return await setLength(mediaType, labelLength, gapLength, offsetLength);
         }
 
 
 
-        public async Task<int> setWidth(int labelWidth)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> setBufferMode(bool doubleBufferEnable)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> setSpeed(int speed)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> setDensity(int density)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> setOrientation(char orientation)
-        {
-            await Task.Delay(10);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> setOffset(int  offset)
-        {
-            await Task.Delay(10); return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> setCuttingPosition(int cuttingPosition)
-        {
-            await Task.Delay(100);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
-        public async Task<int> setAutoCutter(bool enable, int period = 1)
-        {
-            await Task.Delay(100);
-            return MPosResult.MPOS_SUCCESS;
-        }
 
         #endregion
     }

@@ -51,7 +51,7 @@ namespace Plugin.BravoRia
         /// <summary>
         /// Gets the interface type
         /// </summary>
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.Bluetooth;
+        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH;
 
         /// <summary>
         /// Gets the command mode
@@ -120,143 +120,8 @@ namespace Plugin.BravoRia
 
         #endregion
         #region Implement of MPosControllerPrinter
-        /// <summary>
-        /// This function starts communication with a device.<para />
-        /// [IMPORTANT] If a target device is &quot;MPOS_DEVICETYPE_PRINTER&quot; and &quot;deviceId&quot; is not &quot;MPOS_DEVID_LOCAL_PRINTER&quot;, this API indicates timeout from the OS level if the target device was disconnected while the communication port is opening.<para />
-        /// If this API indicates timeout, you have to wait until the communication port has been closed because this API does not return value until communication port opening sequence is completed.<para />
-        /// You cannot call this API while the port opening sequence is alive.
-        /// </summary>
-        /// <param name="deviceId">The port name for communicating with the device.</param>
-        /// <param name="timeout">Communication port opening timeout(Millisecond).<para />
-        /// Parameter range: 0 to 4294967295<para />
-        /// Please reference the function description below the table.<para />
-        /// Default value: 3, Type: uint, Unit: Second</param>
-        /// <exception cref="System.TimeoutException">IMPORTANT] If a target device is &quot;MPOS_DEVICETYPE_PRINTER&quot; and &quot;deviceId&quot; is not &quot;MPOS_DEVID_LOCAL_PRINTER&quot;, this API indicates timeout from the OS level if the target device was disconnected while the communication port is opening.</exception>
-        /// <returns>Result code.<para />
-        /// [Common]<para />
-        /// 0, MPOS_SUCCESS, ??Successful operation,<para />
-        /// 1001, MPOS_FAIL_ALREADY_OPEN, Port is already open,<para />
-        /// 1020, MPOS_FAIL_OPEN, Could not establish a communication with device<para />
-        /// [Only for Portable printers]<para />
-        /// 1009, MPOS_FAIL_SET_STATUS, Could not set port property<para />
-        /// 1010, MPOS_FAIL_GET_STATUS, Could not get port property<para />
-        /// 1016, MPOS_FAIL_TIMEOUT, Timeout<para />
-        /// 1022, MPOS_FAIL_ILLEGAL, Illegal operation was performed<para />
-        /// IMPORTANT:<para />
-        /// The device opened only by this function can only be called by this instance. When connecting it from other application, please open the port with openService() of MPosController class.<para />
-        /// [Only for Portable printers]<para />
-        /// IMPORTANT: Please do not set timeout time to 0.</returns>
-        /// <example>This sample shows how to open a device.
-        /// <code>
-        /// MPosController controller = MPosController.CreateInstance(MPosDeviceType.MPOS_DEVICETYPE_PRINTER);
-        /// int result = await controller.openService(MPosDevice.MPOS_DEVID_LOCAL_PRINTER);
-        /// </code>
-        /// </example>
-        public async Task<int> openService(int deviceId = 0, uint timeout = 3)
-        {
-            return await Task.Run(() =>
-            {
-                int result = MPosDefine.MPOS_FAIL_OPEN;
 
-                MPosDebug.WriteLine("PrinterImplementation openService : START", _DebugId);
-                MPosDebug.WriteLine("PrinterImplementation openService : deviceId = " + deviceId.ToString(), _DebugId);
-                MPosDebug.WriteLine("PrinterImplementation openService : timeout = " + timeout.ToString(), _DebugId);
 
-                if (!string.IsNullOrEmpty(_ConnectionString))
-                {
-                    _MPosConnection = MPosConnectionFactory.CreateInstance(InterfaceType);
-
-                    if (_MPosConnection != null)
-                    {
-                        if (!_MPosConnection.IsOpen())
-                        {
-                            if (_MPosConnection.Open(_ConnectionString) == true)
-                            {
-                                result = MPosDefine.MPOS_SUCCESS;
-                            }
-                            else
-                            {
-                                result = MPosDefine.MPOS_FAIL_OPEN;
-                            }
-                        }
-                        else
-                        {
-                            result = MPosDefine.MPOS_FAIL_ALREADY_OPEN;
-                        }
-                    }
-                }
-
-                if (result == MPosDefine.MPOS_SUCCESS)
-                {
-                    IsOpen = true;
-                    _DeviceDataProcessor._MPosConnection = _MPosConnection;
-
-                    updatePrinterState();
-                }
-
-                MPosDebug.WriteLine("PrinterImplementation openService : END", _DebugId);
-
-                return result;
-            });
-        }
-
-        /// <summary>
-        /// Overload of openService
-        /// </summary>
-        /// <param name="timeout">Communication port opening timeout(Millisecond)</param>
-        /// <returns>Result code</returns>
-        public async Task<int> openService(uint timeout = 3)
-        {
-            return await this.openService(MPosDevice.MPOS_DEVID_LOCAL_PRINTER, timeout);
-        }
-
-        /// <summary>
-        /// This function stops communication with the device.<para />
-        /// Please implement this in OnDisappearing.c
-        /// </summary>
-        /// <param name="closeTimeout">Communication port closing timeout (millisecond).<para />
-        /// Parameter range: 0 to 4294967295 = 0.1 to 1000 (seconds)<para />
-        /// Default value: 0, Type: uint, Unit: Millisecond</param>
-        /// <returns>Result code.<para />
-        /// 0, MPOS_SUCCESS, Successful operation<para />
-        /// 1002, MPOS_FAIL_NOT_OPEN, Port is not open<para />
-        /// 1015, MPOS_FAIL_CLOSE, Could not close a communication port</returns>
-        /// <example>This sample shows how to close a port.
-        /// <code>
-        /// MPosController controller = MPosController.CreateInstance(MPosDeviceType.MPOS_DEVICETYPE_PRINTER);
-        /// int result = await controller.closeService(0);
-        /// </code>
-        /// </example>
-        public async Task<int> closeService(uint closeTimeout = 0)
-        {
-            return await Task.Run(() =>
-            {
-                int result = MPosDefine.MPOS_SUCCESS;
-
-                MPosDebug.WriteLine("PrinterImplementation closeService : START", _DebugId);
-                MPosDebug.WriteLine("PrinterImplementation closeService : closeTimeout = " + closeTimeout.ToString(), _DebugId);
-
-                if (_MPosConnection != null && _MPosConnection.IsOpen() == true)
-                {
-                    if (!_MPosConnection.Close())
-                    {
-                        result = MPosDefine.MPOS_FAIL_CLOSE;
-                    }
-
-                    _MPosConnection = null;
-                }
-                else
-                {
-                    result = MPosDefine.MPOS_FAIL_NOT_OPEN;
-                }
-
-                IsOpen = false;
-
-                MPosDebug.WriteLine("PrinterImplementation closeService : END", _DebugId);
-
-                return result;
-            });
-        } // Task<int> closeService(uint closeTimeout = 0);
 
         public int selectInterface(int interfaceType, string address)
         {
@@ -305,28 +170,6 @@ namespace Plugin.BravoRia
             return this.IsOpen;
         }
 
-        public async Task<int> directIO(byte[] data)
-        {
-            return await Task.Run(() =>
-                {
-                    int result = MPosDefine.MPOS_SUCCESS;
-
-                    MPosDebug.WriteLine("PrinterImplementation directIO : START", _DebugId);
-
-                    if (IsOpen)
-                    {
-                        _DeviceDataProcessor.directIO(data);
-                    }
-                    else
-                    {
-                        result = MPosDefine.MPOS_FAIL_NOT_OPEN;
-                    }
-
-                    MPosDebug.WriteLine("PrinterImplementation directIO : END", _DebugId);
-
-                    return result;
-                });
-        }
 
         private byte[] getEscapeCharCmd(ref string data)
         {
@@ -442,9 +285,9 @@ namespace Plugin.BravoRia
                                 int underline = int.Parse(n);
                                 switch (underline)
                                 {
-                                    case (int)MPosFontUnderline.Line1:
+                                    case (int)MPosFontUnderline.MPOS_FONT_UNDERLINE_1:
                                         return new byte[] { 0x1b, 0x2d, 0x1 };
-                                    case (int)MPosFontUnderline.Line2:
+                                    case (int)MPosFontUnderline.MPOS_FONT_UNDERLINE_2:
                                         return new byte[] { 0x1b, 0x2d, 0x2 };
 
                                     default:
@@ -609,15 +452,15 @@ namespace Plugin.BravoRia
             // Align
             switch (attribute.Alignment)
             {
-                case MPosAlignment.Left:
+                case MPosAlignment.MPOS_ALIGNMENT_LEFT:
                     attributeCmd[2] = 0x0;
                     break;
 
-                case MPosAlignment.Center:
+                case MPosAlignment.MPOS_ALIGNMENT_CENTER:
                     attributeCmd[2] = 0x1;
                     break;
 
-                case MPosAlignment.Right:
+                case MPosAlignment.MPOS_ALIGNMENT_RIGHT:
                     attributeCmd[2] = 0x2;
                     break;
 
@@ -630,15 +473,15 @@ namespace Plugin.BravoRia
             // Font Type
             switch (attribute.FontType)
             {
-                case MPosFontType.FontA:
+                case MPosFontType.MPOS_FONT_TYPE_A:
                     attributeCmd[5] = 0x0;
                     break;
 
-                case MPosFontType.FontB:
+                case MPosFontType.MPOS_FONT_TYPE_B:
                     attributeCmd[5] = 0x1;
                     break;
 
-                case MPosFontType.FontC:
+                case MPosFontType.MPOS_FONT_TYPE_C:
                     attributeCmd[5] = 0x2;
                     break;
             }
@@ -652,11 +495,11 @@ namespace Plugin.BravoRia
             // Underline
             switch (attribute.Underline)
             {
-                case MPosFontUnderline.Line1:
+                case MPosFontUnderline.MPOS_FONT_UNDERLINE_1:
                     attributeCmd[11] = 0x1;
                     break;
 
-                case MPosFontUnderline.Line2:
+                case MPosFontUnderline.MPOS_FONT_UNDERLINE_2:
                     attributeCmd[11] = 0x2;
                     break;
             }
@@ -852,13 +695,13 @@ namespace Plugin.BravoRia
             // EastAsia
             switch ((MPosEastAsiaCodePage)characterset)
             {
-                case MPosEastAsiaCodePage.CPShiftJIS:
+                case MPosEastAsiaCodePage.MPOS_CODEPAGE_SHIFTJIS:
                     charsetCmd[2] = 1;
                     break;
 
-                case MPosEastAsiaCodePage.CPGb2312:
-                case MPosEastAsiaCodePage.CPBIG5:
-                case MPosEastAsiaCodePage.CPWansung:
+                case MPosEastAsiaCodePage.MPOS_CODEPAGE_GB2312:
+                case MPosEastAsiaCodePage.MPOS_CODEPAGE_BIG5:
+                case MPosEastAsiaCodePage.MPOS_CODEPAGE_KSC5601:
                     charsetCmd = null;
                     break;
 
@@ -968,256 +811,8 @@ namespace Plugin.BravoRia
             return encodedBytes;
         } // private byte[] getEncodedTextData(string data, MPosFontAttribute attribute = null)
 
-        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int threshold, bool isDithering = true, int compressType = 1)
-        {
-            MPosDebug.WriteLine("getPrintImageData 진입 ");
-
-            // 이미지를 프린트하기 위해서는 width를 8의 배수로 바꾸어 주어야 informe system에 프린트를 의뢰할 수 있다
-            if ((width % 8) != 0)
-            {
-                width += (8 - (width % 8));
-            }
-
-            // 내부 processing을 위해 height를 구함
-            var height = ((int)(wb.PixelHeight * width / wb.PixelWidth));
-
-            var streamRef = Windows.Storage.Streams.RandomAccessStreamReference.CreateFromStream(wb.PixelBuffer.AsStream().AsRandomAccessStream());
-            var stream = await streamRef.OpenReadAsync();
-
-            WriteableBitmap scaledBitmap = await MPosPrintImageProcessor.ResizeImage(stream, width, height);
-
-            // Default data
-            byte[] com0 = new byte[] { 28, 112, 1, 0 };
-            byte[] resultBytes = null;
-            int com0Size = 3;
-
-            await MPosPrintImageProcessor.monochrome(scaledBitmap, threshold, isDithering);
-
-            byte[] compressedRaster = MPosImageCompression.compressByte(scaledBitmap.PixelBuffer.ToArray(), compressType);
-            #region alignment convert NONE_PADDING <=> BYTE-PADDING
-
-            // convert to BYTE_PADDING
-            if (MPosPrintImageProcessor.CheckImageDataPaddingType(compressedRaster, compressType) == true)
-            {
-                for (int i = 0, before = alignment >> 3, current = 0; i < (int)compressedRaster.Length; i++, current++)
-                {
-                    current %= before;
-                    compressedRaster[i] <<= current;
-
-                    if ((i + 1 < (int)compressedRaster.Length) && current >= (int)(before - 1))
-                    {
-                        compressedRaster[i] |= (byte)(compressedRaster[i + 1] >> (8 - current));
-                    }
-                }
-                MPosDebug.WriteLine("Byte Padding Convert Success ");
-            }
-            else
-            {
-                MPosDebug.WriteLine("None Padding Convert Success ");
-            }
-
-            #endregion
-
-            // Using Command and Not Using Command
-            if (compressType == MPosMethod.MPOS_COMPRESS_BIT_IMAGE)
-            {
-                byte[] command = new byte[]{
-                    //Q
-                    0x1C, 0x2E,
-
-                    // direction for print
-                    0x1C, 0x57, (byte)MPosMethod.MPOS_ARG_IMAGE_DIRECTION_X1,
-
-                    // alignment set
-                    0x1C, 0x33, 0x00, 0x00,
-                    0x1D, 0x50, 0x00, 0x00, (byte)(scaledBitmap.PixelWidth >> 3), (byte)(scaledBitmap.PixelHeight & 255), (byte)(scaledBitmap.PixelHeight >> 8),
-
-                    // set printing resolution
-                    0x1D, 0x5A, 0x00,
-                    0x1F, 0x11
-                };
-
-                resultBytes = new byte[command.Length + compressedRaster.Length];
-                Buffer.BlockCopy(command, 0, resultBytes, 0, command.Length);
-                Buffer.BlockCopy(compressedRaster, 0, resultBytes, command.Length, compressedRaster.Length);
-            }
-            else
-            {
-                byte[] command = new byte[]{
-                    //Q
-                    0x1C, 0x2E,
-
-                    // 이미지는 물리적 위치가 항상 left이고 이 컨트롤 코드는 좌표의 움직임을 left에서 부터 움직이는것으로 설정하기 위한 코드
-                    0x1C, 0x57, (byte)MPosMethod.MPOS_ARG_IMAGE_DIRECTION_X1
-                };
-                // img 변환 (L,C,R) 명령어 
-                com0[0] = 0x1D;
-                com0[2] = 0x30;
-                if (alignment == (int)MPosMethod.MPOS_ALIGNMENT_NONE) // LEFT 0
-                {
-                    com0[3] = 0x00;
-                }
-                else if (alignment == (int)MPosMethod.MPOS_ALIGNMENT_CENTER)    // CENTER 1
-                {
-                    com0[3] = 0x01;
-                }
-                else    // RIGHT 2
-                {
-                    com0[3] = 0x02;
-                }
-
-                byte[] command2 = new byte[]{
-                    // d
-                    0x1D, 0x76, 0x30,
-
-                    // for BOX type POS
-                    (byte)compressType,
-
-                    // row / 8
-                    (byte)(scaledBitmap.PixelWidth >> 3), (byte)(scaledBitmap.PixelWidth >> 11),
-
-                    // col / 8
-                    (byte)(scaledBitmap.PixelHeight & 255), (byte)(scaledBitmap.PixelHeight >> 8)
-                };
-
-                resultBytes = new byte[command.Length + command2.Length + compressedRaster.Length + com0.Length];
-                Buffer.BlockCopy(command, 0, resultBytes, 0, command.Length);
-                Buffer.BlockCopy(command2, 0, resultBytes, command.Length, command2.Length);
-                Buffer.BlockCopy(compressedRaster, 0, resultBytes, command.Length + command2.Length + com0Size, compressedRaster.Length);
-                Buffer.BlockCopy(com0, 0, resultBytes, command.Length + com0Size, com0.Length);
-            }
-
-            MPosDebug.WriteLine("getPrintImageData 종료 ");
-
-            return resultBytes;
-        } // private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int threshold, bool isDithering = true, int compressType = 1)
 
 
-        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int brightness, bool isDithering = true, bool isCompress = true)
-        {
-            int compressType = 1;
-
-            MPosDebug.WriteLine("getPrintImageData 진입 ");
-
-            // 이미지를 프린트하기 위해서는 width를 8의 배수로 바꾸어 주어야 informe system에 프린트를 의뢰할 수 있다
-            if ((width % 8) != 0)
-            {
-                width += (8 - (width % 8));
-            }
-
-            // 내부 processing을 위해 height를 구함
-            var height = ((int)(wb.PixelHeight * width / wb.PixelWidth));
-
-            var streamRef = Windows.Storage.Streams.RandomAccessStreamReference.CreateFromStream(wb.PixelBuffer.AsStream().AsRandomAccessStream());
-            var stream = await streamRef.OpenReadAsync();
-
-            WriteableBitmap scaledBitmap = await MPosPrintImageProcessor.ResizeImage(stream, width, height);
-
-            // Default data
-            byte[] com0 = new byte[] { 28, 112, 1, 0 };
-            byte[] resultBytes = null;
-            int com0Size = 3;
-
-            await MPosPrintImageProcessor.monochrome(scaledBitmap, brightness, isDithering);
-
-            byte[] compressedRaster = MPosImageCompression.compressByte(scaledBitmap.PixelBuffer.ToArray(), compressType);
-            #region alignment convert NONE_PADDING <=> BYTE-PADDING
-
-            // convert to BYTE_PADDING
-            if (MPosPrintImageProcessor.CheckImageDataPaddingType(compressedRaster, compressType) == true)
-            {
-                for (int i = 0, before = alignment >> 3, current = 0; i < (int)compressedRaster.Length; i++, current++)
-                {
-                    current %= before;
-                    compressedRaster[i] <<= current;
-
-                    if ((i + 1 < (int)compressedRaster.Length) && current >= (int)(before - 1))
-                    {
-                        compressedRaster[i] |= (byte)(compressedRaster[i + 1] >> (8 - current));
-                    }
-                }
-                MPosDebug.WriteLine("Byte Padding Convert Success ");
-            }
-            else
-            {
-                MPosDebug.WriteLine("None Padding Convert Success ");
-            }
-
-            #endregion
-
-            // Using Command and Not Using Command
-            if (compressType == MPosMethod.MPOS_COMPRESS_BIT_IMAGE)
-            {
-                byte[] command = new byte[]{
-                    //Q
-                    0x1C, 0x2E,
-
-                    // direction for print
-                    0x1C, 0x57, (byte)MPosMethod.MPOS_ARG_IMAGE_DIRECTION_X1,
-
-                    // alignment set
-                    0x1C, 0x33, 0x00, 0x00,
-                    0x1D, 0x50, 0x00, 0x00, (byte)(scaledBitmap.PixelWidth >> 3), (byte)(scaledBitmap.PixelHeight & 255), (byte)(scaledBitmap.PixelHeight >> 8),
-
-                    // set printing resolution
-                    0x1D, 0x5A, 0x00,
-                    0x1F, 0x11
-                };
-
-                resultBytes = new byte[command.Length + compressedRaster.Length];
-                Buffer.BlockCopy(command, 0, resultBytes, 0, command.Length);
-                Buffer.BlockCopy(compressedRaster, 0, resultBytes, command.Length, compressedRaster.Length);
-            }
-            else
-            {
-                byte[] command = new byte[]{
-                    //Q
-                    0x1C, 0x2E,
-
-                    // 이미지는 물리적 위치가 항상 left이고 이 컨트롤 코드는 좌표의 움직임을 left에서 부터 움직이는것으로 설정하기 위한 코드
-                    0x1C, 0x57, (byte)MPosMethod.MPOS_ARG_IMAGE_DIRECTION_X1
-                };
-                // img 변환 (L,C,R) 명령어 
-                com0[0] = 0x1D;
-                com0[2] = 0x30;
-                if (alignment == (int)MPosMethod.MPOS_ALIGNMENT_NONE) // LEFT 0
-                {
-                    com0[3] = 0x00;
-                }
-                else if (alignment == (int)MPosMethod.MPOS_ALIGNMENT_CENTER)    // CENTER 1
-                {
-                    com0[3] = 0x01;
-                }
-                else    // RIGHT 2
-                {
-                    com0[3] = 0x02;
-                }
-
-                byte[] command2 = new byte[]{
-                    // d
-                    0x1D, 0x76, 0x30,
-
-                    // for BOX type POS
-                    (byte)compressType,
-
-                    // row / 8
-                    (byte)(scaledBitmap.PixelWidth >> 3), (byte)(scaledBitmap.PixelWidth >> 11),
-
-                    // col / 8
-                    (byte)(scaledBitmap.PixelHeight & 255), (byte)(scaledBitmap.PixelHeight >> 8)
-                };
-
-                resultBytes = new byte[command.Length + command2.Length + compressedRaster.Length + com0.Length];
-                Buffer.BlockCopy(command, 0, resultBytes, 0, command.Length);
-                Buffer.BlockCopy(command2, 0, resultBytes, command.Length, command2.Length);
-                Buffer.BlockCopy(compressedRaster, 0, resultBytes, command.Length + command2.Length + com0Size, compressedRaster.Length);
-                Buffer.BlockCopy(com0, 0, resultBytes, command.Length + com0Size, com0.Length);
-            }
-
-            MPosDebug.WriteLine("getPrintImageData 종료 ");
-
-            return resultBytes;
-        }
 
         #endregion
     } // internal class MPosDevicePrinterImplementation : MPosControllerPrinter, MPosControllerDevices

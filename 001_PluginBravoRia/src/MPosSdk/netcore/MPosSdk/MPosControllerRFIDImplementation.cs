@@ -11,7 +11,7 @@ namespace Plugin.BravoRia
         public MPosDeviceType DeviceType { get; private set; }
         public bool IsOpen { get; private set; }
         public MPosCommandMode CommandMode { get; private set; }
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.USB_RFID;
+        public MPosInterfaceType InterfaceType { get; private set; }
         public IMPosConnection _MPosConnection { get; private set; }
         public string _ConnectionString { get; private set; }
 
@@ -76,6 +76,11 @@ namespace Plugin.BravoRia
             }
             if (IsOpen == false)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 ret = 1006;
@@ -85,7 +90,7 @@ namespace Plugin.BravoRia
                 ret = MPosErrCode.MPOS_SUCCESS;
             }
 
-            if (CommandMode == MPosCommandMode.COMMAND_GATE && ret == MPosErrCode.MPOS_SUCCESS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == MPosErrCode.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -97,7 +102,7 @@ namespace Plugin.BravoRia
         public async Task<int> closeService(uint closeTimeout = 0)
         {
             MPosDebug.WriteLine("RFIDImplementation closeService : START");
-            if (CommandMode == MPosCommandMode.COMMAND_GATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -188,9 +193,9 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("RFIDImplementation onConnectedEvent");
             byte[] cmd = null;
-            if (CommandMode == MPosCommandMode.COMMAND_GATE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.ALL);
+                cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if (DeviceID < 255)
             {

@@ -80,16 +80,16 @@ namespace Plugin.BravoRia
             printCommand += rotation.ToString() + ",";
             switch (hri)
             {
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_TOP:
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_TOP_ITALIC:
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_TOP_OPPOSITE:
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_TOP_ITALIC_OPPOSITE:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTABOVE:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTABOVE_FONTSIZE2:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTABOVE_FONTSIZE3:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTABOVE_FONTSIZE4:
                     printCommand += "1,";
                     break;
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_BOTTOM:
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_BOTTOM_ITALIC:
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_BOTTOM_OPPOSITE:
-                case (int)MPosLabelHRI.MPOS_LABEL_HRI_BOTTOM_ITALIC_OPPOSITE:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTBELOW:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTBELOW_FONTSIZE2:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTBELOW_FONTSIZE3:
+                case (int)MPosLabelHRI.MPOS_BARCODE_TEXTBELOW_FONTSIZE4:
                     printCommand += "2,";
                     break;
                 default:
@@ -365,13 +365,13 @@ namespace Plugin.BravoRia
             printCommand += endPosY.ToString() + ",";
             switch (option)
             {
-                case (char)MPosLabelBlock.MPOS_BLOCK_DASHED_LINE:
-                case (char)MPosLabelBlock.MPOS_BLOCK_DOUBLE_LINE:
-                case (char)MPosLabelBlock.MPOS_BLOCK_OUTLINE_BLOCK:
+                case (char)MPosLabelBlock.MPOS_LABEL_DRAW_BLOCK_OPTION_LINE_OVERWRITING:
+                case (char)MPosLabelBlock.MPOS_LABEL_DRAW_BLOCK_OPTION_LINE_EXCLUSIVE_OR:
+                case (char)MPosLabelBlock.MPOS_LABEL_DRAW_BLOCK_OPTION_LINE_DELETE:
                     printCommand += option;
                     break;
-                case (char)MPosLabelBlock.MPOS_BLOCK_INVERTED_BLOCK:
-                case (char)MPosLabelBlock.MPOS_BLOCK_SHADED_BLOCK:
+                case (char)MPosLabelBlock.MPOS_LABEL_DRAW_BLOCK_OPTION_SLOPE:
+                case (char)MPosLabelBlock.MPOS_LABEL_DRAW_BLOCK_OPTION_BOX:
                     printCommand += option + ",";
                     printCommand += thickness;
                     break;

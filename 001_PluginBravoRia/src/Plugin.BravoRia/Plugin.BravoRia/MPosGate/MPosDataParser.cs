@@ -179,6 +179,7 @@ namespace Plugin.BravoRia
         }
 
         readByteArray = readByteArray.Skip(idx).ToArray();
+        idx = 0;
       }
 
       if (isNormalData)

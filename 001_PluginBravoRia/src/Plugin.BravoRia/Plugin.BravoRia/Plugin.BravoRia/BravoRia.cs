@@ -13,265 +13,11 @@ namespace Plugin.BravoRia
     {
         #region Draw Extension.
 
-        /// <summary>
-        /// Print circle command on device.
-        /// If output is IMZ panel, bit the print width of model is different therefore increase the inputting value by 2 pixels.
-        /// Only print when data is sent to printer by using "flush" command.
-        /// For IMZ panel device, If "sizeSelection" value is 3, increment single unit of "multiplier" value from 3 to 4.
-        /// </summary>
-        /// <param name="startPosX">X coordinate start point.</param>
-        /// <param name="startPosY">Y coordinate start point.</param>
-        /// <param name="sizeSelection">1 dot(1:1), 2 dots(2:1), 3 dots(3:1), 4 dots(4:1).</param>
-        /// <param name="multiplier">The multiplication of radius. The following table shows the multiplication of radius according to sizeSelection value.</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> drawCircle(int startPosX, int startPosY, int sizeSelection, int multiplier)
-        {
-            Int32 result = (int)Common.Common.BPL_FAILURE;
 
-            if ((startPosX < 0) || (startPosX > 3839)
-                || (startPosY < 0) || (startPosY > 3839)
-                || (Array.IndexOf(new Int32[] { 0, 1, 2, 3 }, sizeSelection) < 0)
-                || (Array.IndexOf(new Int32[] { 2, 3, 4, 5, 6, 7, 8, 9, 10 }, multiplier) < 0))
-            {
-                return result;
-            }
 
-            await Task.Run(() =>
-            {
-                result = DrawCircle(startPosX, startPosY, sizeSelection, multiplier);
 
-            });
-            return result;
-        }
 
-        /// <summary>
-        /// Print line command on device. Using bitmap property.
-        /// You cannot use this function only single sheet of a order.
-        /// For IMZ panel device, the printable width value is 384 pixels (3 inches).
-        /// Only print when data is sent to printer by using "flush" command.
-        /// </summary>
-        /// <param name="bitmapSrc"> Byte array buffer of bitmap image loaded from local storage.</param>
-        /// <param name="startPosX">X coordinate start point.</param>
-        /// <param name="startPosY">Y coordinate start point.</param>
-        /// <param name="width">Bitmap image width size. Recommended value is corresponded Bitmap width of device.</param>
-        /// <param name="brightness">Printing concentration value</param>
-        /// <param name="isDithering">Dithering, True: On, False: Off</param>
-        /// <param name="isCompress">Compress true: On, False: Off</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width,
-           int brightness = 50, bool isDithering = true, bool isCompress = true)
-        {
 
-            Int32 result = (int)Common.Common.BPL_FAILURE;
-
-            var dataArray = (byte[])bitmapSrc;
-
-            if (dataArray == null)
-                return result;
-
-            GCHandle handle = GCHandle.Alloc(dataArray, GCHandleType.Pinned);
-            IntPtr intPtr = new IntPtr();
-            Int32 dataLength = 0;
-            try
-            {
-                intPtr = handle.AddrOfPinnedObject();
-                dataLength = dataArray.Length;
-            }
-            catch (Exception)
-            {
-            }
-
-            if ((startPosX < 0) || (startPosX > 3839)
-                || (startPosY < 0) || (startPosY > 3839)
-                || (width < 1)
-                || (intPtr == null)
-                || (dataLength <= 0) || (!new Int32[] { 0, 1 }.Contains(Convert.ToInt32(isDithering)))
-                || (!new Int32[] { 0, 1 }.Contains(Convert.ToInt32(isCompress))))
-            {
-                handle.Free();
-                return result;
-            }
-
-            await Task.Factory.StartNew(() => result = DrawImage(intPtr, dataLength, startPosX, startPosY, width, brightness, isDithering, isCompress));
-
-            handle.Free();
-
-            return result;
-        }
-
-        /// <summary>
-        /// Print line command on device. Using bitmap property.
-        /// You can use this function only single sheet of a order.
-        /// For IMZ panel device, the printable width value is 384 pixels (3 inches).
-        /// Only print when data is sent to printer by using "flush" command.
-        /// Using 1 bit bitmap data.
-        /// </summary>
-        /// <param name="bitmapSrc"> Byte array buffer of bitmap image loaded from local storage.</param>
-        /// <param name="startPosX">X coordinate start point.</param>
-        /// <param name="startPosY">Y coordinate start point.</param>      
-        /// <param name="width">Bitmap image width size. Recommended value is corresponded Bitmap width of device.</param>
-        /// <param name="threshold">The integer number from 0 to 255.</param>
-        /// <param name="ditheringType">0: No dithering, 1: Binary encoding dithering</param>
-        /// <param name="compressType">0: No compression, 1: Score method, 2: Binary encoding, 3: Differential Binary encoding</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width,
-           int threshold = 128, int ditheringType = 1, int compressType = 1)
-        {
-
-            Int32 result = (int)Common.Common.BPL_FAILURE;
-
-            var dataArray = (byte[])bitmapSrc;
-
-            if (dataArray == null)
-                return result;
-
-            GCHandle handle = GCHandle.Alloc(dataArray, GCHandleType.Pinned);
-            IntPtr intPtr = new IntPtr();
-            Int32 dataLength = 0;
-            try
-            {
-                intPtr = handle.AddrOfPinnedObject();
-                dataLength = dataArray.Length;
-            }
-            catch (Exception)
-            {
-
-            }
-
-            if ((startPosX < 0) || (startPosX > 3839)
-                || (startPosY < 0) || (startPosY > 3839)
-                || (width < 1)
-                || (intPtr == null)
-                || (dataLength <= 0) || (!new Int32[] { 0, 1, 2 }.Contains(ditheringType))
-                || (!new Int32[] { 0, 1, 2, 3 }.Contains(compressType)))
-            {
-                handle.Free();
-                return result;
-            }
-
-            await Task.Factory.StartNew(() => result = DrawImage(intPtr, dataLength, startPosX, startPosY, width, threshold, ditheringType, (char)compressType));
-
-            handle.Free();
-
-            return result;
-        }
-
-        /// <summary>
-        /// Print line command on device. Using PNG file format. 
-        /// You cannot use this function only single sheet of a order.
-        /// For IMZ panel device, the printable width value is 384 pixels (3 inches).
-        /// Only print when data is sent to printer by using "flush" command.
-        /// Using 4 bit bitmap data.
-        /// </summary>
-        /// <param name="filePath"> File name from the root directory is loaded.  (Ex) "/storage/emulated/0/myimagefile.png"</param>
-        /// <param name="startPosX">X coordinate start point.</param>
-        /// <param name="startPosY">Y coordinate start point.</param>
-        /// <param name="width">Bitmap image width size. Recommended value is corresponded Bitmap width of device.</param>
-        /// <param name="brightness">Printing concentration value</param>
-        /// <param name="isDithering">Dithering, True: On, False: Off</param>
-        /// <param name="isCompress">Compress true: On, False: Off</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width,
-            int brightness = 50, bool isDithering = true, bool isCompress = true)
-        {
-            Int32 result = (int)Common.Common.BPL_FAILURE;
-
-            if ((filePath == null)
-                || (startPosX < 0) || (startPosX > 3839)
-                || (startPosY < 0) || (startPosY > 3839)
-                || (width < 1)
-                || (!new Int32[] { 0, 1 }.Contains(Convert.ToInt32(isDithering)))
-                || (!new Int32[] { 0, 1 }.Contains(Convert.ToInt32(isCompress))))
-            {
-                return result;
-            }
-
-            await Task.Factory.StartNew(() => result = DrawImageFile(filePath, startPosX, startPosY, width, brightness, isDithering, isCompress));
-
-            return result;
-        }
-
-        /// <summary>
-        /// Print line command on device. Using PNG file format. 
-        /// You cannot use this function only single sheet of a order.
-        /// For IMZ panel device, the printable width value is 384 pixels (3 inches).
-        /// Only print when data is sent to printer by using "flush" command.
-        /// Using 1 bit bitmap data.
-        /// </summary>
-        /// <param name="filePath"> File name from the root directory is loaded.  (Ex) "/storage/emulated/0/myimagefile.png"</param>
-        /// <param name="startPosX">X coordinate start point.</param>
-        /// <param name="startPosY">Y coordinate start point.</param>
-        /// <param name="width">Bitmap image width size. Recommended value is corresponded Bitmap width of device.</param>
-        /// <param name="threshold">The integer number from 0 to 255.</param>
-        /// <param name="ditheringType">0: No dithering, 1: Binary encoding dithering</param>
-        /// <param name="compressType">0: No compression, 1: Score method, 2: Binary encoding, 3: Differential Binary encoding</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width,
-            int threshold = 128, int ditheringType = 1, int compressType = 1)
-        {
-            Int32 result = (int)Common.Common.BPL_FAILURE;
-
-            if ((filePath == null)
-                || (startPosX < 0) || (startPosX > 3839)
-                || (startPosY < 0) || (startPosY > 3839)
-                || (width < 1)
-                || (!new Int32[] { 0, 1, 2 }.Contains(ditheringType))
-                || (!new Int32[] { 0, 1, 2, 3 }.Contains(compressType)))
-            {
-                return result;
-            }
-
-            await Task.Factory.StartNew(() => result = DrawImageFile(filePath, startPosX, startPosY, width, threshold, ditheringType, (char)compressType));
-
-            return result;
-        }
-
-        /// <summary>
-        /// Print line command on device. The inputting base64 string is decoded. 
-        /// You cannot use this function only single sheet of a order.
-        /// For IMZ panel device, the printable width value is 384 pixels (3 inches).
-        /// Only print when data is sent to printer by using "flush" command.
-        /// Using 4 bit bitmap data.
-        /// </summary>
-        /// <param name="base64String"> Bitmap data that is required to encoding Base64</param>
-        /// <param name="xPos">X coordinate start point.</param>
-        /// <param name="yPos">Y coordinate start point.</param>
-        /// <param name="width"> Rendering target image width. When it is zero,this function is disabled.</param>
-        /// <param name="brightness">Printing concentration value</param>
-        /// <param name="isDithering">Dithering, true: On, false: Off</param>
-        /// <param name="isCompress">Compress: true: On, false: Off</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width,
-            int brightness = 50, bool isDithering = true, bool isCompress = true)
-        {
-            Int32 result = (int)Common.Common.BPL_FAILURE;
-
-            if ((base64String == null)
-              || (xPos < 0) || (xPos > 3839)
-              || (yPos < 0) || (yPos > 3839)
-              || (width < 0)
-              || (!new Int32[] { 0, 1 }.Contains(Convert.ToInt32(isDithering)))
-              || (!new Int32[] { 0, 1 }.Contains(Convert.ToInt32(isCompress))))
-            {
-                return -result;
-            }
-
-            await Task.Factory.StartNew(() => result = DrawImageWithBase64(base64String, xPos, yPos, width, brightness, isDithering, isCompress));
-
-            return result;
-        }
 
         /// <summary>
         /// Print line command on device. The inputting base64 string is decoded. 
@@ -305,7 +51,7 @@ namespace Plugin.BravoRia
                 return -result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawImageWithBase64(base64String, xPos, yPos, width, brightness, ditheringType, compressType));
+            result = await storeImageDataWithBase64(base64String, xPos, yPos, width, brightness, ditheringType, compressType);
 
             return result;
         }
@@ -344,7 +90,7 @@ namespace Plugin.BravoRia
                 return result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawBlock(startPosX, startPosY, endPosX, endPosY, option, thickness));
+            result = await drawBlock(option, startPosX, startPosY, endPosX, endPosY, thickness);
 
             return result;
         }
@@ -374,11 +120,11 @@ namespace Plugin.BravoRia
         {
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
-                || (!new Int32[] { 66, 67, 68, 69, 70, 71, 72, 73, 74, 75, 76, 77, 78, 79, 80, 81, 82, 83 }.Contains(barcodeType))
+                || (!Enum.GetValues(typeof(MPosLabel1dCodeType)).Cast<int>().Contains(barcodeType))
                 || (widthNarrow < 0) || (widthNarrow > 32767)
                 || (widthWide < 0) || (widthWide > 32767)
                 || (height < 0) || (height > 32767)
-                || (!new Int32[] { 48, 49, 50, 51 }.Contains(hri))
+                || (!Enum.GetValues(typeof(MPosLabelHRI)).Cast<int>().Contains(hri))
                 || (quietZoneWidth < 0) || (quietZoneWidth > 32767)
                 || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation)))
             {
@@ -387,8 +133,8 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcode1D(data, xPos, yPos, barcodeType, widthNarrow,
-            widthWide, height, hri, quietZoneWidth, rotation));
+            result = await drawBarcode1D(barcodeType, data, xPos, yPos, widthNarrow,
+            widthWide, height, rotation, hri, quietZoneWidth);
             return result;
         }
 
@@ -406,7 +152,7 @@ namespace Plugin.BravoRia
         {
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
-                || (!new Int32[] { (int)'S', (int)'P' }.Contains(mode)))
+                || (!Enum.GetValues(typeof(MPosLabelMaxicodeMode)).Cast<int>().Contains(mode)))
             {
                 return -1;
 
@@ -414,7 +160,7 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeMaxiCode(data, xPos, yPos, mode));
+            result = await drawBarcodeMaxiCode(mode, data, xPos, yPos);
             return result;
         }
 
@@ -457,8 +203,8 @@ namespace Plugin.BravoRia
             }
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodePDF417(data, xPos, yPos, maximumRowCount, maximumColumnCount,
-                errorCorrectionLevel, dataCompressionMethod, hri, barcodeOriginPoint, moduleWidth, barHeight, rotation));
+            result = await drawBarcodePDF417(rotation, data, xPos, yPos, maximumRowCount, maximumColumnCount,
+                errorCorrectionLevel, dataCompressionMethod, hri, (char)barcodeOriginPoint, moduleWidth, barHeight);
 
             return result;
         }
@@ -491,7 +237,7 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeQRCode(data, xPos, yPos, size, model, errorCorrectionLevel, rotation));
+            result = await drawBarcodeQRCode(rotation, data, xPos, yPos, size, (char)model, errorCorrectionLevel);
             return result;
         }
 
@@ -521,7 +267,7 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeDataMatrix(data, xPos, yPos, size, reverse, rotation));
+            result = await drawBarcodeDataMatrix(rotation, data, xPos, yPos, size, reverse);
             return result;
         }
 
@@ -564,7 +310,7 @@ namespace Plugin.BravoRia
                &&
                (!Regex.Match(numberOfSymbols.ToString(), @"^([0-9]{4})$").Success)
                )
-               || (32 < optionalID.Length)
+               || (32 < optionalID?.Length)
                || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation)))
             {
                 return -1;
@@ -572,8 +318,8 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeAztec(data, xPos, yPos, size, extendedChannel, errorCorrectionLevel,
-                menuSymbol, numberOfSymbols, optionalID, rotation));
+            result = await drawBarcodeAztec(rotation, data, xPos, yPos, size, extendedChannel, errorCorrectionLevel,
+                menuSymbol, numberOfSymbols, optionalID);
 
             return result;
         }
@@ -601,7 +347,7 @@ namespace Plugin.BravoRia
                 || (widthNarrow < 0) || (widthNarrow > 32767)
                 || (widthWide < 0) || (widthWide > 32767)
                 || (height < 0) || (height > 32767)
-                || (!new Int32[] { 48, 49, 50, 51 }.Contains(hri))
+                || (!Enum.GetValues(typeof(MPosLabelHRI)).Cast<int>().Contains(hri))
                 || (startingMode < 0) || (startingMode > 17)
                 || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation)))
             {
@@ -610,8 +356,8 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeCode49(data, xPos, yPos, widthNarrow, widthWide, height, hri,
-                startingMode, rotation));
+            result = await drawBarcodeCode49(rotation, data, xPos, yPos, widthNarrow, widthWide, height, hri,
+                startingMode);
 
             return result;
         }
@@ -645,7 +391,7 @@ namespace Plugin.BravoRia
                 || (height < 1) || (height > 32767)
                 || (!new Int32[] { 0, 1, 2, 3 }.Contains(securityLevel ? 1 : 0))
                 || (numberOfCharactersPerRow < 1) || (numberOfCharactersPerRow > 62)
-                || (!new Int32[] { (int)'A', (int)'a', (int)'B', (int)'b' }.Contains(mode))
+                || (!Enum.GetValues(typeof(MPosLabelCodaBlockMode)).Cast<int>().Contains(mode))
                 || (numberOfRowToEncode < 0) || (numberOfRowToEncode > 1))
             {
                 return -1;
@@ -653,8 +399,8 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeCodaBlock(data, xPos, yPos, widthNarrow, widthWide,
-                height, securityLevel, numberOfCharactersPerRow, mode, numberOfRowToEncode));
+            result = await drawBarcodeCodaBlock(mode, data, xPos, yPos, widthNarrow, widthWide,
+                height, securityLevel, numberOfCharactersPerRow, numberOfRowToEncode);
             return result;
         }
 
@@ -678,7 +424,7 @@ namespace Plugin.BravoRia
                 || (yPos < 0) || (yPos > 3839)
                 || (moduleWidth < 1) || (moduleWidth > 255)
                 || (moduleHeight < 0) || (moduleHeight > 255)
-                || (!new Int32[] { (int)'M', (int)'m', (int)'C', (int)'c', (int)'F', (int)'f' }.Contains(mode))
+                || (mode < 0) || (mode > 33)
                 || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation)))
             {
                 return -1;
@@ -686,7 +432,7 @@ namespace Plugin.BravoRia
 
             int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeMicroPDF(data, xPos, yPos, moduleWidth, moduleHeight, mode, rotation));
+            result = await drawBarcodeMicroPDF(rotation, data, xPos, yPos, moduleWidth, moduleHeight, mode);
             return result;
         }
 
@@ -716,7 +462,7 @@ namespace Plugin.BravoRia
                 return -result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeIMB(data, xPos, yPos, hri, rotation));
+            result = await drawBarcodeIMB(rotation, data, xPos, yPos, hri);
             return result;
         }
 
@@ -755,8 +501,8 @@ namespace Plugin.BravoRia
                 return -result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeMSI(data, xPos, yPos, narrowWidth, wideWidth, height, checkDigitSelection,
-                printCheckDigit, hri, rotation));
+            result = await drawBarcodeMSI(rotation, hri, data, xPos, yPos, narrowWidth, wideWidth, height, checkDigitSelection,
+                printCheckDigit);
 
             return result;
         }
@@ -794,8 +540,8 @@ namespace Plugin.BravoRia
                 return -result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawBarcodePlessey(data, xPos, yPos, narrowWidth, wideWidth, height,
-                printCheckDigit, hri, rotation));
+            result = await drawBarcodePlessey(rotation, hri, data, xPos, yPos, narrowWidth, wideWidth, height,
+                printCheckDigit);
 
             return result;
         }
@@ -833,8 +579,8 @@ namespace Plugin.BravoRia
                 return -result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeTLC39(data, xPos, yPos, narrowWidth, wideWidth,
-                height, rowHeightOfMicroPDF417, narrowWidthOfMicroPDF417, rotation));
+            result = await drawBarcodeTLC39(rotation, 0, 0, 0, data, xPos, yPos, narrowWidth, wideWidth,
+                height, narrowWidthOfMicroPDF417, rowHeightOfMicroPDF417);
 
             return result;
         }
@@ -861,7 +607,7 @@ namespace Plugin.BravoRia
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
-                || (!new Int32[] { 48, 49, 50, 51, 52, 53, 54, 55 }.Contains(barcodeType))
+                || (!Enum.GetValues(typeof(MPosLabelRSSType)).Cast<int>().Contains(barcodeType))
                 || (magnification < 1) || (magnification > 10)
                 || (separatorHeight < 0) || (separatorHeight > 7)
                 || (barcodeHeight < 1) || (barcodeHeight > 255)
@@ -871,8 +617,8 @@ namespace Plugin.BravoRia
                 return -result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawBarcodeRSS(data, xPos, yPos, barcodeType, magnification, separatorHeight,
-                barcodeHeight, segmentWidth, rotation));
+            result = await drawBarcodeRSS(barcodeType, rotation, data, xPos, yPos, magnification, separatorHeight,
+                barcodeHeight, segmentWidth);
 
             return result;
         }
@@ -880,63 +626,6 @@ namespace Plugin.BravoRia
 
         #region Font and String
 
-        /// <summary>
-        /// Print text command on device. Using bitmap property(vector type fonts built-in device).
-        /// You cannot use this function only single sheet of a order.
-        /// For IMZ panel device, the printable width value is 384 pixels (3 inches).
-        /// Only print when data is sent to printer by using "flush" command.
-        /// </summary>
-        /// <param name="data">The output data that should be output in text type must be 8 bit character code.</param>
-        /// <param name="xPos">X coordinate start point. From "0" to "3839".</param>
-        /// <param name="yPos">Y coordinate start point. From "0" to "3839".</param>
-        /// <param name="fontSelection">Character font type: A or a, B or b, C or c, D or d, E or e, S or s. 
-        /// (A 12 x 24, B 9 x 24, C 9 x 17, E 14 x 30, s 16 x 16)
-        /// This parameter is determinant of printed size. </param>
-        /// <param name="fontWidth">Expansion/reduction scale on X-axis direction (X coordinate) of characters from "1" to "7".</param>
-        /// <param name="fontHeight">Expansion/reduction scale on Y-axis direction (Y coordinate) of characters from "1" to "7".</param>
-        /// <param name="rightSpace">The spaces width which is printed on right side of character from "0" to "255".</param>
-        /// <param name="rotation"> Illustrates degree to rotate text.
-        /// 0: ROTATION_NONE
-        /// 1: 90 degrees clockwise rotation.
-        /// 2: 180 degrees clockwise rotation.
-        /// 3: 270 degrees clockwise rotation.</param>
-        /// <param name="reverse"> Change the value to true to inverse locate text.</param>
-        /// <param name="bold"> Change the value to true to bold locate text.</param>
-        /// <param name="italic"> Change the value to true to italic locate text.</param>
-        /// <param name="rightToLeft"> Change the value to true to rightToLeft locate text.</param>
-        /// <param name="alignment"> Specify alignment TEXT_POS_NONE=0, TEXT_POS_CENTER=1/* "TEXT_POS_CENTER(1)" for center alignment.*/ 
-        /// TEXT_POS_RIGHT=2/* "TEXT_POS_RIGHT(2)" for right alignment.*/</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> drawTextVectorFont(string data, int xPos, int yPos, char fontSelection, int fontWidth,
-            int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool italic, bool rightToLeft,
-            int alignment)
-        {
-
-            int result = (int)Common.Common.BPL_FAILURE;
-
-            if ((xPos < 0) || (xPos > 3839)
-                || (yPos < 0) || (yPos > 3839)
-                || (!new Int32[] { 97, 98, 99, 100, 101, 115 }.Contains((int)fontSelection))
-                || (fontWidth < 1) || (fontWidth > 7)
-                || (fontHeight < 1) || (fontHeight > 7)
-                || (rightSpace < 0) || (rightSpace > 255)
-                || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation))
-                || (!new Int32[] { 0, 1 }.Contains(reverse ? 1 : 0))
-                || (!new Int32[] { 0, 1 }.Contains(bold ? 1 : 0))
-                || (!new Int32[] { 0, 1 }.Contains(italic ? 1 : 0))
-                || (!new Int32[] { 0, 1 }.Contains(rightToLeft ? 1 : 0))
-                || (!new Int32[] { 0, 1, 2 }.Contains(alignment)))
-            {
-                return -result;
-            }
-
-            await Task.Factory.StartNew(() => result = DrawTextVectorFont(data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, reverse, bold,
-                            italic, rightToLeft, alignment));
-
-            return result;
-        }
 
         /// <summary>
         /// Illustrates text directly on the print area you set by using SetDrawingArea command.
@@ -972,7 +661,7 @@ namespace Plugin.BravoRia
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
-                || (!new Int32[] { 97, 98, 99, 100, 101, 115 }.Contains((int)fontSelection))
+                || (!Enum.GetValues(typeof(MPosLabelBitmapFont)).Cast<int>().Contains((int)fontSelection))
                 || (fontWidth < 1) || (fontWidth > 5)
                 || (fontHeight < 1) || (fontHeight > 5)
                 || (rightSpace < 0) || (rightSpace > 255)
@@ -985,8 +674,8 @@ namespace Plugin.BravoRia
                 return -result;
             }
 
-            await Task.Factory.StartNew(() => result = DrawTextDeviceFont(data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, reverse, bold,
-                            rightToLeft, alignment));
+            result = await _drawText(fontSelection, rotation, alignment, data, xPos, yPos, fontWidth, fontHeight, rightSpace, reverse, bold,
+                            rightToLeft);
 
             return result;
         }
@@ -995,139 +684,12 @@ namespace Plugin.BravoRia
 
         #region RFID
 
-        /// <summary>
-        /// Setup RFID type and number of retries to update information.
-        /// </summary>
-        /// <param name="rfidType"> Type of RFID tag (Value 1~5).</param>
-        /// <param name="numberOfRetries">Max count to retry sending message to rfid device (5~15).</param>
-        /// <param name="numberOfLabel"> Number of labels to print that is 1 at this case(call "printLabel(0, 0)" or "printLabel(-1, 0)").</param>
-        /// <param name="radioPower">Set the radio power.</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> setupRFID(int rfidType, int numberOfRetries, int numberOfLabel, int radioPower)
-        {
-            int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = SetupRFID(rfidType, numberOfRetries, numberOfLabel, radioPower));
 
-            return result;
-        }
 
-        /// <summary>
-        /// The transponder is moved to the transponder read/write position that is set by this function.
-        /// Only print when data is sent to printer by using "flush" command.
-        /// </summary>
-        /// <param name="transPosition">
-        ///	0: Transponder is moved to transponder read/write position after printing whole label.
-        ///	1: Transponder is moved to transponder read/write position before printing.
-        ///	2: Transponder is moved to transponder read/write position by the ^JT command during label printing.</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> setRFIDPosition(int transPosition)
-        {
-            int result = (int)Common.Common.BPL_FAILURE;
 
-            await Task.Factory.StartNew(() => result = SetRFIDPosition(transPosition));
 
-            return result;
-        }
 
-        /// <summary>
-        /// To setup EPC area for products not supporting DSFID. 
-        /// The following command prepares the printer to write multiple EPC tags with unique values.
-        /// </summary>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> calibrateRFID()
-        {
-            int result = (int)Common.Common.BPL_FAILURE;
-
-            await Task.Factory.StartNew(() => result = CalibrateRFID());
-
-            return result;
-        }
-
-        /// <summary>
-        /// Write message through RFID for current path package.
-        /// If the config.ini has multiple values for same key then previous entries are overwritten. 
-        /// If the config.ini not contain the path in CYROVIAConfig then a new entry is added with path.
-        /// As a result of GetResult, we can know the RFID write status.
-        /// Call setRFIDInfo before calling this method.
-        /// </summary>
-        /// <param name="dataType">Type of data, described by constants RFID_TYPE_BINARY or RFID_TYPE_TEXT.</param>
-        /// <param name="startingBlockNumber">Number of block(sector) to start writing.</param>
-        /// <param name="dataLength">Length of data to write.</param>
-        /// <param name="data">Data to write.</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> writeRFID(int dataType, int startingBlockNumber, int dataLength, string data)
-        {
-            int result = (int)Common.Common.BPL_FAILURE;
-
-            await Task.Factory.StartNew(() => result = WriteRFID(dataType, startingBlockNumber, dataLength, data));
-
-            return result;
-        }
-
-        /// <summary>
-        /// If old passwords are not matched with specified passwrod of transponder, 
-        /// The error code of GetResult becomes EPC_WRITE_PASSWORD_NOT_MATCH. Please check "Access Password" and "KILL Password" then try again. 
-        /// The range of 12 and 13 are available only products except for RL4D/RP4D/RP-T4D/RPE4D.
-        /// </summary>
-        /// <param name="oldAccessPwd"> Old access password for RFID transponder.</param>
-        /// <param name="oldKillPwd"> Old kill password for RFID transponder.</param>
-        /// <param name="newAccessPwd"> New access password for RFID transponder.</param>
-        /// <param name="newKillPwd">New kill password for RFID transponder.</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> setRFIDPassword(string oldAccessPwd, string oldKillPwd, string newAccessPwd, string newKillPwd)
-        {
-            int result = (int)Common.Common.BPL_FAILURE;
-
-            await Task.Factory.StartNew(() => result = SetRFIDPassword(oldAccessPwd, oldKillPwd, newAccessPwd, newKillPwd));
-
-            return result;
-        }
-
-        /// <summary>
-        /// Lock the access by specific password of RFID for current tag. 
-        /// Call "setRFIDInfo" before calling this method.
-        /// </summary>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> lockRFID()
-        {
-            int result = (int)Common.Common.BPL_FAILURE;
-
-            await Task.Factory.StartNew(() => result = LockRFID());
-
-            return result;
-        }
-
-        /// <summary>
-        /// Set EPC data structure by passing Total size of EPC and  comma separated field sizes for each fild -
-        /// Example format passed - "8,4,8". This is to be called before call to writeEPC.
-        /// This is to be called before call to writeEPC ^RS.
-        /// This function is only available for IMZ320-i200, IMZ320-i300 and IMZ320-i400 PMR devices.
-        /// </summary>
-        /// <param name="totalSize">Total size of EPC.</param>
-        /// <param name="fieldSizes">Comma separated field sizes for each fild.</param>
-        /// <returns>Int that contains print status. 
-        /// If print process is successful, return 0. 
-        /// If it is not successful, logical OR is returned by following table.</returns>
-        public async Task<int> setEPCDataStructure(int totalSize, string fieldSizes)
-        {
-            int result = (int)Common.Common.BPL_FAILURE;
-
-            await Task.Factory.StartNew(() => result = SetEPCDataStructure(totalSize, fieldSizes));
-            return result;
-        }
         #endregion
 
         #region SVG Drawing
@@ -1182,8 +744,8 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            await Task.Factory.StartNew(() => result = DrawPDFFile(filePath, xPos, yPos, width, pageNumber,
-                ditheringType, compressType));
+            result = await drawPDFFile(filePath, pageNumber, xPos, yPos, width,
+                ditheringType, compressType);
 
             return result;
         }

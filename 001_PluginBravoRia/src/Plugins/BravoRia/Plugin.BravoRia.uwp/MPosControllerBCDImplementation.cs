@@ -18,7 +18,7 @@ namespace Plugin.BravoRia
 
         public int DeviceID { get; private set; }                                   //	Device ID for Bluetooth
         public MPosDeviceType DeviceType { get; private set; }                      //	Printer or Display
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.Auto;
+        public MPosInterfaceType InterfaceType { get; private set; }
         public bool IsOpen { get; private set; }                                    //	A flag indicates whether the printer opened or not
         public MPosCommandMode CommandMode { get; private set; }
         public IMPosConnection _MPosConnection { get; private set; } = null;           //	Connection class instance
@@ -101,7 +101,7 @@ namespace Plugin.BravoRia
             {
                 ret = (int)MPosErrorCode.MPOS_SUCCESS;
             }
-            if (CommandMode == MPosCommandMode.Normal &&
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE &&
                     ret == (int)MPosErrorCode.MPOS_SUCCESS)
             {
                 //	Add the device
@@ -115,7 +115,7 @@ namespace Plugin.BravoRia
         public async Task<int> closeService(uint closeTimeout = 0)     //	Close operation
         {
             MPosDebug.WriteLine($"BCDImplementation closeService : START");
-            if(CommandMode == MPosCommandMode.Normal)
+            if(CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
 
             IsOpen = false;
@@ -277,6 +277,14 @@ namespace Plugin.BravoRia
                     textData = Encoding.GetEncoding(1253).GetBytes(data);
                     break;
 
+                case MPosCodePage.BCD_23:
+                case MPosCodePage.BCD_31:
+                case MPosCodePage.BCD_34:
+                case MPosCodePage.BCD_35:
+                case MPosCodePage.BCD_39:
+                    textData = Encoding.GetEncoding(874).GetBytes(data);
+                    break;
+
                 default:
                     textData = Encoding.GetEncoding(codepage).GetBytes(data);
                     break;
@@ -332,6 +340,17 @@ namespace Plugin.BravoRia
                     printImage =
                             await getPrintImageData(platformImage as WriteableBitmap,
                             width, imageNumber);
+                }
+                else
+                {
+                    StorageFile imageFile =
+                        await StorageFile.GetFileFromApplicationUriAsync((platformImage as BitmapImage).UriSource);
+                    using (var stream = await imageFile.OpenAsync(FileAccessMode.Read))
+                    {
+                        printImage =
+                            await getPrintImageData(await BitmapDecoder.CreateAsync(stream),
+                            width, imageNumber);
+                    }
                 }
             }
             catch(Exception ex)
@@ -483,7 +502,7 @@ namespace Plugin.BravoRia
                 return escIcmd;
             }
 
-            for (int index = 0; index < 6; index++)
+            for (int index = 0; index < 6 && escIcmd == null; index++)
             {
                 switch (index)
                 {
@@ -695,16 +714,16 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine($"BCDImplementation onConnectedEvent");
             byte[] connectCmd = null;
-            if (CommandMode == MPosCommandMode.Normal)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 connectCmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID,
-                    BgateDeviceReadMode.DATA_PACKET_TYPE_DUPLEX_0);
+                    BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if (DeviceID < 255)
             {
                 connectCmd = new byte[]
                 {
-                        0x08, 0x7E, 0x52, (byte)DeviceID, (byte)MPosCommandMode.FirstControl //	READ MODE
+                        0x08, 0x7E, 0x52, (byte)DeviceID, (byte)BgateDeviceReadMode.AUTO_ENABLE //	READ MODE
                 };
             }
 

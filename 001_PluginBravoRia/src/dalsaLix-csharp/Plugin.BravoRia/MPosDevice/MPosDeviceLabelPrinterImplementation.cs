@@ -28,7 +28,7 @@ namespace Plugin.BravoRia
         /// <param name="isDithering">Image halftone type</param>
         /// <param name="isCompress">RLE compression or not</param>
         /// <returns></returns>
-        async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness, bool isDithering, bool isCompress)
+        public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness, bool isDithering, bool isCompress)
         {
             int result = 1000;
 
@@ -109,7 +109,7 @@ namespace Plugin.BravoRia
                         if (data != null)
                         {
                             byte[] dataToSend = MPosByteArrayHelper.concat(data, System.Text.Encoding.ASCII.GetBytes("\r\n"));
-                            int written = await _MPosConnection.writeAsync(base.DeviceID, dataToSend, true, true, 3000);
+                            int written = await _MPosConnection.writeAsync(DeviceID, dataToSend, true, true, 3000);
                             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : written bytes = " + written + ", dataToSend = " + dataToSend.Length);
 
                             if (written == dataToSend.Length)
@@ -214,7 +214,6 @@ namespace Plugin.BravoRia
                         MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : drawImage failed, break the loop");
                     }
 
-                    await file.DeleteAsync(StorageDeleteOption.PermanentDelete);
                     wb = null;
                 }
                 catch (Exception e)

@@ -53,13 +53,13 @@ namespace Plugin.BravoRia
 
             switch (connectionType)
             {
-                case MPosInterfaceType.BLUETOOTH_2_UNKNOWN_PIN_CODE:
-                case MPosInterfaceType.BLUETOOTH_4_UNKNOWN_PIN_CODE:
-                case MPosInterfaceType.BLUETOOTH_4_KNOWN_PIN_CODE:
+                case MPosInterfaceType.MPOS_INTERFACE_WIFI:
+                case MPosInterfaceType.MPOS_INTERFACE_ETHERNET:
+                case MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH:
                     switch ((MPosCommandMode)commandMode)
                     {
-                        case MPosCommandMode.ByPass:
-                            if (_connection == null)
+                        case MPosCommandMode.MPOS_COMMAND_MODE_DIRECT:
+                            if (_connection == null || !_connection.isConnected())
                             {
                                 if (!string.IsNullOrEmpty(connectionInfo))
                                 {
@@ -77,7 +77,7 @@ namespace Plugin.BravoRia
                             }
                             break;
 
-                        case MPosCommandMode.BGate:
+                        case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
 
                             if (_bGateConnection == null)
                             {

@@ -14,8 +14,8 @@ namespace Plugin.BravoRia
         public int DeviceID { get; private set; }  = 0;
         public MPosDeviceType DeviceType { get; private set; }
         public bool IsOpen { get; private set; } = false;
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.IF_TYPE_NET;
-        public MPosCommandMode CommandMode { get; private set; } = MPosCommandMode.BYTES_MODE;
+        public MPosInterfaceType InterfaceType { get; private set; }
+        public MPosCommandMode CommandMode { get; private set; } = MPosCommandMode.MPOS_COMMAND_MODE_BGATE;
         public IMPosConnection _MPosConnection { get; private set; } = null;
         public string _ConnectionString { get; private set; }
 
@@ -104,6 +104,11 @@ namespace Plugin.BravoRia
 
             if (!IsOpen)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(this.onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 ret = (int)MPOSResponseCode.MPOS_FAIL_CONNECTED_FAILED;
@@ -112,7 +117,7 @@ namespace Plugin.BravoRia
             {
                 ret = (int)MPOSResponseCode.MPOS_SUCCESS;
             }
-            if (CommandMode == MPosCommandMode.BYTES_MODE && ret == (int)MPOSResponseCode.MPOS_SUCCESS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == (int)MPOSResponseCode.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -129,7 +134,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("ScaleImplementation closeService : START");
 
-            if (CommandMode == MPosCommandMode.BYTES_MODE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -289,9 +294,9 @@ namespace Plugin.BravoRia
 
             byte[] enableBgateCmd = null;
 
-            if (CommandMode == MPosCommandMode.BYTES_MODE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                enableBgateCmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID,BgateDeviceReadMode.BGATE_TO_SCALE);
+                enableBgateCmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID,BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if (DeviceID < 255)
             {

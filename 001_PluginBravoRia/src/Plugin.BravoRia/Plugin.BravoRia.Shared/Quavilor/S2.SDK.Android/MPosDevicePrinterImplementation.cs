@@ -16,7 +16,7 @@ namespace Plugin.BravoRia
 				return MPosResult.MPOS_FAIL_NO_OPEN;
 			}
 
-			byte[] data = {0x08, 0x56, 0x00, 0x00};
+			byte[] data = {0x1d, 0x56, 0x00, 0x00};
 			if (feed)
 			{
 				if (fullCut)

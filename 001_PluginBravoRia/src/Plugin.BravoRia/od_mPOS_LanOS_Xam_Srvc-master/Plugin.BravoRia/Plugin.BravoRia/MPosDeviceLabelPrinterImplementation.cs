@@ -7,7 +7,7 @@ namespace Plugin.BravoRia
 {
     internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
     {
-        async Task<int> lockRFID()
+        public async Task<int> lockRFID()
         {
             MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : START");
 
@@ -36,9 +36,9 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("LabelPrinterImplementation onConnectedEvent");
 
             byte[] cmdAry = null;
-            if (CommandMode == MPosCommandMode.CmdModeApgDds)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                cmdAry = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.BGATE_DEVICE_READMODE_DATA);
+                cmdAry = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if (DeviceID < 255)
             {
@@ -48,7 +48,7 @@ namespace Plugin.BravoRia
         }
 
 
-        async Task<int> openService(int deviceId, uint timeout)
+        public async Task<int> openService(int deviceId, uint timeout)
         {
             int result;
             MPosDebug.WriteLine("LabelPrinterImplementation openService : START");
@@ -103,6 +103,10 @@ namespace Plugin.BravoRia
 
             if (!IsOpen)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 result = 1006;
@@ -112,7 +116,7 @@ namespace Plugin.BravoRia
                 result = 0;
             }
 
-            if ((CommandMode == MPosCommandMode.CmdModeApgDds) && (result == 0))
+            if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (result == 0))
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -137,7 +141,7 @@ namespace Plugin.BravoRia
             return result;
         }
 
-        async Task<int> printBuffer(int numberOfCopies)
+        public async Task<int> printBuffer(int numberOfCopies)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : START");
             MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : numberOfCopies = " + numberOfCopies);
@@ -169,7 +173,7 @@ namespace Plugin.BravoRia
             return (iResult <= 0) ? 1000 : 0;
         }
 
-        async Task<int> printRawData(byte[] data)
+        public async Task<int> printRawData(byte[] data)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation printRawData : START");
 
@@ -180,7 +184,7 @@ namespace Plugin.BravoRia
             return result;
         }
 
-        async Task<int> setAutoCutter(bool enable, int period)
+        public async Task<int> setAutoCutter(bool enable, int period)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : enable = " + enable + ", period = " + period);
@@ -215,7 +219,7 @@ namespace Plugin.BravoRia
             return (iResult <= 0) ? 1000 : 0;
         }
 
-        async Task<int> setBackFeedOption(bool bEnable, int stepQuantity)
+        public async Task<int> setBackFeedOption(bool bEnable, int stepQuantity)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : bEnable = " + bEnable);
@@ -246,7 +250,7 @@ namespace Plugin.BravoRia
             return (iResult <= 0) ? 1000 : 0;
         }
 
-        async Task<int> setBufferMode(bool doubleBufferEnable)
+        public async Task<int> setBufferMode(bool doubleBufferEnable)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : doubleBufferEnable = " + doubleBufferEnable);

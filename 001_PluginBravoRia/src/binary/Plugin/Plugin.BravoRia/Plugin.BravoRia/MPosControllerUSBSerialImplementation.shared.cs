@@ -90,12 +90,17 @@ namespace Plugin.BravoRia
 
             if (this.IsOpen == false)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(this.DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 result = 1006;
             }
 
-            if (this.CommandMode == MPosCommandMode.MPOS_CMD_MODE_NORMAL && result == MPosConstant.MPOS_SUCCESS)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && result == MPosConstant.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(this.DeviceID);
             }
@@ -111,7 +116,7 @@ namespace Plugin.BravoRia
         public async Task<int> closeService(uint closeTimeout = 0)
         {
             MPosDebug.WriteLine("USBSerialImplementation closeService : START");
-            if (this.CommandMode == MPosCommandMode.MPOS_CMD_MODE_NORMAL)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(this.DeviceID);
             }
@@ -249,9 +254,9 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("USBSerialImplementation onConnectedEvent");
 
             byte[] buffer = null;
-            if (this.CommandMode == MPosCommandMode.MPOS_CMD_MODE_NORMAL)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                buffer = MPosBgateCmdBuilder.getReadModeCmd((UInt32)this.DeviceID, BgateDeviceReadMode.BGATE_DEVICE_READ_MODE_ESC);
+                buffer = MPosBgateCmdBuilder.getReadModeCmd((UInt32)this.DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if(this.DeviceID < 255)
             {
@@ -331,7 +336,7 @@ namespace Plugin.BravoRia
         /// <summary>
         /// Set CommandMode
         /// </summary>
-        public MPosCommandMode CommandMode { get; private set; } = MPosCommandMode.MPOS_CMD_MODE_NORMAL;
+        public MPosCommandMode CommandMode { get; private set; } = MPosCommandMode.MPOS_COMMAND_MODE_BGATE;
 
         /// <summary>
         /// Interface Class
@@ -341,7 +346,7 @@ namespace Plugin.BravoRia
         /// <summary>
         /// Interface Type
         /// </summary>
-        public MPosInterfaceType InterfaceType { get; private set; } = MPosInterfaceType.MPOS_TYPE_USB_SERIAL;
+        public MPosInterfaceType InterfaceType { get; private set; }
 
         /// <summary>
         /// Device Address

@@ -219,12 +219,12 @@ namespace Plugin.BravoRia
 
                 switch ((MPos2dCodeType)model)
                 {
-                    case MPos2dCodeType.MPOS_2D_CODE_QR_CODE_MODEL1:
+                    case MPos2dCodeType.MPOS_BARCODE_QRCODE_MODEL1:
                         {
                             cmdPrint[7] = 0x31;
                             break;
                         }
-                    case MPos2dCodeType.MPOS_2D_CODE_QR_CODE_MODEL2:
+                    case MPos2dCodeType.MPOS_BARCODE_QRCODE_MODEL2:
                         {
                             cmdPrint[7] = 0x32;
                             break;
@@ -440,7 +440,7 @@ namespace Plugin.BravoRia
         /// <returns>MPOS_SUCCESS if there's no error</returns>
         public async Task<int> setPageMode(int pageMode)
         {
-            int ret = 1003;
+            int ret = await setPagemode(pageMode);
 
             return ret;
         }

@@ -14,7 +14,7 @@ using Windows.UI.Xaml.Media.Imaging;
 
 namespace Plugin.BravoRia
 {
-    internal class MPosDevicePrinterImplementation : MPosControllerPrinter, MPosControllerDevices
+    internal partial class MPosDevicePrinterImplementation : MPosControllerPrinter, MPosControllerDevices
     {
         public async Task<int> printBitmap(string filePath, int width, int alignment, int brightness, bool isDithering, bool isCompress)
         {
@@ -96,7 +96,7 @@ namespace Plugin.BravoRia
                 {
                     BitmapDecoder decoder = await BitmapDecoder.CreateAsync(imageEncoderId, imageStream);
 
-                    rr = await getPrintImageData(decoder, width, alignment, brightness, isDithering, isCompress);
+                    rr = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
 
                     if (rr != null)
                     {
@@ -194,7 +194,7 @@ namespace Plugin.BravoRia
                         isDithering = false;
                     }
 
-                    rr = await this.getPrintImageData(platformImage as WriteableBitmap, width, alignment, threshold, isDithering, compressType);
+                    rr = await this.getPrintImageData(platformImage as WriteableBitmap, width, compressType, alignment, isDithering, threshold);
                 }
                 else if (platformImage is BitmapImage)
                 {
@@ -211,7 +211,7 @@ namespace Plugin.BravoRia
 
                         BitmapDecoder decoder = await BitmapDecoder.CreateAsync(bitmapImageStream);
 
-                        rr = await getPrintImageData(decoder, width, alignment, threshold, isDithering, compressType);
+                        rr = await getPrintImageData(decoder, width, compressType, 50, alignment, threshold, isDithering);
                     }
                     finally
                     {

@@ -1,0 +1,8 @@
+namespace Plugin.BravoRia.Abstractions
+{
+    public enum BgateMultiConnectionPage
+    {
+        START = 0,
+        END = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace Plugin.BravoRia.Abstractions
+{
+    public interface MPosControllerScanner : MPosControllerDevices
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Plugin.BravoRia.Abstractions
+{
+    public enum MPosTransactionMode
+    {
+        MPOS_TRANSACTION_OUT = 0,
+        MPOS_TRANSACTION_IN = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace Plugin.BravoRia.Abstractions
+{
+    public enum MPosUnicodeCodePage
+    {
+        MPOS_CODEPAGE_UTF8 = 65001
+    }
+}
