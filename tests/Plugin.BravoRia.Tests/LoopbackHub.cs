@@ -30,6 +30,10 @@ public sealed class LoopbackHub : IDisposable
     public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
     public string Address => "127.0.0.1:" + Port;
 
+    // The plug-in waits on short timeouts (1 s for the device list) while its read loop and the
+    // tests block pool threads; a cold pool on a loaded 2-core machine would starve the reads.
+    static LoopbackHub() => ThreadPool.SetMinThreads(16, 16);
+
     public LoopbackHub()
     {
         _listener.Start();
