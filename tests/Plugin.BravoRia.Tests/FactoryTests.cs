@@ -31,15 +31,11 @@ public class FactoryTests
         Assert.Equal(0, await printer.openService(10));
         try
         {
-            int before = hub.Raw.Length;
             Assert.Equal(0, await printer.printText("Hello"));
-            byte[] hello = Encoding.ASCII.GetBytes("Hello");
-            Assert.True(await hub.WaitFor(0, new byte[] { 0x71, 10 }));
-            byte[] sent = hub.Raw.Skip(before).ToArray();
-            int data = LoopbackHub.IndexOf(sent, hello);
-            int start = LoopbackHub.IndexOf(sent, new byte[] { 0x42, 0x58, 0x4C, 0, 0, 2, 0x70, 10, 0x42, 0x58, 0x4C, 10 });
-            int end = LoopbackHub.IndexOf(sent, new byte[] { 0x42, 0x58, 0x4C, 0, 0, 2, 0x71, 10 });
-            Assert.True(start >= 0 && start < data && data < end, BitConverter.ToString(sent));
+            // page start for 10, the data frame (code page 1252, "Hello"), page end for 10
+            byte[] framed = { 0x42, 0x58, 0x4C, 0, 0, 2, 0x70, 10, 0x42, 0x58, 0x4C, 10, 0, 8, 0x1B, 0x74, 0x10,
+                              0x48, 0x65, 0x6C, 0x6C, 0x6F, 0x42, 0x58, 0x4C, 0, 0, 2, 0x71, 10 };
+            Assert.True(await hub.WaitFor(-1, framed), BitConverter.ToString(hub.Raw));
         }
         finally
         {
