@@ -68,7 +68,7 @@ class TcpHub
                 byte[] payload = buf.GetRange(6, len).ToArray();
                 buf.RemoveRange(0, 6 + len);
                 _bgate = true;
-                OnFrame(dev, payload, "");
+                OnFrame(dev, payload);
             }
             else if (buf[0] == 0x08 && (buf.Count < 2 || buf[1] == 0x7E))
             {
@@ -134,35 +134,31 @@ class TcpHub
         Reply(-1, _hub.DeviceQuery(-1, raw, false));
     }
 
-    void OnFrame(int dev, byte[] payload, string indent)
+    void OnFrame(int dev, byte[] payload)
     {
         if (dev == 0x00)
         {
             byte[]? reply = _hub.Command(payload, out string name);
-            Log.Line($"{indent}[rx] device 00 (hub command) {name} | {Log.Hex(payload)}");
+            Log.Line($"[rx] device 00 (hub command) {name} | {Log.Hex(payload)}");
             if (reply != null) Send(Frame(0x00, reply), $"[tx] device 00 (hub command) reply: {Log.Bytes(reply)}");
         }
         else if (dev == 0xFF)
         {
             _pnp = payload.Length > 0 && payload[0] == 0x01;
-            Log.Line($"{indent}[rx] device FF plug-and-play {(_pnp ? "enable" : "disable")} | {Log.Hex(payload)}");
-            if (_pnp && indent == "") SendDeviceList();
+            Log.Line($"[rx] device FF plug-and-play {(_pnp ? "enable" : "disable")} | {Log.Hex(payload)}");
+            if (_pnp) SendDeviceList();
         }
         else
         {
-            Log.Line($"{indent}[rx] device {dev} ({Hub.DeviceName(dev)}) data, {payload.Length} bytes: {Log.Bytes(payload)}");
-            if (indent == "" && payload.Length >= 6 && payload[0] == 'B' && payload[1] == 'X' && payload[2] == 'L')
+            Log.Line($"[rx] device {dev} ({Hub.DeviceName(dev)}) data, {payload.Length} bytes: {Log.Bytes(payload)}");
+            if (Encoding.ASCII.GetString(payload).Contains("BXL"))
             {
-                // a B-gate frame inside the data (a header added by the caller and again by the connection)
-                int at = 0;
-                while (at + 6 <= payload.Length && payload[at] == 'B' && payload[at + 1] == 'X' && payload[at + 2] == 'L')
-                {
-                    int len = Math.Min(payload[at + 4] * 256 + payload[at + 5], payload.Length - at - 6);
-                    OnFrame(payload[at + 3], payload.Skip(at + 6).Take(len).ToArray(), "    (nested B-gate frame inside the data) ");
-                    at += 6 + len;
-                }
+                // a B-gate frame inside the data (a header added by the caller and again by the connection):
+                // a hub hands a frame's payload to its device as it is, so this is data, not a query
+                Log.Line("    (holds a nested B-gate frame: passed to the device as data, not answered)");
+                return;
             }
-            if (indent == "") Reply(dev, _hub.DeviceQuery(dev, payload, true));
+            Reply(dev, _hub.DeviceQuery(dev, payload, true));
         }
     }
 

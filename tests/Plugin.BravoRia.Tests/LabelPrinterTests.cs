@@ -174,16 +174,18 @@ public class LabelPrinterTests
         await WithPrinter((printer, hub) => AssertSent(hub, ""));
     }
 
-    // The firmware and information queries go out once framed (not wrapped twice) and their replies reach the delegate.
+    // The firmware and information queries go out once framed (not wrapped twice, not kept by a transaction) and their replies reach the delegate.
     [Fact]
     public Task Info_ReadsFirmwareAndPrinterInformation() => WithPrinter(async (printer, hub) =>
     {
         hub.Reply(1, A("CB@^PI2"), A("V02.01\r\n"));
         hub.Reply(1, A("CB@^PI4,2"), A("85\r\n"));
         string version = null, info = null;
+        Assert.Equal(0, await printer.setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_IN));
         Assert.Equal(0, await printer.getFirmwareVersion(v => version = v));
         Assert.Equal(0, await printer.getPrinterInformation((int)MPosLabelPrinterInfoType.MPOS_PRINTER_INFO_TYPE_BATTERIRY, i => info = i));
         Assert.Equal(("V02.01", "85"), (version, info));
+        Assert.Equal(0, await printer.setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_OUT));
         Assert.Equal(Query + "CB@^PI2\r\n^PI0\r\nCB@^PI4,2\r\n", Encoding.Latin1.GetString(hub.Received(1)));
     });
 

@@ -333,22 +333,23 @@ public class PrinterTests
         await printer.closeService();
     }
 
-    // What page mode stores is measured by getPrintBufferSize and dropped (not sent) by clearPrintBuffer.
+    // What a transaction stores is measured by getPrintBufferSize; clearPrintBuffer sends it in one frame and empties it.
     [Fact]
     public async Task PrintBuffer_SizeAndClear()
     {
-        byte[] sent = await Sent(async p =>
-        {
-            int size = -1, cleared = -1;
-            Assert.Equal(0, await p.setPagemode(1));
-            Assert.Equal(0, await p.printText("AB", null));
-            Assert.Equal(0, await p.getPrintBufferSize(s => size = s));
-            Assert.Equal(2 + 3 + 2, size);
-            Assert.Equal(await p.clearPrintBuffer(r => cleared = r), cleared);
-            Assert.Equal(0, await p.getPrintBufferSize(s => size = s));
-            return size;
-        });
-        Assert.Empty(sent);
+        using var hub = new LoopbackHub();
+        var printer = await Open(hub);
+        int size = -1, cleared = -1;
+        Assert.Equal(0, await printer.setTransaction(1));
+        Assert.Equal(0, await printer.printText("AB", null));
+        Assert.Equal(0, await printer.getPrintBufferSize(s => size = s));
+        Assert.Equal(3 + 2, size);
+        Assert.Equal(0, await printer.clearPrintBuffer(r => cleared = r));
+        Assert.Equal(0, cleared);
+        Assert.True(await hub.WaitFor(-1, LoopbackHub.Frame(Id, B(0x1B, 0x74, 0x10, 'A', 'B'))));
+        Assert.Equal(0, await printer.getPrintBufferSize(s => size = s));
+        Assert.Equal(0, size);
+        await printer.closeService();
     }
 
     // Page mode stores everything (area, direction, position, text, line, box) and sends it with FF when it ends.

@@ -249,7 +249,7 @@ namespace Plugin.BravoRia
                 getFirmwareVersionCmd = Abstractions.MPosByteArrayHelper.concat(readMode, bgateCmdOnly);
             }
 
-            if (await this._MPosConnection.writeAsync(this.DeviceID, getFirmwareVersionCmd, true, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
+            if (await this._MPosConnection.writeAsync(this.DeviceID, getFirmwareVersionCmd, false, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
             {
                 byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 1500);
 
@@ -359,7 +359,7 @@ namespace Plugin.BravoRia
                 }
 
 
-                if (await this._MPosConnection.writeAsync(this.DeviceID, getPrinterInformationCmd, true, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
+                if (await this._MPosConnection.writeAsync(this.DeviceID, getPrinterInformationCmd, false, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
                 {
                     byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 2000);
                     if (destBytes != null)

@@ -1154,7 +1154,7 @@ namespace Plugin.BravoRia
 			if (this._DataStored != null)
 			{
 
-				wroteLength = await this.writeAsync(deviceId, this._DataStored, true, true);
+				wroteLength = await this.writeAsync(deviceId, this._DataStored, false, true);
 				if (wroteLength != _DataStored.Length)
 				{
 					timeOut = 1000;
