@@ -100,7 +100,8 @@ static Delegate Printer(Type type, string name)
 static bool TryConvert(string word, Type type, out object value)
 {
     value = null;
-    if (type == typeof(string) || type == typeof(object)) value = word.Replace("\\n", "\n").Replace('_', ' ');
+    if (type == typeof(string)) value = word.Replace("\\n", "\n").Replace('_', ' ');
+    else if (type == typeof(object)) value = word;
     else if (type == typeof(bool) && bool.TryParse(word, out var b)) value = b;
     else if (type == typeof(char) && word.Length == 1) value = word[0];
     else if (type == typeof(int) && int.TryParse(word, out var i)) value = i;
