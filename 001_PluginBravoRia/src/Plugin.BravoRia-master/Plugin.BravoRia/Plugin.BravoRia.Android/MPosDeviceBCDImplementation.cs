@@ -147,6 +147,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
                 }
 
                 MPosDebug.WriteLine("BCDImplementation openService : END");
@@ -190,6 +191,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
                 }
 
                 MPosDebug.WriteLine("BCDImplementation openService : END");
@@ -296,7 +298,7 @@ namespace Plugin.BravoRia
 #pragma warning restore 4014
                     if (dataArray != null)
                     {
-                        dataEvent(dataArray);
+                        dataEvent?.Invoke(dataArray);
                     }
 
                     if (token.IsCancellationRequested == true)
@@ -336,8 +338,8 @@ namespace Plugin.BravoRia
 
                 if (mPosBCD != null)
                 {
-                    ret_Long = mPosBCD.CloseService((int)closeTimeout);
                     enableDataEvent(false);
+                    ret_Long = mPosBCD.CloseService((int)closeTimeout);
                 }
                 else
                 {
@@ -348,6 +350,7 @@ namespace Plugin.BravoRia
             catch (Exception ex)
             {
                 MPosDebug.WriteLine("BCDImplementation CloseService : ex = " + ex.Message);
+                ret_Long = Abstractions.MPosResult.MPOS_FAIL_CLOSE;
             }
 
             MPosDebug.WriteLine("BCDImplementation CloseService : END");

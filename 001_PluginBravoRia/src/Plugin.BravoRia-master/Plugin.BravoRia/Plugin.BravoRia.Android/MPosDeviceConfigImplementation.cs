@@ -123,6 +123,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
                 }
 
                 MPosDebug.WriteLine("MPosDeviceConfigImplementation openService : END");
@@ -160,6 +161,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
                 }
 
                 MPosDebug.WriteLine("MPosDeviceConfigImplementation openService : END");
@@ -204,6 +206,7 @@ namespace Plugin.BravoRia
             catch (Exception ex)
             {
                 MPosDebug.WriteLine("MPosDeviceConfigImplementation CloseService : ex = " + ex.Message);
+                ret_Long = Abstractions.MPosResult.MPOS_FAIL_CLOSE;
             }
 
             MPosDebug.WriteLine("MPosDeviceConfigImplementation CloseService : END");
@@ -514,11 +517,11 @@ namespace Plugin.BravoRia
             long ret_Long = 0;
             if (mPosConfig != null)
             {
-                byte[] vidArray1 = Encoding.ASCII.GetBytes(vid.Substring(0, 2));
-                byte[] vidArray2 = Encoding.ASCII.GetBytes(vid.Substring(2, 4));
-                byte[] pidArray1 = Encoding.ASCII.GetBytes(pid.Substring(0, 4));
-                byte[] pidArray2 = Encoding.ASCII.GetBytes(pid.Substring(2, 4));
-                ret_Long = mPosConfig.AddCustomDevice(deviceType, Convert.ToSByte(vidArray1), Convert.ToSByte(vidArray2), Convert.ToSByte(pidArray1), Convert.ToSByte(pidArray2));
+                sbyte vid1 = Convert.ToSByte(vid.Substring(0, 2), 16);
+                sbyte vid2 = Convert.ToSByte(vid.Substring(2, 2), 16);
+                sbyte pid1 = Convert.ToSByte(pid.Substring(0, 2), 16);
+                sbyte pid2 = Convert.ToSByte(pid.Substring(2, 2), 16);
+                ret_Long = mPosConfig.AddCustomDevice(deviceType, vid1, vid2, pid1, pid2);
             }
             return (int)ret_Long;
         }
@@ -550,11 +553,11 @@ namespace Plugin.BravoRia
             long ret_Long = 0;
             if (mPosConfig != null)
             {
-                byte[] vidArray1 = Encoding.ASCII.GetBytes(vid.Substring(0, 2));
-                byte[] vidArray2 = Encoding.ASCII.GetBytes(vid.Substring(2, 4));
-                byte[] pidArray1 = Encoding.ASCII.GetBytes(pid.Substring(0, 4));
-                byte[] pidArray2 = Encoding.ASCII.GetBytes(pid.Substring(2, 4));
-                ret_Long = mPosConfig.DeleteCustomDevice(deviceType, Convert.ToSByte(vidArray1), Convert.ToSByte(vidArray2), Convert.ToSByte(pidArray1), Convert.ToSByte(pidArray2));
+                sbyte vid1 = Convert.ToSByte(vid.Substring(0, 2), 16);
+                sbyte vid2 = Convert.ToSByte(vid.Substring(2, 2), 16);
+                sbyte pid1 = Convert.ToSByte(pid.Substring(0, 2), 16);
+                sbyte pid2 = Convert.ToSByte(pid.Substring(2, 2), 16);
+                ret_Long = mPosConfig.DeleteCustomDevice(deviceType, vid1, vid2, pid1, pid2);
             }
             return (int)ret_Long;
         }

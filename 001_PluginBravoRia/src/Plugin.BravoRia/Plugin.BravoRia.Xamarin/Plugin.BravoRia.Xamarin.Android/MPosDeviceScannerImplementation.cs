@@ -53,6 +53,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceScannerImplementation openService : END");
@@ -85,6 +86,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceScannerImplementation openService : END");
@@ -191,9 +193,9 @@ namespace Plugin.BravoRia
 			{
 				if (mPosScanner != null)
 				{
-					result = mPosScanner.CloseService((int)closeTimeout);
-
 					enableDataEvent(false);
+
+					result = mPosScanner.CloseService((int)closeTimeout);
 				}
 				else
 				{
@@ -203,6 +205,7 @@ namespace Plugin.BravoRia
 			catch (Exception ex)
 			{
 				MPosDebug.WriteLine("MPosDeviceScannerImplementation CloseService : ex = " + ex.Message);
+				result = Abstractions.MPosResult.MPOS_FAIL_CLOSE;
 			}
 
 			MPosDebug.WriteLine("MPosDeviceScannerImplementation CloseService : END");

@@ -53,6 +53,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation openService : END");
@@ -85,6 +86,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation openService : END");
@@ -124,6 +126,7 @@ namespace Plugin.BravoRia
 			catch (Exception ex)
 			{
 				MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation CloseService : ex = " + ex.Message);
+				result = Abstractions.MPosResult.MPOS_FAIL_CLOSE;
 			}
 
 			MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation CloseService : END");
