@@ -75,11 +75,13 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    ret = MPosResult.MPOS_FAIL_CONNECT;
                 }
 
                 MPosDebug.WriteLine("MPosDeviceScaleImplementation openService : END");
                 if (ret == 0)
                 {
+                    IsOpen = true;
                     enableDataEvent(true);
                 }
             }
@@ -102,11 +104,13 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    ret = MPosResult.MPOS_FAIL_CONNECT;
                 }
 
                 MPosDebug.WriteLine("MPosDeviceScaleImplementation openService : END");
                 if (ret == 0)
                 {
+                    IsOpen = true;
                     enableDataEvent(true);
                 }
             }
@@ -126,6 +130,7 @@ namespace Plugin.BravoRia
                 {
                     enableDataEvent(false);
                     ret = mPosScale.CloseService((int)closeTimeout);
+                    IsOpen = false;
                 }
                 else
                 {
@@ -188,7 +193,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("MPosDeviceScaleImplementation CancelPrinterdataEventTask : END");
         }
 
-        private async void PrinterdataEventTask(CancellationToken token)
+        private async Task PrinterdataEventTask(CancellationToken token)
         {
             MPosDebug.WriteLine("MPosDeviceScaleImplementation dataEvent : START");
             try
@@ -199,7 +204,7 @@ namespace Plugin.BravoRia
                     var data = await getOccuredData();
                     if (data != null)
                     {
-                        dataEvent(data);
+                        dataEvent?.Invoke(data);
                     }
                     
                     if (token.IsCancellationRequested)

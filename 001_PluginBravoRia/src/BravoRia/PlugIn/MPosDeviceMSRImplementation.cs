@@ -53,9 +53,10 @@ namespace Plugin.BravoRia
 				catch(Exception ex)
 				{
 					MPosDebug.WriteLine("MPosDeviceMSRImplementation requestPairing : ex = "+ex);
+					result = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
 				}
                 MPosDebug.WriteLine("MPosDeviceMSRImplementation openService : END");
-                if (result == (long)ResultResponse.Success) enableDataEvent(true);
+                if (result == (long)ResultResponse.Success) { IsOpen = true; enableDataEvent(true); }
             }
             else MPosDebug.WriteLine("mPosMSR == null");
             return (int)result;
@@ -74,9 +75,10 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MPosDeviceMSRImplementation requestPairing : ex = " + ex);
+                    result = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
                 MPosDebug.WriteLine("MPosDeviceMSRImplementation openService : END");
-                if (result == (long)ResultResponse.Success) enableDataEvent(true);
+                if (result == (long)ResultResponse.Success) { IsOpen = true; enableDataEvent(true); }
             }
             else MPosDebug.WriteLine("mPosMSR == null");
             return (int)result;
@@ -92,6 +94,7 @@ namespace Plugin.BravoRia
                 {
                     enableDataEvent(false);
                     result = mPosMSR.CloseService((int)closeTimeout);
+                    IsOpen = false;
                 }
                 else MPosDebug.WriteLine("mPosMSR == null");
             }
@@ -131,7 +134,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("MPosDeviceMSRImplementation CancelPrinterdataEventTask : END");
         }
 
-        async void PrinterdataEventTask(CancellationToken token)
+        async Task PrinterdataEventTask(CancellationToken token)
         {
             MPosDebug.WriteLine("MPosDeviceMSRImplementation dataEvent : START");
             try
@@ -142,7 +145,7 @@ namespace Plugin.BravoRia
 
                     var result = await getOccuredData();
                     if(result != null)
-                        dataEvent(result);
+                        dataEvent?.Invoke(result);
 
                 }
                 while (!token.IsCancellationRequested);

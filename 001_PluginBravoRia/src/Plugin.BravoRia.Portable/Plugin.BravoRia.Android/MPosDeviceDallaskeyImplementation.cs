@@ -52,10 +52,12 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    result = Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
                 MPosDebug.WriteLine("MPosDeviceDallaskeyImplementation openService : END");
                 if (result == (long)JavaPosClassCode.SUCCESS)
                 {
+                    IsOpen = true;
                     enableDataEvent(true);
                 }
             }
@@ -81,10 +83,12 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    result = Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
                 MPosDebug.WriteLine("MPosDeviceDallaskeyImplementation openService : END");
                 if (result == (long)JavaPosClassCode.SUCCESS)
                 {
+                    IsOpen = true;
                     enableDataEvent(true);
                 }
             }
@@ -110,7 +114,7 @@ namespace Plugin.BravoRia
                 _dataEventCts = new CancellationTokenSource();
                 _dataEventTask = Task.Run(() =>
                 {
-                    PrinterdataEventTask(_dataEventCts.Token);
+                    return PrinterdataEventTask(_dataEventCts.Token);
                 });
             }
         }
@@ -135,7 +139,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("MPosDeviceDallaskeyImplementation CancelPrinterdataEventTask : END");
         }
 
-        async void PrinterdataEventTask(CancellationToken token)
+        async Task PrinterdataEventTask(CancellationToken token)
         {
             MPosDebug.WriteLine("MPosDeviceDallaskeyImplementation dataEvent : START");
 
@@ -147,7 +151,7 @@ namespace Plugin.BravoRia
                     var getOccuredDataResult = await getOccuredData();
                     if (getOccuredDataResult != null)
                     {
-                        dataEvent(getOccuredDataResult);
+                        dataEvent?.Invoke(getOccuredDataResult);
                     }
                 } while (!token.IsCancellationRequested);
                 MPosDebug.WriteLine("MPosDeviceDallaskeyImplementation printer dataEvent : token.IsCancellationRequested");
@@ -170,6 +174,7 @@ namespace Plugin.BravoRia
                 if (mPosDallaskey != null)
                 {
                     result = mPosDallaskey.CloseService((int)closeTimeout);
+                    IsOpen = false;
                     enableDataEvent(false);
                 }
                 else

@@ -49,10 +49,12 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    result = Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
                 MPosDebug.WriteLine("MPosDeviceHIDImplementation openService : END");
                 if (result == (long)JavaPosClassCode.SUCCESS)
                 {
+                    IsOpen = true;
                     enableDataEvent(true);
                 }
             }
@@ -77,10 +79,12 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
+                    result = Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
                 MPosDebug.WriteLine("MPosDeviceHIDImplementation openService : END");
                 if (result == (long)JavaPosClassCode.SUCCESS)
                 {
+                    IsOpen = true;
                     enableDataEvent(true);
                 }
             }
@@ -102,6 +106,7 @@ namespace Plugin.BravoRia
                 if (mPosHID != null)
                 {
                     result = mPosHID.CloseService((int)closeTimeout);
+                    IsOpen = false;
                     enableDataEvent(false);
                 }
                 else
@@ -133,7 +138,7 @@ namespace Plugin.BravoRia
                 _dataEventCts = new CancellationTokenSource();
                 _dataEventTask = Task.Run(() =>
                 {
-                    PrinterdataEventTask(_dataEventCts.Token);
+                    return PrinterdataEventTask(_dataEventCts.Token);
                 });
             }
         }
@@ -158,7 +163,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("MPosDeviceHIDImplementation CancelPrinterdataEventTask : END");
         }
 
-        async void PrinterdataEventTask(CancellationToken token)
+        async Task PrinterdataEventTask(CancellationToken token)
         {
             MPosDebug.WriteLine("MPosDeviceHIDImplementation dataEvent : START");
 
@@ -170,7 +175,7 @@ namespace Plugin.BravoRia
                     var getOccuredDataResult = await getOccuredData();
                     if (getOccuredDataResult != null)
                     {
-                        dataEvent(getOccuredDataResult);
+                        dataEvent?.Invoke(getOccuredDataResult);
                     }
                 } while (!token.IsCancellationRequested);
                 MPosDebug.WriteLine("MPosDeviceHIDImplementation printer dataEvent : token.IsCancellationRequested");
