@@ -147,7 +147,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
 
                 MPosDebug.WriteLine("BCDImplementation openService : END");
@@ -191,7 +191,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
 
                 MPosDebug.WriteLine("BCDImplementation openService : END");
@@ -280,7 +280,7 @@ namespace Plugin.BravoRia
         /// In the case of the test bench application which uses this SDK, every time the application is awakened, 
         /// it automatically checks the occurrence data using the corresponding method and provides an optional search method by the user menu.
         /// </summary>   
-        private async void PrinterdataEventTask(CancellationToken token)
+        private async Task PrinterdataEventTask(CancellationToken token)
         {
 
             MPosDebug.WriteLine("BCDImplementation dataEvent : START");

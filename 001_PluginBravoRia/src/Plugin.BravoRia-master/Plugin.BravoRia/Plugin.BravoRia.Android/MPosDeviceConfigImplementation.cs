@@ -123,7 +123,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
 
                 MPosDebug.WriteLine("MPosDeviceConfigImplementation openService : END");
@@ -161,7 +161,7 @@ namespace Plugin.BravoRia
                 catch (Exception ex)
                 {
                     MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+                    ret_Long = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
                 }
 
                 MPosDebug.WriteLine("MPosDeviceConfigImplementation openService : END");

@@ -53,7 +53,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+					result = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceScannerImplementation openService : END");
@@ -86,7 +86,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+					result = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceScannerImplementation openService : END");
@@ -153,7 +153,7 @@ namespace Plugin.BravoRia
 			MPosDebug.WriteLine("MPosDeviceScannerImplementation CancelPrinterdataEventTask : END");
 		}
 
-		private async void PrinterdataEventTask(CancellationToken token)
+		private async Task PrinterdataEventTask(CancellationToken token)
 		{
 			MPosDebug.WriteLine("MPosDeviceScannerImplementation dataEvent : START");
 

@@ -53,7 +53,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+					result = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation openService : END");
@@ -86,7 +86,7 @@ namespace Plugin.BravoRia
 				catch (Exception ex)
 				{
 					MPosDebug.WriteLine("MposLookupImplementation requestPairing : ex = " + ex);
-					result = Abstractions.MPosResult.MPOS_FAIL_OPEN;
+					result = Abstractions.MPosResult.MPOS_FAIL_CONNECT;
 				}
 
 				MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation openService : END");
@@ -183,7 +183,7 @@ namespace Plugin.BravoRia
 			MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation CancelPrinterdataEventTask : END");
 		}
 
-		private async void PrinterdataEventTask(CancellationToken token)
+		private async Task PrinterdataEventTask(CancellationToken token)
 		{
 			MPosDebug.WriteLine("MPosDeviceUSBSerialImplementation dataEvent : START");
 
