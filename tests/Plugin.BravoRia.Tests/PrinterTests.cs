@@ -429,4 +429,20 @@ public class PrinterTests
         var printer = (MPosControllerPrinter)new MPosDeviceFactoryImplementation().createDevice(MPosDeviceType.MPOS_DEVICE_PRINTER);
         Assert.Equal(1002, await call(printer));
     }
+
+    // Alef takes its final form after a letter that joins it (pe) and stays isolated after one that
+    // does not (zal, vav), in both Farsi code pages; FARSI ends the line with LF.
+    [Theory]
+    [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI_II, "\u0648\u0627", new[] { 0x90, 0xF8 })]
+    [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI_II, "\u0630\u0627", new[] { 0x90, 0xA3 })]
+    [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI, "\u067E\u0627", new[] { 0x91, 0x95, 0x0A })]
+    public async Task PrintText_FarsiAlefJoinsOnlyAJoiningLetter(MPosCodePage codePage, string text, int[] encoded)
+    {
+        byte[] sent = await Sent(async p =>
+        {
+            Assert.Equal(0, await p.setCharacterset((int)codePage));
+            return await p.printText(text, null);
+        });
+        Assert.Equal(B(0x1B, 0x74, 0x1B, 0x1B, 0x74, 0x1B).Concat(B(encoded)), sent);
+    }
 }

@@ -475,7 +475,8 @@ namespace Plugin.BravoRia.Abstractions
             bool flag = false;
             if (character == 'ا') flag = true;
             else if (character == 'د') flag = true;
-            else if (character == '\u6230') flag = true;
+            else if (character == 'ذ') flag = true;
+            else if (character == 'و') flag = true;
             else if (character == 'ر') flag = true;
             else if (character == 'ز') flag = true;
             else if (character == 'ژ') flag = true;
@@ -523,6 +524,7 @@ namespace Plugin.BravoRia.Abstractions
             {
                 case 'ئ':
                 case 'ب':
+                case 'پ':
                 case 'ت':
                 case 'ث':
                 case 'ج':
@@ -714,7 +716,7 @@ namespace Plugin.BravoRia.Abstractions
             byte[] binary = new byte[charData.Length];
             for (int i = 0; i < charData.Length; i++)
             {
-                if ((character[i] < '{'))
+                if ((character[i] < '\x80'))
                     binary[i] = (byte)character[i];
                 else
                 {
