@@ -118,7 +118,7 @@ public class PrinterTests
     {
         using var hub = new LoopbackHub();
         var printer = await Open(hub, bgate: false);
-        Assert.Equal(0, await printer.cutPaper(false, false));
+        Assert.Equal(0, await printer.cutPaper(false, true));
         Assert.True(await hub.WaitFor(-1, B(0x1D, 0x56, 0, 0)));
         Assert.Equal(B(0x1D, 0x56, 0, 0), hub.Raw.Skip(hub.Raw.Length - 4).ToArray());
         Assert.Equal(-1, LoopbackHub.IndexOf(hub.Raw, B(0x42, 0x58, 0x4C)));
@@ -136,7 +136,7 @@ public class PrinterTests
         byte[] text = Enumerable.Range(0, 1500).Select(i => (byte)('a' + i % 26)).ToArray();
         int before = hub.Raw.Length;
         Assert.Equal(0, await printer.printText(text, null));
-        Assert.Equal(0, await printer.cutPaper(false, false));
+        Assert.Equal(0, await printer.cutPaper(false, true));
         var expected = B(0x08, 0x7E, 0x64, Id, 0x00, 0x04, 0, 0).Concat(text.Take(1024)).Concat(B(0x08, 0x7E, 0x64, Id, 0xDC, 0x01, 0, 0))
             .Concat(text.Skip(1024)).Concat(B(0x08, 0x7E, 0x64, Id, 4, 0, 0, 0, 0x1D, 0x56, 0, 0)).ToArray();
         Assert.True(await hub.WaitFor(-1, expected));
@@ -271,12 +271,12 @@ public class PrinterTests
         Assert.Equal(B(0x1D, 0x76, 0x30, 1, 12, 0, 48, 0), rle.Skip(3).Take(8).ToArray());
     }
 
-    // Full and partial cuts are both GS V.
+    // Full and partial cuts are both GS V: m 0 full, 1 partial; with feed, 65 (A) full, 66 (B) partial.
     [Theory]
-    [InlineData(true, true, 0x42)]
-    [InlineData(true, false, 0x41)]
-    [InlineData(false, true, 0x01)]
-    [InlineData(false, false, 0x00)]
+    [InlineData(true, true, 0x41)]
+    [InlineData(true, false, 0x42)]
+    [InlineData(false, true, 0x00)]
+    [InlineData(false, false, 0x01)]
     public async Task CutPaper_SendsGsV(bool feed, bool fullCut, int m)
     {
         Assert.Equal(B(0x1D, 0x56, m, 0), await Sent(p => p.cutPaper(feed, fullCut)));
@@ -318,6 +318,29 @@ public class PrinterTests
         hub.Reply(Id, B(0x1D, 0x49, 0x62), Encoding.ASCII.GetBytes("7E1\0BATTERY"));
         Assert.Equal(16u, await printer.checkBattStatus());
         Assert.True(await hub.WaitFor(Id, B(0x1D, 0x49, 0x62, 0x1D, 0x49, 0x42)));
+        await printer.closeService();
+    }
+
+    // Before openService and after closeService there is no connection to ask.
+    [Fact]
+    public async Task CheckBattStatus_NotOpen_Returns1002()
+    {
+        var printer = (MPosControllerPrinter)new MPosDeviceFactoryImplementation().createDevice(MPosDeviceType.MPOS_DEVICE_PRINTER);
+        Assert.Equal(1002u, await printer.checkBattStatus());
+        using var hub = new LoopbackHub();
+        printer = await Open(hub);
+        await printer.closeService();
+        Assert.Equal(1002u, await printer.checkBattStatus());
+    }
+
+    // A reply that ends with the 37 45 marker holds no level: the read fails (1000) and does not throw.
+    [Fact]
+    public async Task CheckBattStatus_MarkerAtTheEnd_Fails()
+    {
+        using var hub = new LoopbackHub();
+        var printer = await Open(hub);
+        hub.Reply(Id, B(0x1D, 0x49, 0x62), Encoding.ASCII.GetBytes("ABCDEFGHI7E"));
+        Assert.Equal(1000u, await printer.checkBattStatus());
         await printer.closeService();
     }
 
@@ -395,7 +418,7 @@ public class PrinterTests
             Assert.Equal(0, await p.cutPaper(true, true));
             return await p.setTransaction(0);
         });
-        Assert.Equal(B(0x1B, 0x74, 0x10, 'T', 0x1D, 0x56, 0x42, 0), sent);
+        Assert.Equal(B(0x1B, 0x74, 0x10, 'T', 0x1D, 0x56, 0x41, 0), sent);
     }
 
     [Fact]

@@ -103,11 +103,11 @@ namespace Plugin.BravoRia {
                 compressType = _PageModeInOut ? 0 : compressType;// ページモードは圧縮モードLのみサポート
 
                 if (1 == compressType) {
-                    result = MPosImagePrintCommand.getRleCmd(dataArray, outputWidth, outputHeight, 50, alignment, isDithering, threshold);
+                    result = MPosImagePrintCommand.getRleCmd(dataArray, outputWidth, outputHeight, (uint)brightness, alignment, isDithering, threshold);
                 } else if (2 == compressType) {
-                    result = MPosImagePrintCommand.getLZMACmd(dataArray, outputWidth, outputHeight, 50, alignment, isDithering, threshold);
+                    result = MPosImagePrintCommand.getLZMACmd(dataArray, outputWidth, outputHeight, (uint)brightness, alignment, isDithering, threshold);
                 } else {
-                    result = MPosImagePrintCommand.getGSv0Cmd(dataArray, outputWidth, outputHeight, 50, alignment, isDithering, threshold);
+                    result = MPosImagePrintCommand.getGSv0Cmd(dataArray, outputWidth, outputHeight, (uint)brightness, alignment, isDithering, threshold);
                 }
             } catch (Exception e) {
                 MPosDebug.WriteLine("PrinterImplementation getPrintImageData : ex = " + e.Message);

@@ -181,6 +181,13 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("PrinterImplementation checkBattStatus : START");
 
+            if(!IsOpen || _MPosConnection == null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation checkBattStatus : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("PrinterImplementation checkBattStatus : END");
+                return 1002;
+            }
+
             if((_lastStatus & 64) != 0)
             {
                 MPosDebug.WriteLine("PrinterImplementation checkBattStatus : MPOS_STATUS_BATT_LOW");
@@ -238,7 +245,7 @@ namespace Plugin.BravoRia
                 return 0;
             }
             
-            if(readData[indexStart] == 0x37 && readData[indexStart + 1] == 0x45 && readData[indexStart + 3] == 0x00)
+            if(readData[indexStart] == 0x37 && readData[indexStart + 1] == 0x45 && indexStart + 3 < readData.Length && readData[indexStart + 3] == 0x00)
             {
                 MPosDebug.WriteLine("PrinterImplementation checkBattStatus : readData = " + readData[indexStart + 2].ToString());
                 switch(readData[indexStart + 2])

@@ -345,7 +345,7 @@ namespace Plugin.BravoRia
                 }
                 catch (Exception e)
                 {
-
+                    MPosDebug.WriteLine("PrinterImplementation PrintBitmapWithBase64 : Exception = " + e);
                 }
 
                 MPosDebug.WriteLine("PrinterImplementation PrintBitmapWithBase64 : END");

@@ -234,6 +234,10 @@ namespace Plugin.BravoRia
 								// proceed
 								IsOpen = true;
 							}
+							else
+							{
+								IsOpen = false;
+							}
 						}
 						else
 						{

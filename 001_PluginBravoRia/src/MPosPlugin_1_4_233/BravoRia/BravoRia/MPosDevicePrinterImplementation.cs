@@ -415,7 +415,7 @@ namespace Plugin.BravoRia
 
             byte[] lpParsedCodeData = null;
 
-            if ((data.Substring(0, 2).CompareTo("{C") == 0) && (int.TryParse(data.Substring(2, data.Length - 2), out val)) && (data.Length % 2 == 0))
+            if (data.StartsWith("{C", StringComparison.Ordinal) && data.Skip(2).All(c => (c >= '0') && (c <= '9')) && (data.Length % 2 == 0))
             {
                 lpData = System.Text.Encoding.ASCII.GetBytes(data);
                 lpParsedCodeData = new byte[(lpData.Length / 2) + 1];

@@ -21,24 +21,24 @@ namespace Plugin.BravoRia
 			{
 				if (fullCut)
 				{
-					data[2] = 0x42;
+					data[2] = 0x41;
 				}
 				else if (!fullCut)
 				{
 					data[0] = 0x1d;
-					data[2] = 0x41; // GS V A
+					data[2] = 0x42; // GS V B
 				}
 			}
 			else
 			{
 				if (fullCut)
 				{
-					data[2] = 0x01;
+					data[2] = 0x00;
 				}
 				else if (!fullCut)
 				{
 					data[0] = 0x1d;
-					data[2] = 0x00; // GS V 0
+					data[2] = 0x01; // GS V 1
 				}
 			}
 

@@ -42,23 +42,23 @@ namespace Plugin.BravoRia
 
             // checking image type
             Guid imageEncoderId;
-            if (filePath.ToUpper().Contains(".JPG"))
+            if (filePath.ToUpper().EndsWith(".JPG"))
             {
                 imageEncoderId = BitmapDecoder.JpegDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".JPEG"))
+            else if (filePath.ToUpper().EndsWith(".JPEG"))
             {
                 imageEncoderId = BitmapDecoder.JpegDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".GIF"))
+            else if (filePath.ToUpper().EndsWith(".GIF"))
             {
                 imageEncoderId = BitmapDecoder.GifDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".PNG"))
+            else if (filePath.ToUpper().EndsWith(".PNG"))
             {
                 imageEncoderId = BitmapDecoder.PngDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".BMP"))
+            else if (filePath.ToUpper().EndsWith(".BMP"))
             {
                 imageEncoderId = BitmapDecoder.BmpDecoderId;
             }
