@@ -10,7 +10,7 @@ namespace Plugin.BravoRia.Abstractions
         public static string hexaString(byte[] array)
         {
             string retStr;
-            retStr = array.Select(d => d.ToString("X2")).Aggregate((current, next) => current + " " + next);
+            retStr = string.Join(" ", array.Select(d => d.ToString("X2")));
             retStr = retStr + " (" + array.Length + ")";
             if (retStr.IndexOf("42 58 4C") >= 0)
             {

@@ -114,10 +114,7 @@ namespace Plugin.BravoRia
 				isConnected = await this.connectSocketAsync(_HostAddress, _ServiceName, timeout);
 				if (isConnected == 0)
 				{
-					if (await this.startReadTask(deviceType))
-					{
-						_IsConnected = true;
-					}
+					_IsConnected = await this.startReadTask(deviceType);
 				}
 				else
 				{
@@ -554,6 +551,7 @@ namespace Plugin.BravoRia
 
 							MPosDebug.WriteLine("ConnectionImplementation writeSocketAsync : ex = " + ex.Message + ", ex.HResult = " + ex.HResult.ToString("X2"), this._DebugId);
 							nRestCount = 0;
+							result = 0;
 						}
 
 					}
@@ -1031,7 +1029,7 @@ namespace Plugin.BravoRia
 					if (_IsConnected == false)
 					{
 						await this.closeSocket();
-						if (await this.connectSocketAsync(_HostAddress, _ServiceName, 3000) == 0)
+						if (await this.connectSocketAsync(_HostAddress, _ServiceName, 3) == 0)
 						{
 							await Task.Delay(100);
 							_ConnectedEvent?.Invoke();
@@ -1136,7 +1134,7 @@ namespace Plugin.BravoRia
 				this._DataStored = data;
 			}
 
-			MPosDebug.WriteLine("setBufferStored : current buffer size = " + this._DataStored.Length, this._DebugId);
+			MPosDebug.WriteLine("setBufferStored : current buffer size = " + (this._DataStored != null ? this._DataStored.Length : 0), this._DebugId);
 
 		}
 

@@ -65,7 +65,7 @@ namespace Plugin.BravoRia
           await Task.Delay(10);
 
           stopwatch.Stop();
-          positions = MPosByteArrayHelper.searchBytePattern(expectedData, this._DataStream.ToArray());
+          lock (_Locker) positions = MPosByteArrayHelper.searchBytePattern(expectedData, this._DataStream.ToArray());
           if (positions.Count > 0)
             break;
           if (stopwatch.ElapsedMilliseconds > timeout)
