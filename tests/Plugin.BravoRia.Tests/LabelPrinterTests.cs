@@ -90,11 +90,13 @@ public class LabelPrinterTests
         Job("drawBarcode1D", p => p.drawBarcode1D("1234", 10, 20, (int)MPosLabel1dCodeType.MPOS_LABEL_1D_BARCODE_TYPE_CODE128, 2, 6, 100, 1, 0, 0), "B110,20,1,2,6,100,0,1,0,'1234'\r\n"),
         Job("drawBarcodeMaxiCode", p => p.drawBarcodeMaxiCode("ABC", 10, 20, 4), "B210,20,M,4,'ABC'\r\n"),
         Job("drawBarcodePDF417", p => p.drawBarcodePDF417("ABC", 10, 20, 5, 3, 2, 1, false, 'U', 2, 10, 0), "B210,20,P,5,3,2,1,0,U,2,10,0,'ABC'\r\n"),
+        Job("drawBarcodePDF417 binary mode", p => p.drawBarcodePDF417("ABC", 10, 20, 5, 3, 2, 0, false, 'U', 2, 10, 0), "B210,20,P,5,3,2,0,0,U,2,10,0,'ABC'\r\n"),
         Job("drawBarcodeQRCode", p => p.drawBarcodeQRCode("ABC", 10, 20, 4, '2', 1, 0), "B210,20,Q,2,M,4,0,'ABC'\r\n"),
         Job("drawBarcodeDataMatrix", p => p.drawBarcodeDataMatrix("ABC", 10, 20, 2, true, 1), "B210,20,D,2,R,1,'ABC'\r\n"),
         Job("drawBarcodeAztec", p => p.drawBarcodeAztec("ABC", 10, 20, 3, false, 10, false, 1, null, 0), "B210,20,A,3,0,10,0,1,,0,'ABC'\r\n"),
         Job("drawBarcodeCode49", p => p.drawBarcodeCode49("ABC", 10, 20, 2, 4, 50, 1, 7, 0), "B310,20,C,2,4,50,7,0,1,'ABC'\r\n"),
         Job("drawBarcodeCodaBlock", p => p.drawBarcodeCodaBlock("ABC", 10, 10, 2, 4, 50, false, 5, 'A', 1), "B210,10,C,2,4,50,0,5,A,1,0,'ABC'\r\n"),
+        Job("drawBarcodeCodaBlock 10 rows", p => p.drawBarcodeCodaBlock("ABC", 10, 10, 2, 4, 50, false, 5, 'A', 10), "B210,10,C,2,4,50,0,5,A,10,0,'ABC'\r\n"),
         Job("drawBarcodeMicroPDF", p => p.drawBarcodeMicroPDF("ABC", 10, 20, 2, 4, 0, 0), "B210,20,B,2,4,0,0,'ABC'\r\n"),
         Job("drawBarcodeIMB", p => p.drawBarcodeIMB("01234567094987654321", 10, 20, true, 0), "B310,20,I,0,1,'01234567094987654321'\r\n"),
         Job("drawBarcodeMSI", p => p.drawBarcodeMSI("1234", 10, 20, 2, 4, 50, 1, true, 2, 0), "B310,20,M,2,4,50,1,1,0,1,'1234'\r\n"),
@@ -109,6 +111,10 @@ public class LabelPrinterTests
         Job("drawImageFile threshold", p => p.drawImageFile(PngFile.Value, 10, 20, 16, 128, 0, 0), Image),
         Job("drawImageWithBase64", p => ((MPosDeviceLabelPrinterImplementation)p).drawImageWithBase64(Png, 10, 20, 16, 50, false, false), Image),
         Job("drawImageWithBase64 types", p => ((MPosDeviceLabelPrinterImplementation)p).drawImageWithBase64(Png, 10, 20, 16, 50, 0, 1), ImageRle),
+        Job("commonCommand", p => ((MPosDeviceLabelPrinterImplementation)p).commonCommand(true, "ABC"), "M1,ABC\r\n"),
+        Job("commonCommand off", p => ((MPosDeviceLabelPrinterImplementation)p).commonCommand(false, null), "M0,\r\n"),
+        Job("drawText9 code page", p => ((MPosDeviceLabelPrinterImplementation)p).drawText9(0, '0', 0, 0, 1, "é", 10, 20, 1, 1, false),
+            "T90,0,0,0,0010,0020,1,1,0,1,+000000,'\u0082'\r\n"),                           // CS index 1 is CP850: é is 82
         Job("printBuffer", p => p.printBuffer(1), "P1\r\n"),
         Job("printRawData", p => p.printRawData(A("SW200\r\n")), "SW200\r\n"),
         Job("setupRFID", p => p.setupRFID(1, 3, 1, 10), ">RFS,1,3,1,10\r\n"),
@@ -188,6 +194,35 @@ public class LabelPrinterTests
         Assert.Equal(0, await printer.setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_OUT));
         Assert.Equal(Query + "CB@^PI2\r\n^PI0\r\nCB@^PI4,2\r\n", Encoding.Latin1.GetString(hub.Received(1)));
     });
+
+    // The model query is not kept by another device's transaction on the shared hub connection: open reads the model.
+    [Fact]
+    public async Task GetModelName_ReadsTheModel_WhileTheReceiptPrinterIsInATransaction()
+    {
+        using var hub = new LoopbackHub();
+        hub.Reply(10, new byte[] { 0x1D, 0x49, 0x43 }, A("SRP-350III\0"));
+        hub.Reply(1, A("CB@^PI0"), A("SPP-L3000\r\n"));
+        var receipt = (MPosControllerPrinter)new MPosDeviceFactoryImplementation().createDevice(MPosDeviceType.MPOS_DEVICE_PRINTER);
+        receipt.selectInterface((int)MPosInterfaceType.MPOS_INTERFACE_WIFI, hub.Address);
+        receipt.selectCommandMode((int)MPosCommandMode.MPOS_COMMAND_MODE_BGATE);
+        Assert.Equal(0, await receipt.openService(10));
+        var printer = Create(hub.Address);
+        try
+        {
+            Assert.Equal(0, await receipt.setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_IN));
+            Assert.Equal(0, await printer.openService(1));
+            string model = null;
+            Assert.Equal(0, await printer.getModelName(m => model = m));
+            Assert.Equal("SPP-L3000", model);
+            Assert.Equal(Query, Encoding.Latin1.GetString(hub.Received(1)));
+        }
+        finally
+        {
+            await receipt.setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_OUT);
+            await printer.closeService();
+            await receipt.closeService();
+        }
+    }
 
     // ^cp answers 2 bytes; their bits become the status value, returned and raised on statusUpdateEvent.
     [Theory]

@@ -291,7 +291,14 @@ namespace Plugin.BravoRia
             }
 
             byte[] getModelNameCmd = Encoding.ASCII.GetBytes("CB@^PI0" + (char)0x0d + (char)0x0a + "^PI02" + (char)0x0d + (char)0x0a);
-            if (await this._MPosConnection.writeAsync(this.DeviceID, getModelNameCmd, true, true, 3000) != 0)
+            if (this.CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
+            {
+                byte[] readMode = Abstractions.MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, Abstractions.BgateDeviceReadMode.AUTO_ENABLE);
+                byte[] bgateCmdOnly = Abstractions.MPosBgateCmdBuilder.addMPosHeaderData((uint)this.DeviceID, getModelNameCmd);
+                getModelNameCmd = Abstractions.MPosByteArrayHelper.concat(readMode, bgateCmdOnly);
+            }
+
+            if (await this._MPosConnection.writeAsync(this.DeviceID, getModelNameCmd, false, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
             {
                 byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 2000);
                 if (destBytes != null)
@@ -348,7 +355,7 @@ namespace Plugin.BravoRia
                         getPrinterInformationCmd = Encoding.ASCII.GetBytes("CB@^" + "PI4,5" + (char)0x0d + (char)0x0a);
                         break;
                     default:
-                        break;
+                        return (int)ResultCode.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 if (this.CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
@@ -377,7 +384,7 @@ namespace Plugin.BravoRia
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getPrinterInformation : readData = " + this._PrinterStatus);
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getPrinterInformation : END");
 
-            if (string.IsNullOrEmpty(this._PrinterStatus))
+            if (nRet != (int)ResultCode.MPOS_SUCCESS || string.IsNullOrEmpty(this._PrinterStatus))
             {
                 return 1000;
             }

@@ -165,7 +165,8 @@ namespace Plugin.BravoRia
             }
             
 
-            String printCommand = "M1,";
+            String printCommand = "M" + (modeAttribute ? "1" : "0") + ",";
+            printCommand += data;
             printCommand += "\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation commonCommand : printCommand = " + printCommand);
 
@@ -411,7 +412,7 @@ namespace Plugin.BravoRia
                                 maxHeight = 920;
                                 break;
                             case (int)MPosLabelRotation.UPSIDE_DOWN:
-                                maxHeight = 880;
+                                maxHeight = 870;
                                 break;
                             default:
                                 break;
@@ -1621,7 +1622,8 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : printCommand = " + printCommand);
 
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int[] codePages = { 437, 850, 852, 860, 863, 865, 1252, 7, 857, 737, 1250, 1253, 1254, 855, 862, 866, 1251, 1255, 928, 864, 775, 1257, 858 };   // the code page of each "CS" index
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, getEncodedTextData(printCommand, codePages[charset]), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawText9 : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawText9 : END");

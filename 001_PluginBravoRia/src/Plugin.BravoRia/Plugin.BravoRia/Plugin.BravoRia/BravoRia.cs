@@ -192,7 +192,7 @@ namespace Plugin.BravoRia
                || (maximumRowCount < 0) || (maximumRowCount > 90)
                || (maximumColumnCount < 0) || (maximumColumnCount > 30)
                || (!new Int32[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 }.Contains(errorCorrectionLevel))
-               || (!new Int32[] { 1, 2 }.Contains(dataCompressionMethod))
+               || (!new Int32[] { 0, 1 }.Contains(dataCompressionMethod))
                || (!new Int32[] { 0, 1 }.Contains(hri ? 1 : 0))
                || (!new Int32[] { (int)'U', (int)'C' }.Contains(barcodeOriginPoint))
                || (moduleWidth < 0) || (moduleWidth > 255)
@@ -392,7 +392,7 @@ namespace Plugin.BravoRia
                 || (!new Int32[] { 0, 1, 2, 3 }.Contains(securityLevel ? 1 : 0))
                 || (numberOfCharactersPerRow < 1) || (numberOfCharactersPerRow > 62)
                 || (!Enum.GetValues(typeof(MPosLabelCodaBlockMode)).Cast<int>().Contains(mode))
-                || (numberOfRowToEncode < 0) || (numberOfRowToEncode > 1))
+                || (numberOfRowToEncode < 0) || (numberOfRowToEncode > 44))
             {
                 return -1;
             }
@@ -574,7 +574,7 @@ namespace Plugin.BravoRia
                 || (height < 0) || (height > 32767)
                 || (rowHeightOfMicroPDF417 < 0) || (rowHeightOfMicroPDF417 > 255)
                 || (narrowWidthOfMicroPDF417 < 0) || (narrowWidthOfMicroPDF417 > 255)
-                || (!new Int32[] { 0, 1 }.Contains(rotation)))
+                || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation)))
             {
                 return -result;
             }

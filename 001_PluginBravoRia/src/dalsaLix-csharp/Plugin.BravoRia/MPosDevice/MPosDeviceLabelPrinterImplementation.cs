@@ -56,8 +56,8 @@ namespace Plugin.BravoRia
                     await dw.StoreAsync();
 
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
-                    var decoder = await BitmapDecoder.CreateAsync(stream);
                     stream.Seek(0);
+                    var decoder = await BitmapDecoder.CreateAsync(stream);
 
                     var sbmp = await decoder.GetSoftwareBitmapAsync();
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + sbmp.PixelHeight + ", PixelWidth = " + sbmp.PixelWidth);
