@@ -51,6 +51,25 @@ public class DisplayTests
         Assert.False(display.isOpen());
     }
 
+    // An open at a wrong address fails and leaves nothing behind: a later open at the hub's address
+    // works, and the failed display reports no status from that connection.
+    [Fact]
+    public async Task FailedOpen_ReturnsOpenFailed_AndALaterOpenWorks()
+    {
+        var failed = Create("127.0.0.1:1");
+        int failedStatuses = 0;
+        failed.statusUpdateEvent += _ => Interlocked.Increment(ref failedStatuses);
+        Assert.Equal(1006, await failed.openService(110));
+
+        using var hub = new LoopbackHub();
+        var good = Create(hub.Address);
+        Assert.Equal(0, await good.openService(110));
+        Assert.True(await hub.WaitFor(0xFF, new byte[] { 0x01 }));
+        await Task.Delay(300);
+        Assert.Equal(0, failedStatuses);
+        await good.closeService();
+    }
+
     // Cursor to (1, line), ESC R ics, ESC t <table>, then the text in the page's encoding.
     [Theory]
     [InlineData("Hi", 437, 0, 1, "1F240101 1B5200 1B7400 4869")]

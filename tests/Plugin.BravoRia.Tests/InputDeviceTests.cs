@@ -103,4 +103,20 @@ public class InputDeviceTests
         Assert.True(await hub.WaitFor(-1, new byte[] { 0x08, 0x7E, 0x52, (byte)id, 0x01 }));
         await device.closeService();
     }
+
+    // The USB-serial (TTYUSB) controller, which the factory does not create: the direct mode
+    // selected before opening is kept, so it opens without the hub's device list and writes raw.
+    [Fact]
+    public async Task Ttyusb_KeepsTheDirectModeSelectedBeforeOpening()
+    {
+        using var hub = new LoopbackHub { Bgate = false };
+        MPosControllerTTYUSB device = new MPosControllerTTYUSBImplementation((int)MPosDeviceType.MPOS_DEVICE_USB_TO_SERIAL, 300);
+        Assert.Equal(0, device.selectInterface((int)MPosInterfaceType.MPOS_INTERFACE_WIFI, hub.Address));
+        Assert.Equal(0, device.selectCommandMode((int)MPosCommandMode.MPOS_COMMAND_MODE_DIRECT));
+        Assert.Equal(0, await device.openService());
+        byte[] io = { 0x41, 0x54, 0x0D, 0x0A };
+        Assert.Equal(0, await device.directIO(io));
+        Assert.True(await hub.WaitFor(-1, io));
+        Assert.Equal(0, await device.closeService());
+    }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -69,6 +70,40 @@ public class LookupTests
             await Lookup.refreshDevicesList((int)MPosInterfaceType.MPOS_INTERFACE_WIFI, 2);
         Assert.Equal(MPosInterfaceType.MPOS_INTERFACE_ETHERNET, Assert.Single(Lookup.getEthernetDeviceList()).IntefaceType);
         Assert.Equal(MPosInterfaceType.MPOS_INTERFACE_WIFI, Assert.Single(Lookup.getWifiDevicesList()).IntefaceType);
+    }
+
+    /// <summary>A UI thread: one thread that runs the callbacks posted to it one after another.</summary>
+    private sealed class UiThread : SynchronizationContext
+    {
+        private readonly BlockingCollection<(SendOrPostCallback, object)> _queue = new BlockingCollection<(SendOrPostCallback, object)>();
+
+        public UiThread() => new Thread(() =>
+        {
+            SetSynchronizationContext(this);
+            foreach (var (callback, state) in _queue.GetConsumingEnumerable()) callback(state);
+        }) { IsBackground = true }.Start();
+
+        public override void Post(SendOrPostCallback d, object state) => _queue.Add((d, state));
+
+        public Task<T> Run<T>(Func<Task<T>> job)
+        {
+            var started = new TaskCompletionSource<Task<T>>();
+            Post(_ => started.SetResult(job()), null);
+            return started.Task.Unwrap();
+        }
+    }
+
+    // An app starts a second lookup from its UI thread while the first still waits for replies: both end and find the hub.
+    [Fact]
+    public async Task Ethernet_SecondLookupFromTheUiThreadWhileTheFirstRuns_BothEnd()
+    {
+        int eth = (int)MPosInterfaceType.MPOS_INTERFACE_ETHERNET;
+        using (new UdpResponder(wifi: false))
+        {
+            var both = new UiThread().Run(() => Task.WhenAll(Lookup.refreshDevicesList(eth, 1), Lookup.refreshDevicesList(eth, 1)));
+            Assert.Same(both, await Task.WhenAny(both, Task.Delay(10000)));
+            Assert.Equal(new[] { 0, 0 }, await both);
+        }
     }
 
     [Theory]

@@ -1,23 +1,23 @@
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Plugin.BravoRia
 {
     internal static class DebugHelper
     {
-        static Dictionary<object, uint> d = new Dictionary<object, uint> { };
+        static ConditionalWeakTable<object, object> d = new ConditionalWeakTable<object, object>();
         static uint gid = 0;
 
         public static string GetId(this object o)
         {
             uint v = 0;
-            if (d.ContainsKey(o))
+            if (d.TryGetValue(o, out object id))
             {
-                v = d[o];
+                v = (uint)id;
             }
             else
             {
                 v = gid++;
-                d[o] = v;
+                d.Add(o, v);
             }
             return v.ToString();
         }

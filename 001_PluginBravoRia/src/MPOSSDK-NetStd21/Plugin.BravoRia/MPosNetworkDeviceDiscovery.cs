@@ -75,7 +75,7 @@ namespace Plugin.BravoRia
 			MPosDebug.WriteLine("sendMessage : START");
 			DatagramSocket listenerSocket;
 			DataWriter writer;
-			MPosNetworkDeviceDiscovery._SocketSemaphore.Wait();
+			await MPosNetworkDeviceDiscovery._SocketSemaphore.WaitAsync();
 			listenerSocket = new DatagramSocket();
 			listenerSocket.MessageReceived += socketOnMessageReceived;
 			writtenBytes = 0;
@@ -194,15 +194,14 @@ namespace Plugin.BravoRia
 					connectionInfo.PortNumber = ((sendNetworkInfo.Port[0] * 256) + sendNetworkInfo.Port[1]).ToString();
 					connectionInfo.Name = "Ethernet (" + connectionInfo.MacAddress + ")";
 
-					if (!networkDeviceCollection.Any(x => x.MacAddress == connectionInfo.MacAddress))
+					await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
 					{
-						MPosDebug.WriteLine("networkInfoReceived : NO SAME MAC ADDRESS");
-
-						await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
+						if (!networkDeviceCollection.Any(x => x.MacAddress == connectionInfo.MacAddress))
 						{
+							MPosDebug.WriteLine("networkInfoReceived : NO SAME MAC ADDRESS");
 							networkDeviceCollection.Add(connectionInfo);
-						});
-					}
+						}
+					});
 				}
 				else if (byData.Length >= 47 && byData[0] == '_' && byData[1] == '_' && byData[2] == '[' && byData[3] == 'I' && byData[4] == '_' && byData[5] == 'F' && byData[6] == ']' && byData[7] == '_' && byData[8] == '_' && byData[9] == '[' && byData[10] == 'R' && byData[11] == 'E' && byData[12] == 'G' && byData[13] == '_' && byData[14] == 'R' && byData[15] == 'S' && byData[16] == 'P' && byData[17] == ']')   //Wi-Fi Dongle Information
 				{
@@ -244,15 +243,14 @@ namespace Plugin.BravoRia
 						connectionInfo.Name += "(" + connectionInfo.MacAddress + ")";
 					}
 
-					if (!networkDeviceCollection.Any(x => x.MacAddress == connectionInfo.MacAddress))
+					await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
 					{
-						MPosDebug.WriteLine("networkInfoReceived : Wi-Fi Name = " + connectionInfo.Name + ", Address = " + connectionInfo.Address);
-
-						await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
+						if (!networkDeviceCollection.Any(x => x.MacAddress == connectionInfo.MacAddress))
 						{
+							MPosDebug.WriteLine("networkInfoReceived : Wi-Fi Name = " + connectionInfo.Name + ", Address = " + connectionInfo.Address);
 							networkDeviceCollection.Add(connectionInfo);
-						});
-					}
+						}
+					});
 				}
 				MPosDebug.WriteLine("networkInfoReceived : END");
 			}

@@ -66,6 +66,12 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("ScannerImplementation openService : START");
             MPosDebug.WriteLine("ScannerImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("ScannerImplementation openService : CommandMode = " + CommandMode.ToString());
+            if (isOpen())
+            {
+                MPosDebug.WriteLine("ScannerImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("ScannerImplementation openService : END");
+                return (int)MPosResults.MPOS_ALREADY_OPEN;
+            }
 
             _MPosConnection = MPosConnectionBuilderImplementation.Build(connectionType: InterfaceType, connectionInfo: _ConnectionString, commandMode: (int)CommandMode);
             if (_MPosConnection == null)

@@ -109,12 +109,18 @@ namespace Plugin.BravoRia
         /// <param name="timeout">Timeout time for obtaining device information [millisec]<br/>
         /// Minimum value:MIN_TIMEOUT_VALUE Maximum value:MAX_TIMEOUT_VALUE</param>
         /// <returns>Any of the following MPOS common error codes + below.<br/>
-        /// 0=Success,1006=MPOS_FAIL_ALREADY_USED</returns>
+        /// 0=Success,1=Already open,1006=MPOS_FAIL_ALREADY_USED</returns>
         public async Task<int> openService(int deviceId = 0, uint timeout = 5)
         {
             MPosDebug.WriteLine("TTYUSBImplementation openService : START");
             MPosDebug.WriteLine("TTYUSBImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("TTYUSBImplementation openService : CommandMode = " + CommandMode.ToString());
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine("TTYUSBImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("TTYUSBImplementation openService : END");
+                return (int)MPosError.MPOS_ALREADY_OPEN;
+            }
 
             int ret = 0;
             _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
@@ -229,18 +235,19 @@ namespace Plugin.BravoRia
         /// When you execute the method after any command execution, command execution will fail.</br>
         /// MPOS_SUCCESS(0)                          : Succeeded in specifying the command mode.</br>
         /// MPOS_FAIL_INVALID_PARAMETER(1004)        : The specified command mode is invalid.))</br>
-        /// <param name="commandMode">Command mode (0:BGATE 1:BGATE+AUX 2:OPOS+AUX) </param>
+        /// <param name="commandMode">Command mode (0:BGATE 1:DIRECT) </param>
         /// <return>Any of the following MPOS common error codes</return>
         public int selectCommandMode(int commandMode)
         {
             MPosDebug.WriteLine("TTYUSBImplementation selectCommandMode : START");
             MPosDebug.WriteLine("TTYUSBImplementation selectCommandMode : commandMode = " + commandMode.ToString());
-            if (commandMode == 1)
+            if (!Enum.IsDefined(typeof(MPosCommandMode), commandMode))
             {
                 MPosDebug.WriteLine("ScannerImplementation selectCommandMode : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("ScannerImplementation selectCommandMode : END");
                 return (int)MPosError.MPOS_FAIL_INVALID_PARAMETER;
             }
+            CommandMode = (MPosCommandMode)commandMode;
 
             MPosDebug.WriteLine("ScannerImplementation selectCommandMode : END");
             return 0;

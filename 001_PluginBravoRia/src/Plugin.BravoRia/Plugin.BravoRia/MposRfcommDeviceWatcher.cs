@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,6 +17,8 @@ namespace Plugin.BravoRia
 
         static private DeviceWatcher _deviceWatcher = null;
         static private ObservableCollection<MPosRfcommDevice> _resultCollection = new ObservableCollection<MPosRfcommDevice>();
+        static private TaskScheduler _eventScheduler = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;   // the watcher's events, one at a time in order
+        static private TaskCompletionSource<bool> _enumerationCompleted = null;
 
         #endregion    // End of Static field declaration block
 
@@ -28,9 +31,9 @@ namespace Plugin.BravoRia
         static public async Task<ObservableCollection<MPosRfcommDevice>> getRfcommDeviceCollection()
         {
             startDeviceWatcher();
-            await Task.Delay(100);
+            await _enumerationCompleted.Task;
             stopDeviceWatcher();
-            return _resultCollection;
+            return await Task.Factory.StartNew(() => new ObservableCollection<MPosRfcommDevice>(_resultCollection), CancellationToken.None, TaskCreationOptions.None, _eventScheduler);
         }
 
         static public int getCurrentDeviceCount()
@@ -69,6 +72,7 @@ namespace Plugin.BravoRia
             {
                 stopDeviceWatcher();
             }
+            TaskCompletionSource<bool> enumerationCompleted = _enumerationCompleted = new TaskCompletionSource<bool>();
 
             string[] requestedProperties = { "System.Devices.Aep.DeviceAddress", "System.Devices.Aep.IsConnected" };
 
@@ -81,6 +85,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("startDeviceWatcher : deviceWatcher is null");
                 MPosDebug.WriteLine("startDeviceWatcher : END");
+                enumerationCompleted.TrySetResult(false);
                 return ;
             }
             _deviceWatcher.Added += async (watcher, deviceInfo) =>
@@ -93,7 +98,7 @@ namespace Plugin.BravoRia
                         MPosDebug.WriteLine("MposRfcommDeviceWatcher : deviceWatcher.Added, id = " + deviceInfo.Id);
 
                     }
-                });
+                }, CancellationToken.None, TaskCreationOptions.None, _eventScheduler);
             };
 
             _deviceWatcher.EnumerationCompleted += async (watcher, obj) =>
@@ -101,7 +106,8 @@ namespace Plugin.BravoRia
                 await Task.Factory.StartNew(() =>
                 {
                     MPosDebug.WriteLine("startDeviceWatcher : Enumeration completed. ");
-                });
+                    enumerationCompleted.TrySetResult(true);
+                }, CancellationToken.None, TaskCreationOptions.None, _eventScheduler);
             };
 
             _deviceWatcher.Removed += async (watcher, deviceInfoUpdate) =>
@@ -120,7 +126,7 @@ namespace Plugin.BravoRia
                             break ;
                         }
                     }
-                });
+                }, CancellationToken.None, TaskCreationOptions.None, _eventScheduler);
                };
 
             _deviceWatcher.Stopped += async (watcher, obj) =>
@@ -128,7 +134,8 @@ namespace Plugin.BravoRia
                 await Task.Factory.StartNew(() =>
                 {
                     MPosDebug.WriteLine("startDeviceWatcher : deviceWatcher.Stopped");
-                });
+                    enumerationCompleted.TrySetResult(false);
+                }, CancellationToken.None, TaskCreationOptions.None, _eventScheduler);
             };
 
 

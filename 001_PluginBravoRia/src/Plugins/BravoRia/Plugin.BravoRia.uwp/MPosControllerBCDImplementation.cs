@@ -58,6 +58,12 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine($"BCDImplementation openService : START");
             MPosDebug.WriteLine($"BCDImplementation openService : ConnectionString = {_ConnectionString}");
             MPosDebug.WriteLine($"BCDImplementation openService : CommandMode = {CommandMode}");
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine($"BCDImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine($"BCDImplementation openService : END");
+                return 1;   // already open
+            }
             _MPosConnection = MPosConnectionBuilderImplementation.Build(
                 InterfaceType, _ConnectionString,
                 (int)CommandMode);
@@ -93,6 +99,11 @@ namespace Plugin.BravoRia
 
             if (IsOpen == false)
             {
+                MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
                 ret = 1006;   // open failed
@@ -393,23 +404,23 @@ namespace Plugin.BravoRia
             // check if Image Type is supported
             Guid bitmapDecoderGuid;
             string format = filePath.ToUpper();
-            if (format.Contains(".JPG"))
+            if (format.EndsWith(".JPG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
             }
-            else if (format.Contains(".JPEG"))
+            else if (format.EndsWith(".JPEG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
             }
-            else if (format.Contains(".GIF"))
+            else if (format.EndsWith(".GIF"))
             {
                 bitmapDecoderGuid = BitmapDecoder.GifDecoderId;
             }
-            else if (format.Contains(".PNG"))
+            else if (format.EndsWith(".PNG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.PngDecoderId;
             }
-            else if (format.Contains(".BMP"))
+            else if (format.EndsWith(".BMP"))
             {
                 bitmapDecoderGuid = BitmapDecoder.BmpDecoderId;
             }

@@ -64,7 +64,7 @@ namespace Plugin.BravoRia
         ///  2. openService(int deviceId)
         /// </summary>
         /// <param name="deviceId">deviceId to tagrget device to open</param>
-        /// <returns>0(success) or MPOS_FAIL_CONNECTED_FAILED(open failed) </returns>
+        /// <returns>0(success), MPOS_ALREADY_OPEN or MPOS_FAIL_CONNECTED_FAILED(open failed) </returns>
         public async Task<int> openService(int deviceId = 0, uint timeout = 5)
         {
             int ret = 0;
@@ -73,6 +73,12 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("ScaleImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("ScaleImplementation openService : CommandMode = " + CommandMode.ToString());
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine("ScaleImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("ScaleImplementation openService : END");
+                return (int)MPOSResponseCode.MPOS_ALREADY_OPEN;
+            }
 
             _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
             if (_MPosConnection == null)

@@ -25,7 +25,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("checkRfcommConnection : rfcommInfoDisp.Id = " + bluetoothRfcomm.Id);
                 DeviceInformation rfcommInfo = await DeviceInformation.CreateFromIdAsync(bluetoothRfcomm.Id, new[] { "System.Devices.Aep.IsConnected" });
                 var kvp = rfcommInfo.Properties.FirstOrDefault(p => p.Key == "System.Devices.Aep.IsConnected");
-                ret = (bool)kvp.Value;
+                ret = kvp.Value as bool? ?? ret;
             }
 
             MPosDebug.WriteLine("checkRfcommConnection : isConnected = " + ret);
