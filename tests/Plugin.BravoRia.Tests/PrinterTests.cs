@@ -453,12 +453,16 @@ public class PrinterTests
         Assert.Equal(1002, await call(printer));
     }
 
-    // Alef takes its final form after a letter that joins it (pe) and stays isolated after one that
-    // does not (zal, vav), in both Farsi code pages; FARSI ends the line with LF.
+    // Alef takes its final form after a letter that joins it (pe, and the Arabic kaf and yeh as their Farsi
+    // twins) and stays isolated after one that does not (zal, vav), in both Farsi code pages; the Farsi comma
+    // stays a comma; FARSI ends the line with LF.
     [Theory]
     [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI_II, "\u0648\u0627", new[] { 0x90, 0xF8 })]
     [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI_II, "\u0630\u0627", new[] { 0x90, 0xA3 })]
     [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI, "\u067E\u0627", new[] { 0x91, 0x95, 0x0A })]
+    [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI_II, "\u0643\u0627", new[] { 0x91, 0xEE })]
+    [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI, "\u064A\u0627", new[] { 0x91, 0xFE, 0x0A })]
+    [InlineData(MPosCodePage.MPOS_CODEPAGE_FARSI, "\u060C", new[] { 0x8A, 0x0A })]
     public async Task PrintText_FarsiAlefJoinsOnlyAJoiningLetter(MPosCodePage codePage, string text, int[] encoded)
     {
         byte[] sent = await Sent(async p =>

@@ -284,6 +284,7 @@ namespace Plugin.BravoRia.Abstractions
                         }
                         break;
 
+                    case 'ك':
                     case 'ک':
                         data[i] = 0xED;
                         if (i - 1 >= 0)
@@ -356,6 +357,7 @@ namespace Plugin.BravoRia.Abstractions
                         }
                         break;
 
+                    case 'ي':
                     case 'ی':
                         if (((i + 1 != character.Length) && !isMonfaselCharacter(character[i + 1]))
                          && !isEnglish(character[i + 1]))
@@ -545,8 +547,10 @@ namespace Plugin.BravoRia.Abstractions
                 case 'ن':
                 case 'ه':
                 case 'چ':
+                case 'ك':
                 case 'ک':
                 case 'گ':
+                case 'ي':
                 case 'ی':
                     return false;
             }
@@ -702,10 +706,6 @@ namespace Plugin.BravoRia.Abstractions
                 d++;
             }
             for (i = 0; i < a; i++) { sline[d] = dbuffer[i]; d++; }
-            for (i = 0; i < sline.Length; i++)
-            {
-                if ((sline[i] & 0xff) == 0x8a) sline[i] = (byte)0x89;
-            }
             return (sline);
         }
 
@@ -907,6 +907,7 @@ namespace Plugin.BravoRia.Abstractions
                             else
                                 binary[i] = 0xec;
                             break;
+                        case 0x643:
                         case 0x6a9:
                             if ((i + 1 == charData.Length) || ((i + 1 != charData.Length) && ((character[i + 1] == ' ') || (character[i + 1] == '\n'))))
                                 binary[i] = 0xed;
@@ -958,6 +959,7 @@ namespace Plugin.BravoRia.Abstractions
                             else
                                 binary[i] = 0xfa;
                             break;
+                        case 0x64a:
                         case 0x6cc:
 
 
