@@ -38,7 +38,7 @@ namespace Windows.Data.Pdf
 		public PdfPage GetPage(uint pageIndex) => new PdfPage(_pdf, (int)pageIndex);
 	}
 
-	public sealed class PdfPage
+	public sealed class PdfPage : IDisposable
 	{
 		private const int Dpi = 96;
 		private readonly byte[] _pdf;
@@ -53,6 +53,9 @@ namespace Windows.Data.Pdf
 		}
 
 		public Size Size { get; }
+
+		// The page holds no native resource here: each render reads the document's bytes.
+		public void Dispose() { }
 
 		public IAsyncAction RenderToStreamAsync(IRandomAccessStream outputStream) =>
 			RenderToStreamAsync(outputStream, new PdfPageRenderOptions());

@@ -77,6 +77,38 @@ public class ConnectionTests
         finally { await connection.closeAsync(); }
     }
 
+    // Two hubs open at once: each connection keeps its own read loop and hands its data to its own subscribers only.
+    [Fact]
+    public async Task TwoConnections_EachReadsAndDeliversItsOwnData()
+    {
+        using var listenerA = new TcpListener(IPAddress.Loopback, 0);
+        using var listenerB = new TcpListener(IPAddress.Loopback, 0);
+        listenerA.Start();
+        listenerB.Start();
+        var (a, b) = (Connection(listenerA), Connection(listenerB));
+        var (gotA, gotB) = (new List<byte>(), new List<byte>());
+        a.addDataReadEvent((id, data) => { lock (gotA) gotA.AddRange(data); });
+        b.addDataReadEvent((id, data) => { lock (gotB) gotB.AddRange(data); });
+        var acceptA = listenerA.AcceptTcpClientAsync();
+        Assert.True(await a.openAsync(MPosDeviceType.MPOS_DEVICE_PRINTER, 3));
+        using var hubA = await acceptA;
+        var acceptB = listenerB.AcceptTcpClientAsync();
+        Assert.True(await b.openAsync(MPosDeviceType.MPOS_DEVICE_PRINTER, 3));
+        using var hubB = await acceptB;
+        try
+        {
+            foreach (byte c in new[] { (byte)'1', (byte)'2' })
+            {
+                await Task.Delay(300);
+                await hubA.GetStream().WriteAsync(new byte[] { 0x42, 0x58, 0x4C, 40, 0, 1, c });
+            }
+            for (int i = 0; i < 100 && gotA.Count < 2; i++) await Task.Delay(20);
+            Assert.Equal("12", System.Text.Encoding.ASCII.GetString(gotA.ToArray()));
+            Assert.Empty(gotB);
+        }
+        finally { await a.closeAsync(); await b.closeAsync(); }
+    }
+
     [Fact]
     public void SetBufferStored_Null_DoesNotThrow()
     {

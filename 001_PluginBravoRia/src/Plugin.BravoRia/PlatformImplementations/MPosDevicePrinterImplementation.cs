@@ -293,6 +293,7 @@ namespace Plugin.BravoRia
               {
                 stream.Dispose();
               }
+              pdfPage.Dispose();
             }
 
             stream = null;

@@ -30,14 +30,14 @@ namespace Plugin.BravoRia
 		private bool _IsConnected { get; set; } = false;
 		private List<int> _DeviceIdList = new List<int>();
 		private bool _WritingInProgress { get; set; } = false;
-		private static event Action<int[]> _DevListUpdateEvent = null;
-		private static event Action<int, byte[]> _StatusUpdateEvent = null;
-		private static event Action<int, byte[]> _DataEvent = null;
-		private static event Action _DisconnectedEvent = null;
-		private static event Action _ConnectedEvent = null;
+		private event Action<int[]> _DevListUpdateEvent = null;
+		private event Action<int, byte[]> _StatusUpdateEvent = null;
+		private event Action<int, byte[]> _DataEvent = null;
+		private event Action _DisconnectedEvent = null;
+		private event Action _ConnectedEvent = null;
 
-		private static Task _StatusEventTask = null;
-		private static CancellationTokenSource _StatusEventCts = null;
+		private Task _StatusEventTask = null;
+		private CancellationTokenSource _StatusEventCts = null;
 		public bool _PageModeInOut { get; set; } = false;
 		public bool _TransactionModeInOut { get; set; } = false;
 		public MPosConnectionImplementation(MPosInterfaceType connectionType, string connectionInfo, int commandMode )

@@ -30,6 +30,9 @@ namespace Plugin.BravoRia
 
       var byteArray = this._MemStream.ToArray();
       var positions = MPosByteArrayHelper.searchBytePattern(new byte[] { (Byte)'B', (Byte)'X', (Byte)'L' }, byteArray);
+      for (int ip = 1; ip < positions.Count; ip++) // a pattern inside the previous frame's header or payload is data, not a frame
+        if (positions[ip] < positions[ip - 1] + 6 + byteArray[positions[ip - 1] + 4] * 256 + byteArray[positions[ip - 1] + 5])
+          positions.RemoveAt(ip--);
       MPosDebug.WriteLine("MPosBgateDataParser dataEnqueue : positions.Count = " + positions.Count);
       if (positions.Count == 0)
       {

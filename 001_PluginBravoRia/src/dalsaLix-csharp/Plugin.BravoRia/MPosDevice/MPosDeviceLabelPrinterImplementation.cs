@@ -199,7 +199,7 @@ namespace Plugin.BravoRia
                         pageNumber = (int)document.PageCount - 1;
                     }
 
-                    PdfPage page = document.GetPage((uint)pageNumber);
+                    using PdfPage page = document.GetPage((uint)pageNumber);
                     WriteableBitmap wb = new WriteableBitmap((int)page.Size.Width, (int)page.Size.Height);
 
                     using (var stream = new InMemoryRandomAccessStream())
