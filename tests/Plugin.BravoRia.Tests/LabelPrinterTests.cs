@@ -274,7 +274,7 @@ public class LabelPrinterTests
         await AssertSent(hub, "SW400\r\n");
     });
 
-    // Bad values are refused with 1004 (the facades of BravoRia.cs with -1) and nothing is sent.
+    // Bad values are refused with 1004 (the facades of MPosDeviceLabelPrinterImplementation.Drawing.cs with -1) and nothing is sent.
     [Fact]
     public Task InvalidParameters_AreRefused() => WithPrinter(async (printer, hub) =>
     {
