@@ -74,7 +74,7 @@ namespace Plugin.BravoRia
         }
 
 
-        var DeviceId = (_DeviceId = (int)subArray[3]);
+        var DeviceId = (_DeviceId = subArray[3]);
         var dataLength = subArray[4] * 256 + subArray[5];
 
         MPosDebug.WriteLine("MPosBgateDataParser dataEnqueue : deviceId = " + DeviceId.ToString() + ", dataLength = " + dataLength.ToString());

@@ -42,7 +42,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine($"ConnectionBuilderImplementation Build : START");
 
-            if (!((System.Collections.IEnumerable)System.Enum.GetValues(typeof(MPosInterfaceType))).Cast<int>().Any(x => x == (int)connectionType))
+            if (!System.Enum.GetValues(typeof(MPosInterfaceType)).Cast<int>().Any(x => x == (int)connectionType))
             {
                 MPosDebug.WriteLine($"ConnectionBuilderImplementation Build : NOT MPosInterfaceType Member");
                 MPosDebug.WriteLine($"ConnectionBuilderImplementation Build : END");

@@ -48,13 +48,13 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine($"BCDImplementation openService : END");
                 return 1;   // already open
             }
-            int ret = (int)await openService(DeviceID, timeout);
+            int ret = await openService(DeviceID, timeout);
             return ret;
         }
 
         public async Task<int> openService(int deviceId = 0, uint timeout = 5)
         {
-            int ret = (int)MPosErrorCode.MPOS_SUCCESS;
+            int ret = MPosErrorCode.MPOS_SUCCESS;
             MPosDebug.WriteLine($"BCDImplementation openService : START");
             MPosDebug.WriteLine($"BCDImplementation openService : ConnectionString = {_ConnectionString}");
             MPosDebug.WriteLine($"BCDImplementation openService : CommandMode = {CommandMode}");
@@ -110,10 +110,10 @@ namespace Plugin.BravoRia
             }
             else
             {
-                ret = (int)MPosErrorCode.MPOS_SUCCESS;
+                ret = MPosErrorCode.MPOS_SUCCESS;
             }
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE &&
-                    ret == (int)MPosErrorCode.MPOS_SUCCESS)
+                    ret == MPosErrorCode.MPOS_SUCCESS)
             {
                 //	Add the device
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
@@ -143,7 +143,7 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine($"BCDImplementation closeService : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
 
         public bool isOpen()
@@ -157,7 +157,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine($"BCDImplementation selectCommandMode : commandMode = {commandMode}");
             CommandMode = (MPosCommandMode)commandMode;
             MPosDebug.WriteLine($"ScannerImplementation selectCommandMode : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
 
         public int selectInterface(int interfaceType, string address)
@@ -170,13 +170,13 @@ namespace Plugin.BravoRia
                 _ConnectionString = address;
                 MPosDebug.WriteLine($"BCDImplementation selectInterface : _ConnectionString = {_ConnectionString}");
                 MPosDebug.WriteLine($"BCDImplementation selectInterface : END");
-                return (int)MPosErrorCode.MPOS_SUCCESS;
+                return MPosErrorCode.MPOS_SUCCESS;
             }
             else
             {
                 MPosDebug.WriteLine($"BCDImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine($"BCDImplementation selectInterface : END");
-                return (int)MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;
             }
         }
 
@@ -184,7 +184,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> setTransaction(int transactionMode)
         {
-            int ret = (int)MPosErrorCode.MPOS_FAIL_UNRECOGNIZED_COMMAND;
+            int ret = MPosErrorCode.MPOS_FAIL_UNRECOGNIZED_COMMAND;
             return ret;
         }
 
@@ -196,7 +196,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine($"BCDImplementation directIO : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
 
             int writeLength = 0;
@@ -212,11 +212,11 @@ namespace Plugin.BravoRia
             if (writeLength <= 0)
             {
                 MPosDebug.WriteLine($"BCDImplementation directIO : END");
-                return (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                return MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
             }
 
             MPosDebug.WriteLine($"BCDImplementation directIO : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
 
         public async Task<int> displayString(String data, int codePage, int internationalCharacterSet, int line)
@@ -226,7 +226,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation displayString : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine($"BCDImplementation displayString : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
 
             List<byte> cmdList = new List<byte>();
@@ -246,11 +246,11 @@ namespace Plugin.BravoRia
             if (writeLength <= 0)
             {
                 MPosDebug.WriteLine($"BCDImplementation displayString : END");
-                return (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                return MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
             }
 
             MPosDebug.WriteLine($"BCDImplementation displayString : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
 
         private byte[] getEncodedTextData(String data, int codepage)
@@ -263,7 +263,7 @@ namespace Plugin.BravoRia
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
             byte[] charsetCmd = null;
-            charsetCmd = getCharactersetCmd((int)codepage);
+            charsetCmd = getCharactersetCmd(codepage);
 
             byte[] textData = null;
             switch ((MPosCodePage)codepage)
@@ -325,21 +325,21 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation storeImage : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine($"BCDImplementation storeImage : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
 
             if (width == 0)
             {
                 MPosDebug.WriteLine($"BCDImplementation storeImage : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine($"BCDImplementation storeImage : END");
-                return (int)MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             if (!(platformImage is BitmapImage || platformImage is WriteableBitmap))
             {
                 MPosDebug.WriteLine($"BCDImplementation storeImage : Type not supported");
                 MPosDebug.WriteLine($"BCDImplementation storeImage : END");
-                return (int)MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;                
+                return MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;                
             }
 
             int writelength = 0;
@@ -378,16 +378,16 @@ namespace Plugin.BravoRia
                     writelength != printImage.Length)
             {
                 MPosDebug.WriteLine($"BCDImplementation storeImage : END");
-                return (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                return MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
             }
 
             MPosDebug.WriteLine($"BCDImplementation storeImage : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
 
         public async Task<int> storeImageFile(string filePath, int width, int imageNumber)
         {
-            int result = (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+            int result = MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
             MPosDebug.WriteLine($"BCDImplementation storeImageFile : START");
             MPosDebug.WriteLine($"BCDImplementation storeImageFile : filePath = {filePath}, width = {width}, imageNumber = {imageNumber}");
 
@@ -395,7 +395,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation storeImageFile : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine($"BCDImplementation storeImageFile : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine($"BCDImplementation storeImageFile : filePath = {filePath}");
@@ -435,7 +435,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation storeImageFile : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine($"BCDImplementation storeImageFile : END");
-                return (int)MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosErrorCode.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             int writelength = 0;
@@ -468,11 +468,11 @@ namespace Plugin.BravoRia
                     }
                 }
                 MPosDebug.WriteLine($"BCDImplementation storeImageFile : written bytes = {writelength}");
-                result = (int)MPosErrorCode.MPOS_SUCCESS;
+                result = MPosErrorCode.MPOS_SUCCESS;
                 if (printImage == null ||
                     writelength != printImage.Length)
                 {
-                    result = (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                    result = MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
                 }
             }
             catch (Exception ex)
@@ -482,13 +482,13 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine($"BCDImplementation storeImageFile : END");
                 if (ex.HResult == unchecked((int)0x80070005))
                 {
-                    result = (int)MPosErrorCode.MPOS_FAIL_WRITE_PERMISSION;
+                    result = MPosErrorCode.MPOS_FAIL_WRITE_PERMISSION;
                     MPosDebug.WriteLine($"BCDImplementation storeImageFile : UnauthorizedAccessException");
                 }
                 else if (ex.HResult == unchecked((int)0x80070002))
                 {
                     MPosDebug.WriteLine($"BCDImplementation storeImageFile : FileNotFoundException");
-                    result = (int)MPosErrorCode.MPOS_FAIL_FILE_NOT_FOUND;
+                    result = MPosErrorCode.MPOS_FAIL_FILE_NOT_FOUND;
                 }
             }
 
@@ -613,13 +613,13 @@ namespace Plugin.BravoRia
         //===========================================
         public async Task<int> displayImage(int imageNumber, int xPos, int yPos)
         {
-            int result = (int)MPosErrorCode.MPOS_SUCCESS;
+            int result = MPosErrorCode.MPOS_SUCCESS;
             MPosDebug.WriteLine($"BCDImplementation displayImage : START", _DebugId);
             if (!IsOpen || _MPosConnection == null)
             {
                 MPosDebug.WriteLine($"BCDImplementation displayImage : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine($"BCDImplementation displayImage : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
             List<byte> cmdList = new List<byte>();
             cmdList.AddRange(getImageDisplayCmd(imageNumber, xPos, yPos));
@@ -634,7 +634,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine($"BCDImplementation displayImage : written bytes = {writeLength}");
                 if (writeLength <= 0)
                 {
-                    result = (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                    result = MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
                 }
             }
 
@@ -650,7 +650,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation clearImage : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine($"BCDImplementation clearImage : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
             int writeLength = await _MPosConnection.writeAsync(DeviceID, getClearImageCmd(imageNumber), true, true);
 
@@ -658,11 +658,11 @@ namespace Plugin.BravoRia
             if (writeLength <= 0)
             {
                 MPosDebug.WriteLine($"BCDImplementation clearImage : END");
-                return (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                return MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
             }
 
             MPosDebug.WriteLine($"BCDImplementation clearImage : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
         //===========================================
         public async Task<int> showCursor(int cursor)
@@ -672,7 +672,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation showCursor : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine($"BCDImplementation showCursor : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
             int writeLength = await _MPosConnection
                 .writeAsync(DeviceID, getShowCursorCmd(cursor), true, true);
@@ -681,11 +681,11 @@ namespace Plugin.BravoRia
             if (writeLength <= 0)
             {
                 MPosDebug.WriteLine($"BCDImplementation showCursor : END");
-                return (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                return MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
             }
 
             MPosDebug.WriteLine($"BCDImplementation showCursor : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
         //===========================================
         public async Task<int> clearScreen()
@@ -695,7 +695,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation clearScreen : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine($"BCDImplementation clearScreen : END");
-                return (int)MPosErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPosErrorCode.MPOS_FAIL_NO_OPEN;
             }
             int writeLength = await _MPosConnection
                 .writeAsync(DeviceID, getClearScreenCmd(), true, true);
@@ -704,11 +704,11 @@ namespace Plugin.BravoRia
             if (writeLength <= 0)
             {
                 MPosDebug.WriteLine($"BCDImplementation clearScreen : END");
-                return (int)MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
+                return MPosErrorCode.MPOS_FAIL_WRITE_TIMEOUT;
             }
 
             MPosDebug.WriteLine($"BCDImplementation clearScreen : END");
-            return (int)MPosErrorCode.MPOS_SUCCESS;
+            return MPosErrorCode.MPOS_SUCCESS;
         }
 
         //================================================================
@@ -744,7 +744,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine($"BCDImplementation onConnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine($"BCDImplementation onConnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((uint)MPosConnectionStatus.CONNECTION_STATUS_NORMAL);
+            statusUpdateEvent?.Invoke(MPosConnectionStatus.CONNECTION_STATUS_NORMAL);
         }
 
         private void onDisconnectedEvent()
@@ -755,7 +755,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine($"BCDImplementation onDisconnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine($"BCDImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((uint)MPosConnectionStatus.CONNECTION_STATUS_DISCONNECT);
+            statusUpdateEvent?.Invoke(MPosConnectionStatus.CONNECTION_STATUS_DISCONNECT);
         }
 
         private void onDataReadEvent(Int32 deviceId, Byte[] data)
@@ -778,10 +778,10 @@ namespace Plugin.BravoRia
         {
             if (!(devList.Any(x => x == DeviceID)))
             {
-                statusUpdateEvent?.Invoke((uint)MPosConnectionStatus.CONNECTION_STATUS_DISCONNECT);
+                statusUpdateEvent?.Invoke(MPosConnectionStatus.CONNECTION_STATUS_DISCONNECT);
                 return;
             }
-            statusUpdateEvent?.Invoke((uint)MPosConnectionStatus.CONNECTION_STATUS_NORMAL);
+            statusUpdateEvent?.Invoke(MPosConnectionStatus.CONNECTION_STATUS_NORMAL);
         }
 
         #region Private methods
@@ -789,8 +789,8 @@ namespace Plugin.BravoRia
         {
             byte[] moveCursorPosCmd = new byte[4];
             /* US  |  U1  |  U2  |  U3  */
-            moveCursorPosCmd[0] = ((byte)0x1F);      // 0x1F : US
-            moveCursorPosCmd[1] = ((byte)0x24);      // 0x24 : '$'
+            moveCursorPosCmd[0] = 0x1F;      // 0x1F : US
+            moveCursorPosCmd[1] = 0x24;      // 0x24 : '$'
             moveCursorPosCmd[2] = posX;
             moveCursorPosCmd[3] = posY;
             return moveCursorPosCmd;
@@ -803,8 +803,8 @@ namespace Plugin.BravoRia
         {
             byte[] interCharSetCmd = new byte[3];
 
-            interCharSetCmd[0] = ((byte)0x1B);     // 0x1B : ESC
-            interCharSetCmd[1] = ((byte)0x52);     // 0x52 : 'R'
+            interCharSetCmd[0] = 0x1B;     // 0x1B : ESC
+            interCharSetCmd[1] = 0x52;     // 0x52 : 'R'
             interCharSetCmd[2] = (byte)interCharSet;  // n : 0 ~ 13(U.S.A~Turkey)
             return interCharSetCmd;
         }
@@ -812,7 +812,7 @@ namespace Plugin.BravoRia
         private byte[] getClearScreenCmd()
         {
             byte[] clearCmd = new byte[1];
-            clearCmd[0] = (byte)0xC;
+            clearCmd[0] = 0xC;
             return clearCmd;
         }
 
@@ -822,9 +822,9 @@ namespace Plugin.BravoRia
 
             /* ESC  | U1 | U2 |  U3 | */
             /* 0x1B | 'I'| 0x01 | (1-8) */
-            clearCmd[0] = (byte)0x1B;      /* ESC */
+            clearCmd[0] = 0x1B;      /* ESC */
             clearCmd[1] = (byte)'I';
-            clearCmd[2] = (byte)0x01;
+            clearCmd[2] = 0x01;
             clearCmd[3] = (byte)imageNumber;
 
             return clearCmd;
@@ -835,7 +835,7 @@ namespace Plugin.BravoRia
             byte[] showCursorInfoCmd = new byte[3];
 
             /* US  |  U1  |   U2  |   U3   */
-            showCursorInfoCmd[0] = (byte)0x1F;               //US
+            showCursorInfoCmd[0] = 0x1F;               //US
             showCursorInfoCmd[1] = (byte)'C';                //'C'
             showCursorInfoCmd[2] = (byte)cursor;             //0(CURSOR_ON), 1(CURSOR_OFF), 2(CURSOR_BLKN)
             return showCursorInfoCmd;
@@ -985,9 +985,9 @@ namespace Plugin.BravoRia
             byte[] showImageCmd = new byte[6];
             /* ESC  | U1 | U2 |  U3 | U4 | U5 | U6*/
             /* 0x1B | 'I'| 0x03 | X(0~128) | LinNM(max=10) | Image NUM(1-8) */
-            showImageCmd[0] = (byte)0x1B;  /* ESC */
+            showImageCmd[0] = 0x1B;  /* ESC */
             showImageCmd[1] = (byte)'I';
-            showImageCmd[2] = (byte)0x03;
+            showImageCmd[2] = 0x03;
             showImageCmd[3] = (byte)posX;
             showImageCmd[4] = (byte)posY;
             showImageCmd[5] = (byte)nImageNumber;

@@ -36,7 +36,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("DallasKeyImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("DallasKeyImplementation openService : END");
-                return (int)FuncResult.MPOS_ALREADY_OPEN;
+                return FuncResult.MPOS_ALREADY_OPEN;
             }
 
             return await openService(DeviceID, timeout);
@@ -49,14 +49,14 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine($"DallasKeyImplementation openService : ConnectionString = {_ConnectionString}");
             MPosDebug.WriteLine($"DallasKeyImplementation openService : CommandMode = {CommandMode}");
 
-            int func_result = (int)FuncResult.MPOS_SUCCESS;
+            int func_result = FuncResult.MPOS_SUCCESS;
 
             _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
             if (_MPosConnection == null)
             {
                 MPosDebug.WriteLine($"DallasKeyImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("DallasKeyImplementation openService : END");
-                return (int)FuncResult.MPOS_FAIL_INTERFACE;
+                return FuncResult.MPOS_FAIL_INTERFACE;
             }
 
 
@@ -92,12 +92,12 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                func_result = (int)FuncResult.MPOS_FAIL_INTERFACE;
+                func_result = FuncResult.MPOS_FAIL_INTERFACE;
             }
 
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                if (func_result == (int)FuncResult.MPOS_SUCCESS)
+                if (func_result == FuncResult.MPOS_SUCCESS)
                 {
                     MPosConnectionBuilderImplementation.AddDevice(DeviceID);
                 }
@@ -118,7 +118,7 @@ namespace Plugin.BravoRia
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
 
-            int func_result = (int)FuncResult.MPOS_SUCCESS;
+            int func_result = FuncResult.MPOS_SUCCESS;
             IsOpen = false;
 
             statusUpdateEvent = null;
@@ -159,7 +159,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("DallasKeyImplementation selectCommandMode : END");
 
-            return (int)FuncResult.MPOS_SUCCESS;
+            return FuncResult.MPOS_SUCCESS;
         }
 
         public int selectInterface(int interfaceType, string address)
@@ -176,17 +176,17 @@ namespace Plugin.BravoRia
 
                 MPosDebug.WriteLine("DallasKeyImplementation selectInterface : END");
 
-                return (int)FuncResult.MPOS_SUCCESS;
+                return FuncResult.MPOS_SUCCESS;
             }
             MPosDebug.WriteLine("DallasKeyImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
             MPosDebug.WriteLine("DallasKeyImplementation selectInterface : END");
-            return (int)FuncResult.MPOS_FAIL_INVALID_PARAMETER;
+            return FuncResult.MPOS_FAIL_INVALID_PARAMETER;
 
         }
 
         public async Task<int> setTransaction(int transactionMode)
         {
-            return (int)FuncResult.MPOS_FAIL_SYSTEM;
+            return FuncResult.MPOS_FAIL_SYSTEM;
         }
 
         public async Task<int> directIO(byte[] data)
@@ -198,7 +198,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("DallasKeyImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("DallasKeyImplementation directIO : END");
-                return (int)FuncResult.MPOS_FAIL_NO_OPEN;
+                return FuncResult.MPOS_FAIL_NO_OPEN;
 
             }
 
@@ -215,10 +215,10 @@ namespace Plugin.BravoRia
 
             if (numberOfBytesWritten <= 0)
             {
-                return (int)FuncResult.MPOS_FAIL;
+                return FuncResult.MPOS_FAIL;
             }
 
-            return (int)FuncResult.MPOS_SUCCESS;
+            return FuncResult.MPOS_SUCCESS;
         }
 
         public event Action<byte[]> dataEvent;
@@ -247,7 +247,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("DallasKeyImplementation onConnectedEvent : fireStatusUpdateEvent");
 
-            statusUpdateEvent?.Invoke((uint)MPosDeviceStatus.MPOS_DEV_CONNECTION_ONLINE);
+            statusUpdateEvent?.Invoke(MPosDeviceStatus.MPOS_DEV_CONNECTION_ONLINE);
 
         }
 
@@ -262,7 +262,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("DallasKeyImplementation onDisconnectedEvent : fireStatusUpdateEvent");
 
-            statusUpdateEvent?.Invoke((uint)MPosDeviceStatus.MPOS_DEV_CONNECTION_OFFLINE);
+            statusUpdateEvent?.Invoke(MPosDeviceStatus.MPOS_DEV_CONNECTION_OFFLINE);
         }
 
         private void onDataReadEvent(int deviceId, byte[] data)
@@ -293,11 +293,11 @@ namespace Plugin.BravoRia
         {
             if (devList.Any(x => x == DeviceID))
             {
-                statusUpdateEvent?.Invoke((uint)MPosDeviceStatus.MPOS_DEV_CONNECTION_ONLINE);
+                statusUpdateEvent?.Invoke(MPosDeviceStatus.MPOS_DEV_CONNECTION_ONLINE);
             }
             else
             {
-                statusUpdateEvent?.Invoke((uint)MPosDeviceStatus.MPOS_DEV_CONNECTION_OFFLINE);
+                statusUpdateEvent?.Invoke(MPosDeviceStatus.MPOS_DEV_CONNECTION_OFFLINE);
             }
         }
 

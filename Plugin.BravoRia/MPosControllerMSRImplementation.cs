@@ -32,7 +32,7 @@ namespace Plugin.BravoRia
 			{
 				MPosDebug.WriteLine("MSRImplementation openService : MPOS_ALREADY_OPEN");
 				MPosDebug.WriteLine("MSRImplementation openService : END");
-				return (int)MPosControllerMSRCommandResult.MPOS_ALREADY_OPEN;
+				return MPosControllerMSRCommandResult.MPOS_ALREADY_OPEN;
 			}
 			var result = await openService(DeviceID, timeout);
 			return result;
@@ -50,7 +50,7 @@ namespace Plugin.BravoRia
 			{
 				MPosDebug.WriteLine("MSRImplementation openService : MPosConnectionBuilder.Current.Build failed.");
 				MPosDebug.WriteLine("MSRImplementation openService : END");
-				return (int)MPosControllerMSRCommandResult.MPOS_FAIL_NO_SUCH_DEVICE;
+				return MPosControllerMSRCommandResult.MPOS_FAIL_NO_SUCH_DEVICE;
 			}
 
 			try
@@ -81,7 +81,7 @@ namespace Plugin.BravoRia
 				_MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
 				await _MPosConnection.closeAsync(10);
 				_MPosConnection = null;
-				result = (int)MPosControllerMSRCommandResult.MPOS_FAIL_NO_SUCH_DEVICE;
+				result = MPosControllerMSRCommandResult.MPOS_FAIL_NO_SUCH_DEVICE;
 			}
 
 			if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
@@ -116,7 +116,7 @@ namespace Plugin.BravoRia
 				_MPosConnection = null;
 			}
 			MPosDebug.WriteLine("MSRImplementation closeService : END");
-			return (int)MPosControllerMSRCommandResult.MPOS_SUCCESS;
+			return MPosControllerMSRCommandResult.MPOS_SUCCESS;
 		}
 
 		public bool isOpen()
@@ -166,7 +166,7 @@ namespace Plugin.BravoRia
 			{
 				MPosDebug.WriteLine("MSRImplementation directIO : MPOS_FAIL_NO_OPEN");
 				MPosDebug.WriteLine("MSRImplementation directIO : END");
-				return (int)MPosControllerMSRCommandResult.MPOS_FAIL_NO_OPEN;
+				return MPosControllerMSRCommandResult.MPOS_FAIL_NO_OPEN;
 			}
 
 			int actualSize = 0;
@@ -181,7 +181,7 @@ namespace Plugin.BravoRia
 
 			if (actualSize <= 0)
 			{
-				return (int)MPosControllerMSRCommandResult.MPOS_FAIL_FATAL_ERROR;
+				return MPosControllerMSRCommandResult.MPOS_FAIL_FATAL_ERROR;
 			}
 			return MPosControllerMSRCommandResult.MPOS_SUCCESS;
 		}
@@ -212,7 +212,7 @@ namespace Plugin.BravoRia
 				MPosDebug.WriteLine("MSRImplementation onConnectedEvent : statusUpdateEvent is null");
 			}
 			MPosDebug.WriteLine("MSRImplementation onConnectedEvent : fireStatusUpdateEvent");
-			statusUpdateEvent?.Invoke((uint)MPosStatus.CONNECTION_ONLINE);
+			statusUpdateEvent?.Invoke(MPosStatus.CONNECTION_ONLINE);
 		}
 
 		private void onDisconnectedEvent()
@@ -223,7 +223,7 @@ namespace Plugin.BravoRia
 				MPosDebug.WriteLine("MSRImplementation onDisconnectedEvent : statusUpdateEvent is null");
 			}
 			MPosDebug.WriteLine("MSRImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-			statusUpdateEvent?.Invoke((uint)MPosStatus.CONNECTION_OFFLINE);
+			statusUpdateEvent?.Invoke(MPosStatus.CONNECTION_OFFLINE);
 		}
 
 		void onDataReadEvent(int deviceId, byte[] data)
@@ -248,11 +248,11 @@ namespace Plugin.BravoRia
 		{
 			if (!devList.Any(x => x == DeviceID))
 			{
-				statusUpdateEvent?.Invoke((uint)MPosStatus.CONNECTION_OFFLINE);
+				statusUpdateEvent?.Invoke(MPosStatus.CONNECTION_OFFLINE);
 			}
 			else
 			{
-				statusUpdateEvent?.Invoke((uint)MPosStatus.CONNECTION_ONLINE);
+				statusUpdateEvent?.Invoke(MPosStatus.CONNECTION_ONLINE);
 			}
 		}
 	}

@@ -36,7 +36,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("NFCImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("NFCImplementation openService : END");
-                return (int)MPosResult.MPOS_ALREADY_OPEN;
+                return MPosResult.MPOS_ALREADY_OPEN;
             }
             return await openService(DeviceID, timeout);
         }
@@ -54,7 +54,7 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("NFCImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                     MPosDebug.WriteLine("NFCImplementation openService : END");
-                    return (int)MPosResult.MPOS_FAIL_INTERNAL;
+                    return MPosResult.MPOS_FAIL_INTERNAL;
                 }
 
                 try
@@ -85,13 +85,13 @@ namespace Plugin.BravoRia
                     _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                     await _MPosConnection.closeAsync(10);
                     _MPosConnection = null;
-                    result = (int)MPosResult.MPOS_FAIL_INTERNAL;
+                    result = MPosResult.MPOS_FAIL_INTERNAL;
                 }
                 else
                 {
-                    result = (int)MPosResult.MPOS_OK;
+                    result = MPosResult.MPOS_OK;
                 }
-                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && result == (int)MPosResult.MPOS_OK)
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && result == MPosResult.MPOS_OK)
                 {
                     MPosConnectionBuilderImplementation.AddDevice(DeviceID);
                 }
@@ -127,7 +127,7 @@ namespace Plugin.BravoRia
                     _MPosConnection = null;
                 }
                 MPosDebug.WriteLine("NFCImplementation closeService : END");
-                return (int)MPosResult.MPOS_OK;
+                return MPosResult.MPOS_OK;
             }
             catch (Exception ex)
             {
@@ -147,7 +147,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("NFCImplementation selectCommandMode : commandMode = " + commandMode.ToString());
             CommandMode = (MPosCommandMode)commandMode;
             MPosDebug.WriteLine("NFCImplementation selectCommandMode : END");
-            return (int)MPosResult.MPOS_OK;
+            return MPosResult.MPOS_OK;
         }
         public int selectInterface(int interfaceType, string address)
         {
@@ -160,15 +160,15 @@ namespace Plugin.BravoRia
                 _ConnectionString = address;
                 MPosDebug.WriteLine("NFCImplementation selectInterface : _ConnectionString = " + _ConnectionString);
                 MPosDebug.WriteLine("NFCImplementation selectInterface : END");
-                return (int)MPosResult.MPOS_OK;
+                return MPosResult.MPOS_OK;
             }
             MPosDebug.WriteLine("NFCImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
             MPosDebug.WriteLine("NFCImplementation selectInterface : END");
-            return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+            return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
         }
         public async Task<int> setTransaction(int transactionMode)
         {
-            return (int)MPosResult.MPOS_FAIL_SDK;
+            return MPosResult.MPOS_FAIL_SDK;
         }
         public async Task<int> directIO(byte[] data)
         {
@@ -179,7 +179,7 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("NFCImplementation directIO : MPOS_FAIL_NO_OPEN");
                     MPosDebug.WriteLine("NFCImplementation directIO : END");
-                    return (int)MPosResult.MPOS_FAIL_NO_OPEN;
+                    return MPosResult.MPOS_FAIL_NO_OPEN;
                 }
 
                 var writtenBytes = 0;
@@ -192,9 +192,9 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("NFCImplementation directIO : END");
                 if (writtenBytes <= 0)
                 {
-                    return (int)MPosResult.MPOS_FAIL_CONNECT;
+                    return MPosResult.MPOS_FAIL_CONNECT;
                 }
-                return (int)MPosResult.MPOS_OK;
+                return MPosResult.MPOS_OK;
             }
             catch (Exception ex)
             {
@@ -222,7 +222,7 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine("NFCImplementation onConnectedEvent : statusUpdateEvent is null");
                 }
                 MPosDebug.WriteLine("NFCImplementation onConnectedEvent : fireStatusUpdateEvent");
-                statusUpdateEvent?.Invoke((uint)EmMPosMessageID.MPM_CONNECTED);
+                statusUpdateEvent?.Invoke(EmMPosMessageID.MPM_CONNECTED);
             }
             catch (Exception ex)
             {
@@ -238,7 +238,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("NFCImplementation onDisconnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine("NFCImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((uint)EmMPosMessageID.MPM_DISCONNECTED);
+            statusUpdateEvent?.Invoke(EmMPosMessageID.MPM_DISCONNECTED);
         }
 
         void onDataReadEvent(int deviceId, byte[] data)
@@ -265,11 +265,11 @@ namespace Plugin.BravoRia
         {
             if (devList.Any(x => x == DeviceID) == false)
             {
-                statusUpdateEvent?.Invoke((uint)EmMPosMessageID.MPM_DISCONNECTED);
+                statusUpdateEvent?.Invoke(EmMPosMessageID.MPM_DISCONNECTED);
             }
             else
             {
-                statusUpdateEvent?.Invoke((uint)EmMPosMessageID.MPM_CONNECTED);
+                statusUpdateEvent?.Invoke(EmMPosMessageID.MPM_CONNECTED);
             }
         }
     }

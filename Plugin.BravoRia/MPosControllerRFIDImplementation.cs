@@ -49,7 +49,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("RFIDImplementation openService : START");
             MPosDebug.WriteLine("RFIDImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("RFIDImplementation openService : CommandMode = " + CommandMode.ToString());
-            _MPosConnection = MPosConnectionBuilderImplementation.Build((MPosInterfaceType)InterfaceType, _ConnectionString, (int)CommandMode);
+            _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
             if (_MPosConnection == null)
             {
                 MPosDebug.WriteLine("RFIDImplementation openService : MPosConnectionBuilder.Current.Build failed.");

@@ -51,7 +51,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScaleImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("ScaleImplementation openService : END");
-                return (int)MPOSResponseCode.MPOS_ALREADY_OPEN;
+                return MPOSResponseCode.MPOS_ALREADY_OPEN;
             }
             return await openService(DeviceID, timeout);
         }
@@ -77,7 +77,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScaleImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("ScaleImplementation openService : END");
-                return (int)MPOSResponseCode.MPOS_ALREADY_OPEN;
+                return MPOSResponseCode.MPOS_ALREADY_OPEN;
             }
 
             _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
@@ -85,7 +85,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScaleImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("ScaleImplementation openService : END");
-                return (int)MPOSResponseCode.MPOS_FAIL_CONNECTED_FAILED;
+                return MPOSResponseCode.MPOS_FAIL_CONNECTED_FAILED;
             }
             try
             {
@@ -117,13 +117,13 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                ret = (int)MPOSResponseCode.MPOS_FAIL_CONNECTED_FAILED;
+                ret = MPOSResponseCode.MPOS_FAIL_CONNECTED_FAILED;
             }
             else
             {
-                ret = (int)MPOSResponseCode.MPOS_SUCCESS;
+                ret = MPOSResponseCode.MPOS_SUCCESS;
             }
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == (int)MPOSResponseCode.MPOS_SUCCESS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == MPOSResponseCode.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -193,7 +193,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("ScaleImplementation selectCommandMode : END");
 
-            return (int)MPOSResponseCode.MPOS_SUCCESS;
+            return MPOSResponseCode.MPOS_SUCCESS;
         }
 
         /// <summary>
@@ -220,14 +220,14 @@ namespace Plugin.BravoRia
 
                 MPosDebug.WriteLine("ScaleImplementation selectInterface : END");
 
-                return (int)MPOSResponseCode.MPOS_SUCCESS;
+                return MPOSResponseCode.MPOS_SUCCESS;
             }
 
             MPosDebug.WriteLine("ScaleImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
 
             MPosDebug.WriteLine("ScaleImplementation selectInterface : END");
 
-            return (int)MPOSResponseCode.MPOS_FAIL_INVALID_PARAMETER;
+            return MPOSResponseCode.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace Plugin.BravoRia
         /// <returns></returns>
         public async Task<int> setTransaction(int transactionMode)
         {
-            int ret = (int)MPOSResponseCode.MPOS_FAIL_NOT_SUPPORTED;
+            int ret = MPOSResponseCode.MPOS_FAIL_NOT_SUPPORTED;
             return ret;
         }
 
@@ -262,7 +262,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScaleImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("ScaleImplementation directIO : END");
-                return (int)MPOSResponseCode.MPOS_FAIL_NO_OPEN;
+                return MPOSResponseCode.MPOS_FAIL_NO_OPEN;
             }
             else
             {
@@ -279,7 +279,7 @@ namespace Plugin.BravoRia
 
                 if (wbytes <= 0)
                 {
-                    ret = (int)MPOSResponseCode.MPOS_FAIL_WRITE;
+                    ret = MPOSResponseCode.MPOS_FAIL_WRITE;
                 }
                 else
                 {
@@ -316,7 +316,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("ScaleImplementation onConnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine("ScaleImplementation onConnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((uint)MPOSResponseCode.MPOS_SUCCESS);
+            statusUpdateEvent?.Invoke(MPOSResponseCode.MPOS_SUCCESS);
         }
 
         private void onDisconnectedEvent()
@@ -328,7 +328,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("ScaleImplementation onDisconnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine("ScaleImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((uint)MPOSResponseCode.MPOS_FAIL_BROKEN);
+            statusUpdateEvent?.Invoke(MPOSResponseCode.MPOS_FAIL_BROKEN);
         }
 
         private void onDataReadEvent(int deviceId, byte[] data)
@@ -349,11 +349,11 @@ namespace Plugin.BravoRia
         {
             if (!devList.Any(n => n == DeviceID))
             {
-                statusUpdateEvent?.Invoke((uint)MPOSResponseCode.MPOS_FAIL_BROKEN);
+                statusUpdateEvent?.Invoke(MPOSResponseCode.MPOS_FAIL_BROKEN);
             }
             else
             {
-                statusUpdateEvent?.Invoke((uint)MPOSResponseCode.MPOS_SUCCESS);
+                statusUpdateEvent?.Invoke(MPOSResponseCode.MPOS_SUCCESS);
             }
         }
         #endregion //Device IO Event

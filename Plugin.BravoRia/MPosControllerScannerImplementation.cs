@@ -53,7 +53,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScannerImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("ScannerImplementation openService : END");
-                return (int)MPosResults.MPOS_ALREADY_OPEN;
+                return MPosResults.MPOS_ALREADY_OPEN;
             }
             return await openService(deviceId: DeviceID, timeout: timeout);
         }
@@ -70,7 +70,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScannerImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("ScannerImplementation openService : END");
-                return (int)MPosResults.MPOS_ALREADY_OPEN;
+                return MPosResults.MPOS_ALREADY_OPEN;
             }
 
             _MPosConnection = MPosConnectionBuilderImplementation.Build(connectionType: InterfaceType, connectionInfo: _ConnectionString, commandMode: (int)CommandMode);
@@ -78,7 +78,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScannerImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("ScannerImplementation openService : END");
-                return (int)MPosResults.MPOS_FAIL_CONNECT;
+                return MPosResults.MPOS_FAIL_CONNECT;
             }
             try
             {
@@ -108,14 +108,14 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                ret = (int)MPosResults.MPOS_FAIL_CONNECT;
+                ret = MPosResults.MPOS_FAIL_CONNECT;
             }
             else
             {
-                ret = (int)MPosResults.MPOS_OK;
+                ret = MPosResults.MPOS_OK;
             }
 
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == (int)MPosResults.MPOS_OK)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == MPosResults.MPOS_OK)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -146,7 +146,7 @@ namespace Plugin.BravoRia
                 _MPosConnection = null;
             }
             MPosDebug.WriteLine("ScannerImplementation closeService : END");
-            return (int)MPosResults.MPOS_OK;
+            return MPosResults.MPOS_OK;
         }
 
         /// <inheritdoc/>
@@ -162,7 +162,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("ScannerImplementation selectCommandMode : commandMode = " + commandMode.ToString());
             CommandMode = (MPosCommandMode)commandMode;
             MPosDebug.WriteLine("ScannerImplementation selectCommandMode : END");
-            return (int)MPosResults.MPOS_OK;
+            return MPosResults.MPOS_OK;
         }
 
         /// <inheritdoc/>
@@ -170,17 +170,17 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("ScannerImplementation selectInterface : START");
             MPosDebug.WriteLine("ScannerImplementation selectInterface : interfaceType = " + interfaceType.ToString() + " address = " + address);
-            if (((System.Collections.IEnumerable)Enum.GetValues(typeof(MPosInterfaceType))).Cast<int>().Any(x => x == interfaceType))
+            if (Enum.GetValues(typeof(MPosInterfaceType)).Cast<int>().Any(x => x == interfaceType))
             {
                 InterfaceType = (MPosInterfaceType)interfaceType;
                 _ConnectionString = address;
                 MPosDebug.WriteLine("ScannerImplementation selectInterface : _ConnectionString = " + _ConnectionString);
                 MPosDebug.WriteLine("ScannerImplementation selectInterface : END");
-                return (int)MPosResults.MPOS_OK;
+                return MPosResults.MPOS_OK;
             }
             MPosDebug.WriteLine("ScannerImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
             MPosDebug.WriteLine("ScannerImplementation selectInterface : END");
-            return (int)MPosResults.MPOS_FAIL_INVALID_PARAMETER;
+            return MPosResults.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Plugin.BravoRia
         /// <returns>Return error code.</returns>
         public async Task<int> setTransaction(int transactionMode)
         {
-            return (int)MPosResults.MPOS_FAIL_NOT_SUPPORTED;
+            return MPosResults.MPOS_FAIL_NOT_SUPPORTED;
         }
 
         /// <inheritdoc/>
@@ -206,7 +206,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScannerImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("ScannerImplementation directIO : END");
-                return (int)MPosResults.MPOS_FAIL_NO_OPEN;
+                return MPosResults.MPOS_FAIL_NO_OPEN;
             }
             int written = 0;
 
@@ -223,12 +223,12 @@ namespace Plugin.BravoRia
             if (written <= 0)
             {
                 // Send failed.
-                ret = (int)MPosResults.MPOS_FAIL_SEND;
+                ret = MPosResults.MPOS_FAIL_SEND;
             }
             else
             {
                 // Send ok.
-                ret = (int)MPosResults.MPOS_OK;
+                ret = MPosResults.MPOS_OK;
             }
 
             return ret;
@@ -269,7 +269,7 @@ namespace Plugin.BravoRia
 
             // Fire status update event.
             MPosDebug.WriteLine("ScannerImplementation onConnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((UInt32)MPosStatus.STATUS_ONLINE);
+            statusUpdateEvent?.Invoke(MPosStatus.STATUS_ONLINE);
         }
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace Plugin.BravoRia
 
             // Fire status update event.
             MPosDebug.WriteLine("ScannerImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((UInt32)MPosStatus.STATUS_OFFLINE);
+            statusUpdateEvent?.Invoke(MPosStatus.STATUS_OFFLINE);
         }
 
         /// <summary>
@@ -322,12 +322,12 @@ namespace Plugin.BravoRia
             if (devList.Any(x => x == DeviceID))
             {
                 // Fire status update event.
-                statusUpdateEvent?.Invoke((UInt32)MPosStatus.STATUS_ONLINE);
+                statusUpdateEvent?.Invoke(MPosStatus.STATUS_ONLINE);
             }
             else
             {
                 // Fire status update event.
-                statusUpdateEvent?.Invoke((UInt32)MPosStatus.STATUS_OFFLINE);
+                statusUpdateEvent?.Invoke(MPosStatus.STATUS_OFFLINE);
             }
         }
     }

@@ -84,7 +84,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("TTYUSBImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("TTYUSBImplementation openService : END");
-                return (int)MPosError.MPOS_ALREADY_OPEN;
+                return MPosError.MPOS_ALREADY_OPEN;
             }
             ret = await openService(DeviceID, timeout);
             MPosDebug.WriteLine("TTYUSBImplementation openService : END");
@@ -119,7 +119,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("TTYUSBImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("TTYUSBImplementation openService : END");
-                return (int)MPosError.MPOS_ALREADY_OPEN;
+                return MPosError.MPOS_ALREADY_OPEN;
             }
 
             int ret = 0;
@@ -128,7 +128,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("TTYUSBImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("TTYUSBImplementation openService : END");
-                ret = (int)MPosError.MPOS_FAIL_ALREADY_USED;
+                ret = MPosError.MPOS_FAIL_ALREADY_USED;
                 return ret;
             }
             try
@@ -175,7 +175,7 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                ret = (int)MPosError.MPOS_FAIL_ALREADY_USED;
+                ret = MPosError.MPOS_FAIL_ALREADY_USED;
             }
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == 0)
             {
@@ -245,7 +245,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("ScannerImplementation selectCommandMode : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("ScannerImplementation selectCommandMode : END");
-                return (int)MPosError.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosError.MPOS_FAIL_INVALID_PARAMETER;
             }
             CommandMode = (MPosCommandMode)commandMode;
 
@@ -275,11 +275,11 @@ namespace Plugin.BravoRia
                 _ConnectionString = address;
                 MPosDebug.WriteLine("TTYUSBImplementation selectInterface : _ConnectionString = " + _ConnectionString);
                 MPosDebug.WriteLine("TTYUSBImplementation selectInterface : END");
-                return (int)MPosError.MPOS_SUCCESS;
+                return MPosError.MPOS_SUCCESS;
             }
             MPosDebug.WriteLine("TTYUSBImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
             MPosDebug.WriteLine("TTYUSBImplementation selectInterface : END");
-            return (int)MPosError.MPOS_FAIL_INVALID_PARAMETER;
+            return MPosError.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("TTYUSBImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("TTYUSBImplementation directIO : END");
-                return (int)MPosError.MPOS_FAIL_NO_OPEN;
+                return MPosError.MPOS_FAIL_NO_OPEN;
             }
             int writtenSize = 0;
             if (data != null)
@@ -319,9 +319,9 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("TTYUSBImplementation directIO : END");
             if (writtenSize <= 0)
             {
-                ret = (int)MPosError.MPOS_FAIL_IO;
+                ret = MPosError.MPOS_FAIL_IO;
             }
-            else ret = (int)MPosError.MPOS_SUCCESS;
+            else ret = MPosError.MPOS_SUCCESS;
             return ret;
         }
         private async void onConnectedEvent()
@@ -338,7 +338,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("TTYUSBImplementation onConnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine("TTYUSBImplementation onConnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke((uint)MPosError.MPOS_SUCCESS);
+            statusUpdateEvent?.Invoke(MPosError.MPOS_SUCCESS);
         }
         private void onDisconnectedEvent()
         {
@@ -375,7 +375,7 @@ namespace Plugin.BravoRia
                 statusUpdateEvent?.Invoke(8u);
                 return;
             }
-            statusUpdateEvent?.Invoke((uint)MPosError.MPOS_SUCCESS);
+            statusUpdateEvent?.Invoke(MPosError.MPOS_SUCCESS);
 
         }
     }

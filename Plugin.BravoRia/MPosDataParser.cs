@@ -153,7 +153,7 @@ namespace Plugin.BravoRia
 
         if (readByteArray.Length >= 5 && readByteArray.Take(printerStatusData.Length).SequenceEqual(printerStatusData))
         {
-          var nDataSize = Math.Min((int)readByteArray[0x04], readByteArray.Length - 5);
+          var nDataSize = Math.Min(readByteArray[0x04], readByteArray.Length - 5);
 
           for (int ic = 0; ic < nDataSize; ic++)
             this._dataQueue.Enqueue(readByteArray[0x05 + ic]);
@@ -164,8 +164,8 @@ namespace Plugin.BravoRia
         else if (readByteArray.Length >= 8 && readByteArray.Take(encryptedPinData.Length).SequenceEqual(encryptedPinData))
         {
           var DeviceID = (int)readByteArray[0x03];
-          var nDeclaredSize = (long)readByteArray[0x04] + readByteArray[0x05] * (0x100L) + readByteArray[0x06] * (0x100L * 0x100L) + readByteArray[0x07] * (0x100L * 0x100L * 0x100L);
-          var nDataSize = (int)Math.Min(nDeclaredSize, (long)(readByteArray.Length - 8));
+          var nDeclaredSize = readByteArray[0x04] + readByteArray[0x05] * (0x100L) + readByteArray[0x06] * (0x100L * 0x100L) + readByteArray[0x07] * (0x100L * 0x100L * 0x100L);
+          var nDataSize = (int)Math.Min(nDeclaredSize, readByteArray.Length - 8);
 
           for (int ic = 0; ic < nDataSize; ic++)
             this._dataQueue.Enqueue(readByteArray[0x08 + ic]);

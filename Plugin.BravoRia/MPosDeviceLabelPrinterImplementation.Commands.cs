@@ -25,7 +25,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation calibrateRFID : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation calibrateRFID : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             String printCommand = ">RFCP,";          
@@ -39,10 +39,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -57,7 +57,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             byte[] apiCommand = Encoding.ASCII.GetBytes("^cp" + "\r\n");
@@ -74,53 +74,53 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : NO DATA READ");
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : END");
-                return (int)MPosDeviceResult.FAIL_READ;
+                return MPosDeviceResult.FAIL_READ;
             }
 
             if (readData.Length < 2)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : NOT EXPECTED DATA");
                 MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : END");
-                return (int)MPosDeviceResult.FAIL_READ;
+                return MPosDeviceResult.FAIL_READ;
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : readData[" + (readData.Length - 2) + "] = " + readData[readData.Length - 2]);
             MPosDebug.WriteLine("LabelPrinterImplementation checkPrinterStatus : readData[" + (readData.Length - 1) + "] = " + readData[readData.Length - 1]);
             UInt32 statusList = 0;
 
-            if ((readData[readData.Length - 2] & (byte)0x04) != 0)
+            if ((readData[readData.Length - 2] & 0x04) != 0)
             {
                 statusList += 32;
             }
-            if ((readData[readData.Length - 2] & (byte)0x08) != 0)
+            if ((readData[readData.Length - 2] & 0x08) != 0)
             {
                 statusList += 16;
             }
-            if ((readData[readData.Length - 2] & (byte)0x10) != 0)
+            if ((readData[readData.Length - 2] & 0x10) != 0)
             {
                 statusList += 8;
             }
-            if ((readData[readData.Length - 2] & (byte)0x20) != 0)
+            if ((readData[readData.Length - 2] & 0x20) != 0)
             {
                 statusList += 4;
             }
-            if ((readData[readData.Length - 2] & (byte)0x40) != 0)
+            if ((readData[readData.Length - 2] & 0x40) != 0)
             {
                 statusList += 2;
             }
-            if ((readData[readData.Length - 2] & (byte)0x80) != 0)
+            if ((readData[readData.Length - 2] & 0x80) != 0)
             {
                 statusList += 1;
             }
-            if ((readData[readData.Length - 1] & (byte)0x80) != 0)
+            if ((readData[readData.Length - 1] & 0x80) != 0)
             {
                 statusList += 64;
             }
-            if ((readData[readData.Length - 1] & (byte)0x40) != 0)
+            if ((readData[readData.Length - 1] & 0x40) != 0)
             {
                 statusList += 128;
             }
-            if ((readData[readData.Length - 1] & (byte)0x20) != 0)
+            if ((readData[readData.Length - 1] & 0x20) != 0)
             {
                 statusList += 256;
             }
@@ -144,7 +144,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation commonCommand : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation commonCommand : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (modeAttribute)
@@ -153,14 +153,14 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation commonCommand : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation commonCommand : END");
-                    return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                    return MPosDeviceResult.FAIL_INVALID_PARAMETER;
                 }
 
                 if (data.Length > 12)
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation commonCommand : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation commonCommand : END");
-                    return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                    return MPosDeviceResult.FAIL_INVALID_PARAMETER;
                 }
             }
             
@@ -177,10 +177,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -195,7 +195,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setContinuousMode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setContinuousMode : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             String printCommand = "T2,";
@@ -209,10 +209,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -227,7 +227,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setNearEndMode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setNearEndMode : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             String printCommand = "T0,";
@@ -241,10 +241,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -260,14 +260,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printRfidPassFail : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation printRfidPassFail : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(IUIocsPrinterPassFailDisplayMode)).Cast<int>().Any(x => x == mode))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printRfidPassFail : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation printRfidPassFail : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             String printCommand = ">RRIE,";
@@ -282,10 +282,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -312,28 +312,28 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsBarcodeHriLocation)).Cast<int>().Any(x => x == hri))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
             
             if (!Enum.GetValues(typeof(IUIocsBarcodeSpecification1D)).Cast<int>().Any(x => x == barcodeType))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -460,10 +460,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -488,28 +488,28 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsBarcodeHriLocation)).Cast<int>().Any(x => x == hri))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsCheckDigitSelection)).Cast<int>().Any(x => x == checkDigitSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -547,10 +547,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -577,35 +577,35 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(IUIocsQrCodeModel)).Cast<int>().Any(x => x == model))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsErrorCorrectionLevel)).Cast<int>().Any(x => x == errorCorrectionLevel))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsDesignatedDataType)).Cast<int>().Any(x => x == dataType))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -646,10 +646,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -669,14 +669,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxicode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxicode : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxicode : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxicode : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if(!((mode >= '2') && (mode <= '6')))
@@ -698,10 +698,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -730,14 +730,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -809,10 +809,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -836,14 +836,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePostnet : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePostnet : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePostnet : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePostnet : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -887,10 +887,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -915,14 +915,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -976,10 +976,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1003,21 +1003,21 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsCheckDigitSelection)).Cast<int>().Any(x => x == checkDigitSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -1054,10 +1054,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1081,7 +1081,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             
@@ -1089,14 +1089,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsDesignatedDataType)).Cast<int>().Any(x => x == dataType))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -1137,10 +1137,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1167,7 +1167,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRss : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRss : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             int rotation = 0;
@@ -1199,7 +1199,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRss : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRss : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -1289,10 +1289,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1316,21 +1316,21 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
             
             if (!Enum.GetValues(typeof(IUIocsErrorCorrectionLevel)).Cast<int>().Any(x => x == errorCorrectionLevel))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
             
             if (xPos < 0)
@@ -1371,10 +1371,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }        
 
         /// <summary>
@@ -1390,7 +1390,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setBold : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setBold : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             String printCommand = "I0,";
@@ -1412,10 +1412,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1442,28 +1442,28 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsLabelFontType)).Cast<int>().Any(x => x == fontSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsLabelAlignment)).Cast<int>().Any(x => x == alignment))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
             
             if (xPos < 0)
@@ -1511,10 +1511,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1544,42 +1544,42 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsLabelInternationalCharset)).Cast<int>().Any(x => x == internationalCharset))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsLabelFontType)).Cast<int>().Any(x => x == fontSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIocsLabelAlignment)).Cast<int>().Any(x => x == alignment))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (!Enum.GetValues(typeof(IUIoslabelCodePage)).Cast<int>().Any(x => x == charset))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             if (xPos < 0)
@@ -1630,10 +1630,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1652,14 +1652,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printStart : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation printStart : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             if((!((printingType == 'D')||(printingType == 'T')))|| (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation))|| (!((mediaType == 'W') || (mediaType == 'R'))))            
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printStart : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation printStart : END");
-                return (int)MPosDeviceResult.FAIL_INVALID_PARAMETER;
+                return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
             String printCommand = "P";
@@ -1677,10 +1677,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1695,7 +1695,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printPause : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation printPause : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             String printCommand = "PG";
@@ -1709,10 +1709,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1727,7 +1727,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printReset : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation printReset : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             String printCommand = "PS";
@@ -1741,10 +1741,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1779,7 +1779,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("LabelPrinterImplementation closeService : END");
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
 
@@ -1795,7 +1795,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation directIO : END");
-                return (int)MPosDeviceResult.FAIL_NO_OPEN;
+                return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
             int writtenBytes = 0;
@@ -1821,10 +1821,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return (int)MPosDeviceResult.FAIL_WRITE;
+                return MPosDeviceResult.FAIL_WRITE;
             }
 
-            return (int)MPosDeviceResult.SUCCESS;
+            return MPosDeviceResult.SUCCESS;
         }
 
     }

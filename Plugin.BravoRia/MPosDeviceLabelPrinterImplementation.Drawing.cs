@@ -39,7 +39,7 @@ namespace Plugin.BravoRia
         public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width,
             int brightness = 50, int ditheringType = 1, int compressType = 1)
         {
-            Int32 result = (int)Common.Common.BPL_FAILURE;
+            Int32 result = Common.Common.BPL_FAILURE;
 
             if ((base64String == null)
               || (xPos < 0) || (xPos > 3839)
@@ -78,13 +78,13 @@ namespace Plugin.BravoRia
         public async Task<int> drawBlock(int startPosX, int startPosY, int endPosX, int endPosY, char option = 'B', int thickness = 2)
         {
 
-            Int32 result = (int)Common.Common.BPL_FAILURE;
+            Int32 result = Common.Common.BPL_FAILURE;
 
             if ((startPosX < 0) || (startPosX > 3839)
                 || (startPosY < 0) || (startPosY > 3839)
                 || (endPosX < 0) || (endPosX > 3839)
                 || (endPosY < 0) || (endPosY > 3839)
-                || (!new Int32[] { 75, 76, 77, 78, 79, 80, 81, 82, 72, 73, 74, 66, 67, 68, 69, 70, 71, 88, 89, 90, 113, 114, 115, 116, 117, 118, 119, 120, 101, 102, 103, 104, 105, 106, 107, 108, 98, 99, 100, 81, 82, 83, 84, 85, 86, 97, 98, 99, 84, 85, 86, 87, 88, 89, 110, 111, 112 }.Contains((int)option))
+                || (!new Int32[] { 75, 76, 77, 78, 79, 80, 81, 82, 72, 73, 74, 66, 67, 68, 69, 70, 71, 88, 89, 90, 113, 114, 115, 116, 117, 118, 119, 120, 101, 102, 103, 104, 105, 106, 107, 108, 98, 99, 100, 81, 82, 83, 84, 85, 86, 97, 98, 99, 84, 85, 86, 87, 88, 89, 110, 111, 112 }.Contains(option))
                 || (thickness < 0) || (thickness > 32767))
             {
                 return result;
@@ -131,7 +131,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcode1D(barcodeType, data, xPos, yPos, widthNarrow,
             widthWide, height, rotation, hri, quietZoneWidth);
@@ -158,7 +158,7 @@ namespace Plugin.BravoRia
 
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodeMaxiCode(mode, data, xPos, yPos);
             return result;
@@ -194,14 +194,14 @@ namespace Plugin.BravoRia
                || (!new Int32[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 }.Contains(errorCorrectionLevel))
                || (!new Int32[] { 0, 1 }.Contains(dataCompressionMethod))
                || (!new Int32[] { 0, 1 }.Contains(hri ? 1 : 0))
-               || (!new Int32[] { (int)'U', (int)'C' }.Contains(barcodeOriginPoint))
+               || (!new Int32[] { 'U', 'C' }.Contains(barcodeOriginPoint))
                || (moduleWidth < 0) || (moduleWidth > 255)
                || (barHeight < 0) || (barHeight > 32767)
                || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation)))
             {
                 return -1;
             }
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodePDF417(rotation, data, xPos, yPos, maximumRowCount, maximumColumnCount,
                 errorCorrectionLevel, dataCompressionMethod, hri, (char)barcodeOriginPoint, moduleWidth, barHeight);
@@ -228,14 +228,14 @@ namespace Plugin.BravoRia
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
                 || (size < 0) || (size > 255)
-                || (!new Int32[] { (int)'1', (int)'M', (int)'2' }.Contains(model))
+                || (!new Int32[] { '1', 'M', '2' }.Contains(model))
                 || (!new Int32[] { 0, 1, 2, 3 }.Contains(errorCorrectionLevel))
                 || (!new Int32[] { 0, 1, 2, 3 }.Contains(rotation)))
             {
                 return -1;
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodeQRCode(rotation, data, xPos, yPos, size, (char)model, errorCorrectionLevel);
             return result;
@@ -265,7 +265,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodeDataMatrix(rotation, data, xPos, yPos, size, reverse);
             return result;
@@ -316,7 +316,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodeAztec(rotation, data, xPos, yPos, size, extendedChannel, errorCorrectionLevel,
                 menuSymbol, numberOfSymbols, optionalID);
@@ -354,7 +354,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodeCode49(rotation, data, xPos, yPos, widthNarrow, widthWide, height, hri,
                 startingMode);
@@ -397,7 +397,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodeCodaBlock(mode, data, xPos, yPos, widthNarrow, widthWide,
                 height, securityLevel, numberOfCharactersPerRow, numberOfRowToEncode);
@@ -430,7 +430,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             result = await drawBarcodeMicroPDF(rotation, data, xPos, yPos, moduleWidth, moduleHeight, mode);
             return result;
@@ -452,7 +452,7 @@ namespace Plugin.BravoRia
         public async Task<int> drawBarcodeIMB(string data, int xPos, int yPos, bool hri,
             int rotation)
         {
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
@@ -486,7 +486,7 @@ namespace Plugin.BravoRia
         public async Task<int> drawBarcodeMSI(string data, int xPos, int yPos, int narrowWidth, int wideWidth,
             int height, int checkDigitSelection, bool printCheckDigit, int hri, int rotation)
         {
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
@@ -526,7 +526,7 @@ namespace Plugin.BravoRia
         public async Task<int> drawBarcodePlessey(string data, int xPos, int yPos, int narrowWidth, int wideWidth,
             int height, bool printCheckDigit, int hri, int rotation)
         {
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
@@ -565,7 +565,7 @@ namespace Plugin.BravoRia
             int narrowWidthOfMicroPDF417, int rotation)
         {
 
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
@@ -603,7 +603,7 @@ namespace Plugin.BravoRia
         public async Task<int> drawBarcodeRSS(string data, int xPos, int yPos, int barcodeType,
             int magnification, int separatorHeight, int barcodeHeight, int segmentWidth, int rotation)
         {
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
@@ -657,11 +657,11 @@ namespace Plugin.BravoRia
             int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool rightToLeft,
             int alignment)
         {
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             if ((xPos < 0) || (xPos > 3839)
                 || (yPos < 0) || (yPos > 3839)
-                || (!Enum.GetValues(typeof(MPosLabelBitmapFont)).Cast<int>().Contains((int)fontSelection))
+                || (!Enum.GetValues(typeof(MPosLabelBitmapFont)).Cast<int>().Contains(fontSelection))
                 || (fontWidth < 1) || (fontWidth > 5)
                 || (fontHeight < 1) || (fontHeight > 5)
                 || (rightSpace < 0) || (rightSpace > 255)
@@ -701,7 +701,7 @@ namespace Plugin.BravoRia
         /// <returns>Int that contains function result data. BPL_SUCCESS(0) successful. Others are ERROR.</returns>
         public async Task<int> setPDFLicenseKey(string key)
         {
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             return result;
         }
@@ -732,7 +732,7 @@ namespace Plugin.BravoRia
         public async Task<int> drawPDFFile(string filePath, int xPos, int yPos, int width, int pageNumber,
             int threshold, int ditheringType, int compressType)
         {
-            int result = (int)Common.Common.BPL_FAILURE;
+            int result = Common.Common.BPL_FAILURE;
 
             if ((filePath == null)
                 || (xPos < 0) || (xPos > 3839)

@@ -158,7 +158,7 @@ namespace Plugin.BravoRia
                     if (imageFile != null)
                     {
                         // get pixel-data
-                        rawData = await MPosImagePrintCommand.getResizedPixelData(imageFile, decoderID, width, originalSize) as byte[];
+                        rawData = await MPosImagePrintCommand.getResizedPixelData(imageFile, decoderID, width, originalSize);
 
                         imageFile = null;
                         await MPosImagePrintCommand.deleteTempImageFile();
@@ -310,7 +310,7 @@ namespace Plugin.BravoRia
                     if (imageFile != null)
                     {
                         // get pixel-data
-                        rawData = await MPosImagePrintCommand.getResizedPixelData(imageFile, decoderID, width, originalSize) as byte[];
+                        rawData = await MPosImagePrintCommand.getResizedPixelData(imageFile, decoderID, width, originalSize);
 
                         imageFile = null;
                         await MPosImagePrintCommand.deleteTempImageFile();

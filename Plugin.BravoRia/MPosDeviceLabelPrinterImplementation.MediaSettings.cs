@@ -30,7 +30,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation setCuttingPosition : MPOS_FAIL_NO_OPEN");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setCuttingPosition : END");
-                return ((int)MPosResult.MPOS_FAIL_NO_OPEN);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Limitation
@@ -58,7 +58,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setCuttingPosition : END");
             if (printRet <= 0)
             {
-                return ((int)MPosResult.MPOS_FAIL_DEVICE_FAILURE);
+                return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
             return 0;
         }
@@ -87,7 +87,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation setDensity : MPOS_FAIL_NO_OPEN");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setDensity : END");
-                return ((int)MPosResult.MPOS_FAIL_NO_OPEN);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Limitation
@@ -106,7 +106,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setDensity : END");
             if (printRet <= 0)
             {
-                return ((int)MPosResult.MPOS_FAIL_DEVICE_FAILURE);
+                return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
             return 0;
         }
@@ -136,7 +136,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : MPOS_FAIL_NO_OPEN");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : END");
-                return ((int)MPosResult.MPOS_FAIL_NO_OPEN);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             String[] fields = fieldSizes.Split(',');
@@ -155,7 +155,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : MPOS_FAIL_INVALID_PARAMETER");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : END");
-                return ((int)MPosResult.MPOS_FAIL_INVALID_PARAMETER);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Command Create
@@ -175,7 +175,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : END");
             if (printRet <= 0)
             {
-                return ((int)MPosResult.MPOS_FAIL_DEVICE_FAILURE);
+                return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
             return 0;
         }
@@ -208,16 +208,16 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : MPOS_FAIL_NO_OPEN");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : END");
-                return ((int)MPosResult.MPOS_FAIL_NO_OPEN);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Check Parameter
-            if (Enum.GetValues(typeof(MPosLabelMediaType)).Cast<int>().Any(x => x == (int)mediaType) == false)
+            if (Enum.GetValues(typeof(MPosLabelMediaType)).Cast<int>().Any(x => x == mediaType) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : MPOS_FAIL_INVALID_PARAMETER");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setLength : END");
-                return ((int)MPosResult.MPOS_FAIL_INVALID_PARAMETER);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Set max length for model
@@ -288,7 +288,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setLength : END");
             if (printRet <= 0)
             {
-                return ((int)MPosResult.MPOS_FAIL_DEVICE_FAILURE);
+                return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
             return 0;
         }
@@ -318,7 +318,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation setMargin : MPOS_FAIL_NO_OPEN");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setMargin : END");
-                return ((int)MPosResult.MPOS_FAIL_NO_OPEN);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Limitation
@@ -340,7 +340,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setMargin : END");
             if (printRet <= 0)
             {
-                return ((int)MPosResult.MPOS_FAIL_DEVICE_FAILURE);
+                return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
             return 0;
         }
@@ -370,7 +370,7 @@ namespace Plugin.BravoRia
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setOffset : END");
 
-                return ((int)MPosResult.MPOS_FAIL_NO_OPEN);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Limitation
@@ -399,7 +399,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setOffset : END");
             if (printRet <= 0)
             {
-                return ((int)MPosResult.MPOS_FAIL_DEVICE_FAILURE);
+                return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
             return 0;
         }
@@ -428,16 +428,16 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation setOrientation : MPOS_FAIL_NO_OPEN");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setOrientation : END");
-                return ((int)MPosResult.MPOS_FAIL_NO_OPEN);
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Check Parameter
-            if (Enum.GetValues(typeof(MPosLabelOrientation)).Cast<int>().Any(x => x == (int)orientation) == false)
+            if (Enum.GetValues(typeof(MPosLabelOrientation)).Cast<int>().Any(x => x == orientation) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setOrientation : MPOS_FAIL_INVALID_PARAMETER");
 
                 MPosDebug.WriteLine("LabelPrinterImplementation setOrientation : END");
-                return ((int)MPosResult.MPOS_FAIL_INVALID_PARAMETER);
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Command Create
@@ -453,7 +453,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setOrientation : END");
             if (printRet <= 0)
             {
-                return ((int)MPosResult.MPOS_FAIL_DEVICE_FAILURE);
+                return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
             return 0;
         }

@@ -32,14 +32,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : END");
-                return(int)Constants.MPOS_FAIL_NO_OPEN;
+                return Constants.MPOS_FAIL_NO_OPEN;
             }
 
-            if (((IEnumerable)Enum.GetValues(typeof(MPosLabelRfidDataType))).Cast<int>().Any(x => x == dataType) == false)
+            if (Enum.GetValues(typeof(MPosLabelRfidDataType)).Cast<int>().Any(x => x == dataType) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : END");
-                return(int)Constants.MPOS_FAIL_INVALID_PARAMETER;
+                return Constants.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             switch ((MPosLabelRfidDataType)dataType)
@@ -75,7 +75,7 @@ namespace Plugin.BravoRia
             int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(printCommand), true, true, 3000u);
             MPosDebug.WriteLine("PrinterImplementation writeRFID : written bytes = "+ writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation writeRFID : END");
-            return writtenBytes <= 0 ? 1000 : (int)Constants.MPOS_SUCCESS;
+            return writtenBytes <= 0 ? 1000 : Constants.MPOS_SUCCESS;
         }
 
         #endregion

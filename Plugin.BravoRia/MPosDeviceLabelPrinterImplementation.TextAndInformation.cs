@@ -41,7 +41,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_FAIL_NO_OPEN");
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : END");
-                return (int)ResultCode.MPOS_FAIL_NO_OPEN;
+                return ResultCode.MPOS_FAIL_NO_OPEN;
             }
 
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : test-0");
@@ -57,7 +57,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_FAIL_INVALID_PARAMETER");
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : END");
-                return (int)ResultCode.MPOS_FAIL_INVALID_PARAMETER;
+                return ResultCode.MPOS_FAIL_INVALID_PARAMETER;
             }
 
 
@@ -206,7 +206,7 @@ namespace Plugin.BravoRia
                     break;
             }
 
-            rc = (int)ResultCode.MPOS_SUCCESS;
+            rc = ResultCode.MPOS_SUCCESS;
             if (dataBuf != null)
             {
                 byte[] buffer = Abstractions.MPosByteArrayHelper.concat(Encoding.ASCII.GetBytes(strCmd), dataBuf, Encoding.ASCII.GetBytes("'\r\n"));
@@ -229,7 +229,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : MPOS_FAIL_NO_OPEN");
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : END");
-                return (int)ResultCode.MPOS_FAIL_NO_OPEN;
+                return ResultCode.MPOS_FAIL_NO_OPEN;
             }
 
             if (!string.IsNullOrWhiteSpace(this._FirmwareVersion))
@@ -237,7 +237,7 @@ namespace Plugin.BravoRia
                 versionDelegate?.Invoke(this._FirmwareVersion);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : _FirmwareVersion = " + this._FirmwareVersion);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getFirmwareVersion : END");
-                return (int)ResultCode.MPOS_SUCCESS;
+                return ResultCode.MPOS_SUCCESS;
             }
 
             byte[] getFirmwareVersionCmd = Encoding.ASCII.GetBytes("CB@^PI2" + (char)0x0d + (char)0x0a + "^PI0" + (char)0x0d + (char)0x0a);
@@ -251,7 +251,7 @@ namespace Plugin.BravoRia
 
             if (await this._MPosConnection.writeAsync(this.DeviceID, getFirmwareVersionCmd, false, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
             {
-                byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 1500);
+                byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { 0x0d, 0x0a }, 1500);
 
                 if (destBytes != null)
                 {
@@ -268,7 +268,7 @@ namespace Plugin.BravoRia
             }
 
             versionDelegate?.Invoke(this._FirmwareVersion);
-            return (int)ResultCode.MPOS_SUCCESS;
+            return ResultCode.MPOS_SUCCESS;
         }
 
         public async Task<int> getModelName(Action<string> modelDelegate)
@@ -278,7 +278,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getModelName : MPOS_FAIL_NO_OPEN");
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getModelName : END");
-                return (int)ResultCode.MPOS_FAIL_NO_OPEN;
+                return ResultCode.MPOS_FAIL_NO_OPEN;
             }
 
             if (!string.IsNullOrWhiteSpace(this._ModelName))
@@ -287,7 +287,7 @@ namespace Plugin.BravoRia
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getModelName : _ModelName = " + this._ModelName);
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getModelName : END");
                 modelDelegate?.Invoke(this._ModelName);
-                return (int)ResultCode.MPOS_SUCCESS;
+                return ResultCode.MPOS_SUCCESS;
             }
 
             byte[] getModelNameCmd = Encoding.ASCII.GetBytes("CB@^PI0" + (char)0x0d + (char)0x0a + "^PI02" + (char)0x0d + (char)0x0a);
@@ -300,7 +300,7 @@ namespace Plugin.BravoRia
 
             if (await this._MPosConnection.writeAsync(this.DeviceID, getModelNameCmd, false, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
             {
-                byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 2000);
+                byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { 0x0d, 0x0a }, 2000);
                 if (destBytes != null)
                 {
                     this._ModelName = Encoding.ASCII.GetString(destBytes);
@@ -316,7 +316,7 @@ namespace Plugin.BravoRia
             }
 
             modelDelegate?.Invoke(this._ModelName);
-            return (int)ResultCode.MPOS_SUCCESS;
+            return ResultCode.MPOS_SUCCESS;
         }
 
         public async Task<int> getPrinterInformation(int item, Action<string> infoDelegate)
@@ -326,7 +326,7 @@ namespace Plugin.BravoRia
             {
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getPrinterInformation : MPOS_FAIL_NO_OPEN");
                 Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getPrinterInformation : END");
-                return (int)ResultCode.MPOS_FAIL_NO_OPEN;
+                return ResultCode.MPOS_FAIL_NO_OPEN;
             }
 
             byte[] getPrinterInformationCmd = new byte[32];
@@ -355,7 +355,7 @@ namespace Plugin.BravoRia
                         getPrinterInformationCmd = Encoding.ASCII.GetBytes("CB@^" + "PI4,5" + (char)0x0d + (char)0x0a);
                         break;
                     default:
-                        return (int)ResultCode.MPOS_FAIL_INVALID_PARAMETER;
+                        return ResultCode.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 if (this.CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
@@ -368,11 +368,11 @@ namespace Plugin.BravoRia
 
                 if (await this._MPosConnection.writeAsync(this.DeviceID, getPrinterInformationCmd, false, this.CommandMode != Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE, 3000) != 0)
                 {
-                    byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { (byte)0x0d, (byte)0x0a }, 2000);
+                    byte[] destBytes = await this._DeviceDataProcessor.getDataFromMemoryStream(new byte[] { 0x0d, 0x0a }, 2000);
                     if (destBytes != null)
                     {
                         this._PrinterStatus = Encoding.ASCII.GetString(destBytes);
-                        nRet = (int)ResultCode.MPOS_SUCCESS;
+                        nRet = ResultCode.MPOS_SUCCESS;
                     }
                 }
             }
@@ -384,7 +384,7 @@ namespace Plugin.BravoRia
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getPrinterInformation : readData = " + this._PrinterStatus);
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation getPrinterInformation : END");
 
-            if (nRet != (int)ResultCode.MPOS_SUCCESS || string.IsNullOrEmpty(this._PrinterStatus))
+            if (nRet != ResultCode.MPOS_SUCCESS || string.IsNullOrEmpty(this._PrinterStatus))
             {
                 return 1000;
             }

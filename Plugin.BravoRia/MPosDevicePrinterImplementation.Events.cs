@@ -221,7 +221,7 @@ namespace Plugin.BravoRia
             byte[] stored = _MPosConnection.getBufferStored();
             bufferSizeDelegate?.Invoke(stored == null ? 0 : stored.Length);
             MPosDebug.WriteLine("PrinterImplementation getPrintBufferSize : END");
-            return (int)MPosResult.MPOS_SUCCESS;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         public async Task<int> clearPrintBuffer(Action<int> clearBufferResultDelegate)
@@ -238,7 +238,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation clearPrintBuffer : END");
             if (result != MPosResult.MPOS_SUCCESS)
                 return result;
-            return (int)MPosResult.MPOS_SUCCESS;
+            return MPosResult.MPOS_SUCCESS;
         }
 
 
@@ -406,7 +406,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> setPDFLicenseKey(string key)
         {
-            return (int)MPosResult.MPOS_SUCCESS;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         public async Task<int> printPdfFile(string filePath, int startPage, int endPage, int width, int alignment, int brightness, bool isDithering, bool isCompress)
@@ -513,8 +513,8 @@ namespace Plugin.BravoRia
             }
 
             byte[] printareaCommand = new byte[10];
-            printareaCommand[0] = (byte)0x1b;
-            printareaCommand[1] = (byte)0x57;
+            printareaCommand[0] = 0x1b;
+            printareaCommand[1] = 0x57;
             printareaCommand[2] = (byte)(x % 256);
             printareaCommand[3] = (byte)(x / 256);
             printareaCommand[4] = (byte)(y % 256);
@@ -553,9 +553,9 @@ namespace Plugin.BravoRia
             }
 
             byte[] directionCommand = new byte[3];
-            directionCommand[0] = (byte)0x1B;
-            directionCommand[1] = (byte)0x54;
-            directionCommand[2] = (byte)0x00;
+            directionCommand[0] = 0x1B;
+            directionCommand[1] = 0x54;
+            directionCommand[2] = 0x00;
 
             /* Check the direction */
             switch ((MPosPageModeDirection)direction)

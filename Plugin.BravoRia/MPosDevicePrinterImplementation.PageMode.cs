@@ -19,15 +19,15 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : END");
-                return (int)MPOSErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPOSErrorCode.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation setPagemode : setPagemode = " + pageMode);
-            if (Enum.GetValues(typeof(MPosPageMode)).Cast<int>().Any<int>((Func<int, bool>)(x => x == pageMode)) == false)
+            if (Enum.GetValues(typeof(MPosPageMode)).Cast<int>().Any<int>(x => x == pageMode) == false)
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : END");
-                return (int)MPOSErrorCode.MPOS_FAIL_INVALID_PARAMETER;
+                return MPOSErrorCode.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             bool convertPagemode = Convert.ToBoolean(pageMode);
@@ -53,7 +53,7 @@ namespace Plugin.BravoRia
             {
                 this._MPosConnection.setBufferStored(new byte[] { 0x1b, 0x4c }, true);
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : END");
-                return (int)MPOSErrorCode.MPOS_SUCCESS;
+                return MPOSErrorCode.MPOS_SUCCESS;
             }
             else
             {
@@ -75,15 +75,15 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : MPOS_FAIL_NO_OPEN", this._DebugId);
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : END", this._DebugId);
-                return (int)MPOSErrorCode.MPOS_FAIL_NO_OPEN;
+                return MPOSErrorCode.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation setTransaction : transactionMode = " + transactionMode, this._DebugId);
-            if (Enum.GetValues(typeof(MPosTransactionMode)).Cast<int>().Any<int>((Func<int, bool>)(x => x == transactionMode)) == false)
+            if (Enum.GetValues(typeof(MPosTransactionMode)).Cast<int>().Any<int>(x => x == transactionMode) == false)
             {
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : MPOS_FAIL_INVALID_PARAMETER", this._DebugId);
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : END", this._DebugId);
-                return (int)MPOSErrorCode.MPOS_FAIL_INVALID_PARAMETER;
+                return MPOSErrorCode.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             bool convertTransactionMode = Convert.ToBoolean(transactionMode);
@@ -108,7 +108,7 @@ namespace Plugin.BravoRia
             if (this._MPosConnection._TransactionModeInOut == true)
             {
                 MPosDebug.WriteLine("PrinterImplementation setTransaction : END", this._DebugId);
-                return (int)MPOSErrorCode.MPOS_SUCCESS;
+                return MPOSErrorCode.MPOS_SUCCESS;
             }
             else
             {

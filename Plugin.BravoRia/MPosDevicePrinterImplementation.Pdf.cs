@@ -48,7 +48,7 @@ namespace Plugin.BravoRia
       {
         MPosDebug.WriteLine("PrinterImplementation printPDF417 : MPOS_FAIL_NO_OPEN");
         MPosDebug.WriteLine("PrinterImplementation printPDF417 : END");
-        return (int)HResult.MPOS_FAIL_NO_OPEN;
+        return HResult.MPOS_FAIL_NO_OPEN;
       }
 
       // マルチバイト文字の送信データを作成
@@ -73,7 +73,7 @@ namespace Plugin.BravoRia
         default:
           MPosDebug.WriteLine("PrinterImplementation printPDF417 : MPOS_FAIL_INVALID_PARAMETER");
           MPosDebug.WriteLine("PrinterImplementation printPDF417 : END");
-          return (int)HResult.MPOS_FAIL_INVALID_PARAMETER;
+          return HResult.MPOS_FAIL_INVALID_PARAMETER;
       }
 
       byteString[7] = (byte)columnNumber;
@@ -180,7 +180,7 @@ namespace Plugin.BravoRia
         Buffer.BlockCopy(byteString, 0, trailer, 0, byteString.Length);
         Buffer.BlockCopy(bcHeader, 0, trailer, byteString.Length, bcHeader.Length);
 
-        writeDataResult = await this._MPosConnection.writeAsync(this.DeviceID, trailer, true, true, (uint)3000);
+        writeDataResult = await this._MPosConnection.writeAsync(this.DeviceID, trailer, true, true, 3000);
       }
       catch (Exception e)
       {
@@ -192,10 +192,10 @@ namespace Plugin.BravoRia
 
       if (writeDataResult <= 0)
       {
-        return (int)HResult.MPOS_FAIL_COMMUNICATION;
+        return HResult.MPOS_FAIL_COMMUNICATION;
       }
 
-      return (int)HResult.SUCCESS;
+      return HResult.SUCCESS;
     }
 
     /// <summary>
@@ -215,7 +215,7 @@ namespace Plugin.BravoRia
     [SuppressMessage("Microsoft.Globalization", "CA1307:SpecifyStringComparison", MessageId = "System.String.Replace(System.String,System.String)")]
     internal async Task<int> printPdfFile(string filePath, int width, int alignment, int brightness, bool isDithering, bool isCompress, int startPage, int endPage)
     {
-      int result = (int)HResult.MPOS_FAIL_COMMUNICATION;
+      int result = HResult.MPOS_FAIL_COMMUNICATION;
 
       MPosDebug.WriteLine("PrinterImplementation printPdfFile : START");
 
@@ -223,7 +223,7 @@ namespace Plugin.BravoRia
       {
         MPosDebug.WriteLine("PrinterImplementation printPdfFile : MPOS_FAIL_NO_OPEN");
         MPosDebug.WriteLine("PrinterImplementation printPdfFile : END");
-        return (int)HResult.MPOS_FAIL_NO_OPEN;
+        return HResult.MPOS_FAIL_NO_OPEN;
       }
 
       MPosDebug.WriteLine("PrinterImplementation printPdfFile : filePath = " + filePath);
@@ -298,7 +298,7 @@ namespace Plugin.BravoRia
 
             stream = null;
 
-            if (result != (int)HResult.SUCCESS)
+            if (result != HResult.SUCCESS)
             {
               MPosDebug.WriteLine("PrinterImplementation printPdfFile : printBitmap failed, break the loop");
               break;
@@ -329,14 +329,14 @@ namespace Plugin.BravoRia
 
         if (exception.HResult == -2147024891)
         {
-          result = (int)HResult.MPOS_FAIL_UNAUTHORIZED;
+          result = HResult.MPOS_FAIL_UNAUTHORIZED;
           MPosDebug.WriteLine("PrinterImplementation printPdfFile : UnauthorizedAccessException");
         }
 
         if (exception.HResult == -2147024894)
         {
           MPosDebug.WriteLine("PrinterImplementation printPdfFile : FileNotFoundException");
-          result = (int)HResult.MPOS_FAIL_FILE_NOT_FOUND;
+          result = HResult.MPOS_FAIL_FILE_NOT_FOUND;
         }
       }
 

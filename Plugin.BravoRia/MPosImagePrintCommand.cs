@@ -342,7 +342,7 @@ namespace Plugin.BravoRia
             const uint dictionarySize = 1 << 16;
 
             MemoryStream output = new MemoryStream();
-            output.WriteByte((byte)((pb * 5 + 0) * 9 + lc));
+            output.WriteByte((pb * 5 + 0) * 9 + lc);
             output.Write(BitConverter.GetBytes(dictionarySize), 0, 4);
             output.Write(BitConverter.GetBytes((long)data.Length), 0, 8);
 
