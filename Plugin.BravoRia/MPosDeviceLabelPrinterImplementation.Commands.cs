@@ -263,7 +263,7 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsPrinterPassFailDisplayMode)).Cast<int>().Any(x => x == mode))
+            if (!Enum.GetValues(typeof(PrinterPassFailDisplayMode)).Cast<int>().Any(x => x == mode))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printRfidPassFail : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation printRfidPassFail : END");
@@ -322,14 +322,14 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsBarcodeHriLocation)).Cast<int>().Any(x => x == hri))
+            if (!Enum.GetValues(typeof(BarcodeHriLocation)).Cast<int>().Any(x => x == hri))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
             
-            if (!Enum.GetValues(typeof(IUIocsBarcodeSpecification1D)).Cast<int>().Any(x => x == barcodeType))
+            if (!Enum.GetValues(typeof(BarcodeSpecification1D)).Cast<int>().Any(x => x == barcodeType))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
@@ -356,7 +356,7 @@ namespace Plugin.BravoRia
             uint maxHeight = 0;
             switch (hri)
             {
-                case (int)IUIocsBarcodeHriLocation.NONE:
+                case (int)BarcodeHriLocation.NONE:
                     {
                         switch (rotation)
                         {
@@ -377,7 +377,7 @@ namespace Plugin.BravoRia
                         }
                     }
                     break;
-                case (int)IUIocsBarcodeHriLocation.ABOVE:
+                case (int)BarcodeHriLocation.ABOVE:
                     {
                         switch (rotation)
                         {
@@ -398,7 +398,7 @@ namespace Plugin.BravoRia
                         }
                     }
                     break;
-                case (int)IUIocsBarcodeHriLocation.BELOW:
+                case (int)BarcodeHriLocation.BELOW:
                     {
                         switch (rotation)
                         {
@@ -498,14 +498,14 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsBarcodeHriLocation)).Cast<int>().Any(x => x == hri))
+            if (!Enum.GetValues(typeof(BarcodeHriLocation)).Cast<int>().Any(x => x == hri))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : END");
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsCheckDigitSelection)).Cast<int>().Any(x => x == checkDigitSelection))
+            if (!Enum.GetValues(typeof(CheckDigitSelection)).Cast<int>().Any(x => x == checkDigitSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : END");
@@ -580,14 +580,14 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_NO_OPEN;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsQrCodeModel)).Cast<int>().Any(x => x == model))
+            if (!Enum.GetValues(typeof(QrCodeModel)).Cast<int>().Any(x => x == model))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsErrorCorrectionLevel)).Cast<int>().Any(x => x == errorCorrectionLevel))
+            if (!Enum.GetValues(typeof(ErrorCorrectionLevel)).Cast<int>().Any(x => x == errorCorrectionLevel))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
@@ -601,7 +601,7 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsDesignatedDataType)).Cast<int>().Any(x => x == dataType))
+            if (!Enum.GetValues(typeof(DesignatedDataType)).Cast<int>().Any(x => x == dataType))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : END");
@@ -1013,7 +1013,7 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsCheckDigitSelection)).Cast<int>().Any(x => x == checkDigitSelection))
+            if (!Enum.GetValues(typeof(CheckDigitSelection)).Cast<int>().Any(x => x == checkDigitSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : END");
@@ -1092,7 +1092,7 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsDesignatedDataType)).Cast<int>().Any(x => x == dataType))
+            if (!Enum.GetValues(typeof(DesignatedDataType)).Cast<int>().Any(x => x == dataType))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : END");
@@ -1319,7 +1319,7 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_NO_OPEN;
             }
             
-            if (!Enum.GetValues(typeof(IUIocsErrorCorrectionLevel)).Cast<int>().Any(x => x == errorCorrectionLevel))
+            if (!Enum.GetValues(typeof(ErrorCorrectionLevel)).Cast<int>().Any(x => x == errorCorrectionLevel))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : END");
@@ -1452,14 +1452,14 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsLabelFontType)).Cast<int>().Any(x => x == fontSelection))
+            if (!Enum.GetValues(typeof(LabelFontType)).Cast<int>().Any(x => x == fontSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : END");
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsLabelAlignment)).Cast<int>().Any(x => x == alignment))
+            if (!Enum.GetValues(typeof(LabelAlignment)).Cast<int>().Any(x => x == alignment))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText8 : END");
@@ -1554,28 +1554,28 @@ namespace Plugin.BravoRia
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsLabelInternationalCharset)).Cast<int>().Any(x => x == internationalCharset))
+            if (!Enum.GetValues(typeof(LabelInternationalCharset)).Cast<int>().Any(x => x == internationalCharset))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsLabelFontType)).Cast<int>().Any(x => x == fontSelection))
+            if (!Enum.GetValues(typeof(LabelFontType)).Cast<int>().Any(x => x == fontSelection))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIocsLabelAlignment)).Cast<int>().Any(x => x == alignment))
+            if (!Enum.GetValues(typeof(LabelAlignment)).Cast<int>().Any(x => x == alignment))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");
                 return MPosDeviceResult.FAIL_INVALID_PARAMETER;
             }
 
-            if (!Enum.GetValues(typeof(IUIoslabelCodePage)).Cast<int>().Any(x => x == charset))
+            if (!Enum.GetValues(typeof(LabelCodePage)).Cast<int>().Any(x => x == charset))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawText9 : END");

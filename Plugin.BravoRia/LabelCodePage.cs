@@ -1,7 +1,6 @@
 namespace Plugin.BravoRia
 {
-    // Named by the label printer's B1-B9 / T8 / T9 commands (MPosDeviceLabelPrinterImplementation.Commands.cs).
-    internal enum IUIoslabelCodePage
+    internal enum LabelCodePage
     {
         // index of the "CS" command's code page
         PC437 = 0,

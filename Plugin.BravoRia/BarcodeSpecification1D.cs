@@ -1,7 +1,6 @@
 namespace Plugin.BravoRia
 {
-    // Named by the label printer's B1-B9 / T8 / T9 commands (MPosDeviceLabelPrinterImplementation.Commands.cs).
-    internal enum IUIocsBarcodeSpecification1D
+    internal enum BarcodeSpecification1D
     {
         CODE39 = 0,
         CODE128 = 1,

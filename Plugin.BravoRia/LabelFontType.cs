@@ -1,7 +1,6 @@
 namespace Plugin.BravoRia
 {
-    // Named by the label printer's B1-B9 / T8 / T9 commands (MPosDeviceLabelPrinterImplementation.Commands.cs).
-    internal enum IUIocsLabelFontType
+    internal enum LabelFontType
     {
         FONT_6PT = '0',
         FONT_8PT = '1',

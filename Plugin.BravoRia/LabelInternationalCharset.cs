@@ -1,7 +1,6 @@
 namespace Plugin.BravoRia
 {
-    // Named by the label printer's B1-B9 / T8 / T9 commands (MPosDeviceLabelPrinterImplementation.Commands.cs).
-    internal enum IUIocsLabelInternationalCharset
+    internal enum LabelInternationalCharset
     {
         USA = 0,
         FRANCE = 1,

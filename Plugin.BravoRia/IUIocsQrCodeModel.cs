@@ -1,9 +1,0 @@
-namespace Plugin.BravoRia
-{
-    // Named by the label printer's B1-B9 / T8 / T9 commands (MPosDeviceLabelPrinterImplementation.Commands.cs).
-    internal enum IUIocsQrCodeModel
-    {
-        MODEL1 = 1,
-        MODEL2 = 2
-    }
-}
