@@ -4,20 +4,20 @@ namespace Plugin.BravoRia
 {
     internal static class DebugHelper
     {
-        static ConditionalWeakTable<object, object> d = new ConditionalWeakTable<object, object>();
-        static uint gid = 0;
+        static ConditionalWeakTable<object, object> _Ids = new ConditionalWeakTable<object, object>();
+        static uint _NextId = 0;
 
         public static string GetId(this object o)
         {
             uint v = 0;
-            if (d.TryGetValue(o, out object id))
+            if (_Ids.TryGetValue(o, out object id))
             {
                 v = (uint)id;
             }
             else
             {
-                v = gid++;
-                d.Add(o, v);
+                v = _NextId++;
+                _Ids.Add(o, v);
             }
             return v.ToString();
         }

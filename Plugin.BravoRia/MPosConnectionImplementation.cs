@@ -72,7 +72,7 @@ namespace Plugin.BravoRia
 
 		public async Task<bool> openAsync(MPosDeviceType deviceType, uint timeout = 3)
 		{
-			int isConnected = 1000;
+			int connectResult = MPosResult.MPOS_FAIL;
 
 			this._DeviceType = deviceType;
 
@@ -111,14 +111,14 @@ namespace Plugin.BravoRia
 			try
 			{
 				await _SocketSemaphore.WaitAsync();
-				isConnected = await this.connectSocketAsync(_HostAddress, _ServiceName, timeout);
-				if (isConnected == 0)
+				connectResult = await this.connectSocketAsync(_HostAddress, _ServiceName, timeout);
+				if (connectResult == MPosResult.MPOS_SUCCESS)
 				{
 					_IsConnected = await this.startReadTask(deviceType);
 				}
 				else
 				{
-					MPosDebug.WriteLine("ConnectionImplementation openAsync : connectSocketAsync failed. result = " + isConnected, this._DebugId);
+					MPosDebug.WriteLine("ConnectionImplementation openAsync : connectSocketAsync failed. result = " + connectResult, this._DebugId);
 				}
 			}
 			finally
@@ -140,7 +140,7 @@ namespace Plugin.BravoRia
 
 		private async Task<int> connectSocketAsync(string hostName, string serviceName, uint timeout)
 		{
-			int iResult = 1000;
+			int iResult = MPosResult.MPOS_FAIL;
 			MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : START");
 			MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : hostName = " + hostName + ", serviceName = " + serviceName);
 
@@ -156,7 +156,7 @@ namespace Plugin.BravoRia
 				{
 					MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : NO PERMISSION", this._DebugId);
 					MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : END", this._DebugId);
-					return 5001;//NO-Permission
+					return MPosResult.MPOS_FAIL_NO_PERMISSION;
 				}
 
 			}
@@ -225,12 +225,12 @@ namespace Plugin.BravoRia
 
 				await Task.Delay(100);
 				this._IsConnected = true;
-				iResult = 0;
+				iResult = MPosResult.MPOS_SUCCESS;
 				service = null;
 			}
 			catch (Exception e)
 			{
-				iResult = 1000;
+				iResult = MPosResult.MPOS_FAIL;
 				MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : ex = " + e.Message + ", ex.HResult = " + e.HResult.ToString(), this._DebugId);
 
 				if (this._Streamsocket != null)
@@ -320,13 +320,13 @@ namespace Plugin.BravoRia
 			  Buffer.BlockCopy(readData, 0, readResult, 0, readData.Length);
 
 
-			  bool flag = false;
+			  bool isNormalData = false;
 			  if (this._DeviceType == MPosDeviceType.MPOS_DEVICE_PRINTER)
 			  {
-				  flag = true;
+				  isNormalData = true;
 			  }
 
-			  _DataParser.dataEnqueue(readResult, flag);
+			  _DataParser.dataEnqueue(readResult, isNormalData);
 
 		  }, timeoutInmilliseconds);
 
@@ -1029,7 +1029,7 @@ namespace Plugin.BravoRia
 					if (_IsConnected == false)
 					{
 						await this.closeSocket();
-						if (await this.connectSocketAsync(_HostAddress, _ServiceName, 3) == 0)
+						if (await this.connectSocketAsync(_HostAddress, _ServiceName, 3) == MPosResult.MPOS_SUCCESS)
 						{
 							await Task.Delay(100);
 							_ConnectedEvent?.Invoke();
@@ -1148,14 +1148,14 @@ namespace Plugin.BravoRia
 			MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : START", this._DebugId);
 
 			int wroteLength = 0;
-			int timeOut = 0;
+			int result = MPosResult.MPOS_SUCCESS;
 			if (this._DataStored != null)
 			{
 
 				wroteLength = await this.writeAsync(deviceId, this._DataStored, false, true);
 				if (wroteLength != _DataStored.Length)
 				{
-					timeOut = 1000;
+					result = MPosResult.MPOS_FAIL_WRITE;
 				}
 
 				MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : _DataStored = " + _DataStored.Length + ", writtenBytes = " + wroteLength, this._DebugId);
@@ -1163,7 +1163,7 @@ namespace Plugin.BravoRia
 			this._DataStored = null;
 
 			MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : END", this._DebugId);
-			return timeOut;
+			return result;
 		}
 	}
 }

@@ -46,10 +46,9 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine($"BCDImplementation openService : END");
-                return 1;   // already open
+                return MPosResult.MPOS_ALREADY_OPEN;   // already open
             }
-            int ret = await openService(DeviceID, timeout);
-            return ret;
+            return await openService(DeviceID, timeout);
         }
 
         public async Task<int> openService(int deviceId = 0, uint timeout = 5)
@@ -62,7 +61,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine($"BCDImplementation openService : END");
-                return 1;   // already open
+                return MPosResult.MPOS_ALREADY_OPEN;   // already open
             }
             _MPosConnection = MPosConnectionBuilderImplementation.Build(
                 InterfaceType, _ConnectionString,
@@ -72,7 +71,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine($"BCDImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine($"BCDImplementation openService : END");
-                return 1006;   // open failed
+                return MPosResult.MPOS_FAIL_CONNECT;   // open failed
             }
 
             try
@@ -106,7 +105,7 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                ret = 1006;   // open failed
+                ret = MPosResult.MPOS_FAIL_CONNECT;   // open failed
             }
             else
             {
@@ -184,8 +183,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> setTransaction(int transactionMode)
         {
-            int ret = MPosErrorCode.MPOS_FAIL_UNRECOGNIZED_COMMAND;
-            return ret;
+            return MPosErrorCode.MPOS_FAIL_UNRECOGNIZED_COMMAND;
         }
 
         public async Task<int> directIO(byte[] data)

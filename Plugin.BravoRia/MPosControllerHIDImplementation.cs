@@ -32,7 +32,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("HIDImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("HIDImplementation openService : END");
-                return 1;
+                return MPosResult.MPOS_ALREADY_OPEN;
             }
 
             return await openService(DeviceID, timeout);
@@ -52,7 +52,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("HIDImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("HIDImplementation openService : END");
-                return 1006;
+                return MPosResult.MPOS_FAIL_CONNECT;
             }
 
             try
@@ -84,7 +84,7 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await  _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                ret = 1006;
+                ret = MPosResult.MPOS_FAIL_CONNECT;
             }
             else
             {
@@ -169,13 +169,13 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("HIDImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("HIDImplementation selectInterface : END");
 
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
         }
 
         public async Task<int> setTransaction(int transactionMode)
         {
-            return 1003;
+            return MPosResult.MPOS_FAIL_NOT_SUPPORT;
         }
 
         public async Task<int> directIO(byte[] data)
@@ -189,7 +189,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("HIDImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("HIDImplementation directIO : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             writtenBytes = 0;
@@ -206,7 +206,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                ret = 1000;
+                ret = MPosResult.MPOS_FAIL;
             }
             else
             {
@@ -241,7 +241,7 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine("HIDImplementation onConnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke(0);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_ONLINE);
         }
 
         void onDisconnectedEvent()
@@ -254,7 +254,7 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine("HIDImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke(8);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
         }
 
         void onDataReadEvent(int deviceId, byte[] data)
@@ -283,11 +283,11 @@ namespace Plugin.BravoRia
         {
             if(devList.Any(x => x == DeviceID) != true)
             {
-                statusUpdateEvent?.Invoke(8);
+                statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
                 return;
             }
 
-            statusUpdateEvent?.Invoke(0);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_ONLINE);
         }
     }
 }

@@ -34,8 +34,7 @@ namespace Plugin.BravoRia
 				MPosDebug.WriteLine("MSRImplementation openService : END");
 				return MPosControllerMSRCommandResult.MPOS_ALREADY_OPEN;
 			}
-			var result = await openService(DeviceID, timeout);
-			return result;
+			return await openService(DeviceID, timeout);
 		}
 
 		public async Task<int> openService(int deviceId = 0, uint timeout = 5)
@@ -155,7 +154,7 @@ namespace Plugin.BravoRia
 
 		public async Task<int> setTransaction(int transactionMode)
 		{
-			return 1003;
+			return MPosResult.MPOS_FAIL_NOT_SUPPORT;
 		}
 
 		public async Task<int> directIO(byte[] data)

@@ -54,7 +54,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("RFIDImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("RFIDImplementation openService : END");
-                return 1006;
+                return MPosResult.MPOS_FAIL_CONNECT;
             }
             try
             {
@@ -83,7 +83,7 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                ret = 1006;
+                ret = MPosResult.MPOS_FAIL_CONNECT;
             }
             else
             {
@@ -159,7 +159,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> setTransaction(int transactionMode)
         {
-            return 1003;
+            return MPosResult.MPOS_FAIL_NOT_SUPPORT;
         }
 
         public async Task<int> directIO(byte[] data)
@@ -181,7 +181,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("RFIDImplementation directIO : END");
             if (writtenSize <= 0)
             {
-                return 1000; // Write fail
+                return MPosResult.MPOS_FAIL; // Write fail
             }
             return MPosErrCode.MPOS_SUCCESS; // Write success.
         }
@@ -207,7 +207,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("RFIDImplementation onConnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine("RFIDImplementation onConnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke(0u);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_ONLINE);
         }
 
         void onDisconnectedEvent()
@@ -218,7 +218,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("RFIDImplementation onDisconnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine("RFIDImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke(8u);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
         }
 
         void onDataReadEvent(int deviceId, byte[] data)
@@ -243,11 +243,11 @@ namespace Plugin.BravoRia
         {
             if (devList.Any(x => x == DeviceID) == false)
             {
-                statusUpdateEvent?.Invoke(8u);
+                statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
             }
             else
             {
-                statusUpdateEvent?.Invoke(0u);
+                statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_ONLINE);
             }
 
         }

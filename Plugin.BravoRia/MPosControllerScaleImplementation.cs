@@ -162,7 +162,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("ScaleImplementation closeService : END");
 
-            return 0;
+            return MPOSResponseCode.MPOS_SUCCESS;
         }
 
         /// <summary>
@@ -237,8 +237,7 @@ namespace Plugin.BravoRia
         /// <returns></returns>
         public async Task<int> setTransaction(int transactionMode)
         {
-            int ret = MPOSResponseCode.MPOS_FAIL_NOT_SUPPORTED;
-            return ret;
+            return MPOSResponseCode.MPOS_FAIL_NOT_SUPPORTED;
         }
 
         /// <summary>
@@ -283,7 +282,7 @@ namespace Plugin.BravoRia
                 }
                 else
                 {
-                    ret = 0;
+                    ret = MPOSResponseCode.MPOS_SUCCESS;
                 }
             }
 

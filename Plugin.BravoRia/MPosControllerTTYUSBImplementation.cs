@@ -128,8 +128,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("TTYUSBImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("TTYUSBImplementation openService : END");
-                ret = MPosError.MPOS_FAIL_ALREADY_USED;
-                return ret;
+                return MPosError.MPOS_FAIL_ALREADY_USED;
             }
             try
             {
@@ -177,7 +176,7 @@ namespace Plugin.BravoRia
                 _MPosConnection = null;
                 ret = MPosError.MPOS_FAIL_ALREADY_USED;
             }
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == 0)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == MPosError.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -217,7 +216,7 @@ namespace Plugin.BravoRia
                 _MPosConnection = null;
             }
             MPosDebug.WriteLine("TTYUSBImplementation closeService : END");
-            return 0;
+            return MPosError.MPOS_SUCCESS;
         }
         /// <summary>
         /// Gets the open state of the port in the library. </br>
@@ -250,7 +249,7 @@ namespace Plugin.BravoRia
             CommandMode = (MPosCommandMode)commandMode;
 
             MPosDebug.WriteLine("ScannerImplementation selectCommandMode : END");
-            return 0;
+            return MPosError.MPOS_SUCCESS;
         }
         /// <summary>
         /// Specifies the connection destination device. </br>
@@ -290,7 +289,7 @@ namespace Plugin.BravoRia
         public async Task<int> setTransaction(int transactionMode)
         {
             /* NOT SUPPORT COMMAND */
-            return 1003;
+            return MPosResult.MPOS_FAIL_NOT_SUPPORT;
         }
 
         /// <summary>
@@ -348,7 +347,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("TTYUSBImplementation onDisconnectedEvent : statusUpdateEvent is null");
             }
             MPosDebug.WriteLine("TTYUSBImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke(8u);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
         }
         private void onDataReadEvent(int deviceId, byte[] data)
         {
@@ -372,7 +371,7 @@ namespace Plugin.BravoRia
             if (!(from x in devList
                   select x).Any(x => x == DeviceID))
             {
-                statusUpdateEvent?.Invoke(8u);
+                statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
                 return;
             }
             statusUpdateEvent?.Invoke(MPosError.MPOS_SUCCESS);

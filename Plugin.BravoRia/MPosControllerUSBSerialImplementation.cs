@@ -31,8 +31,6 @@ namespace Plugin.BravoRia
         /// </summary>
         public async Task<int> openService(uint timeout = 5)
         {
-            int result;
-
             //Check Connected
             if (this.IsOpen == true)
             {
@@ -41,9 +39,7 @@ namespace Plugin.BravoRia
                 return MPosConstant.MPOS_ALREADY_OPEN;
             }
 
-            result = await openService(this.DeviceID, timeout);
-
-            return result;
+            return await openService(this.DeviceID, timeout);
 
         }
 
@@ -64,7 +60,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("USBSerialImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("USBSerialImplementation openService : END");
-                return 1006;
+                return MPosResult.MPOS_FAIL_CONNECT;
             }
 
             try
@@ -97,7 +93,7 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                result = 1006;
+                result = MPosResult.MPOS_FAIL_CONNECT;
             }
 
             if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && result == MPosConstant.MPOS_SUCCESS)
@@ -200,7 +196,7 @@ namespace Plugin.BravoRia
         /// </summary>
         public async Task<int> setTransaction(int transactionMode)
         {
-            return 1003;
+            return MPosResult.MPOS_FAIL_NOT_SUPPORT;
         }
 
         /// <summary>
@@ -214,7 +210,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("USBSerialImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("USBSerialImplementation directIO : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             int writtenBytes = 0;
@@ -230,7 +226,7 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL;
             }
 
             return MPosConstant.MPOS_SUCCESS;
@@ -267,7 +263,7 @@ namespace Plugin.BravoRia
             if (statusUpdateEvent == null) MPosDebug.WriteLine("USBSerialImplementation onConnectedEvent : statusUpdateEvent is null");
 
             MPosDebug.WriteLine("USBSerialImplementation onConnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke(0);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_ONLINE);
         }
 
         /// <summary>
@@ -280,7 +276,7 @@ namespace Plugin.BravoRia
             if (statusUpdateEvent == null) MPosDebug.WriteLine("USBSerialImplementation onDisconnectedEvent : statusUpdateEvent is null");
 
             MPosDebug.WriteLine("USBSerialImplementation onDisconnectedEvent : fireStatusUpdateEvent");
-            statusUpdateEvent?.Invoke(8);
+            statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
         }
 
         /// <summary>
@@ -306,11 +302,11 @@ namespace Plugin.BravoRia
         {
             if (!devList.Any(x => x == this.DeviceID))
             {
-                statusUpdateEvent?.Invoke(8);
+                statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_OFFLINE);
             }
             else
             {
-                statusUpdateEvent?.Invoke(0);
+                statusUpdateEvent?.Invoke(MPosResult.MPOS_STATUS_ONLINE);
             }
         }
 

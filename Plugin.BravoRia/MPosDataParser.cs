@@ -184,7 +184,7 @@ namespace Plugin.BravoRia
 
       if (isNormalData)
       {
-        foreach (var id in readByteArray) this._dataQueue.Enqueue(id);
+        foreach (var dataByte in readByteArray) this._dataQueue.Enqueue(dataByte);
         this._NormalDataEnQueueEvent?.Invoke(this._DeviceId);
         return;
       }

@@ -30,7 +30,7 @@ namespace Plugin.BravoRia
         /// <returns></returns>
         public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness, bool isDithering, bool isCompress)
         {
-            int result = 1000;
+            int result = MPosResult.MPOS_FAIL;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : brightness = " + brightness + ", xPos = " + xPos + ", yPos = " + yPos + ", width = " + width);
@@ -40,7 +40,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : END");
-                result = 1002;
+                result = MPosResult.MPOS_FAIL_NO_OPEN;
             }
             else
             {
@@ -59,8 +59,8 @@ namespace Plugin.BravoRia
                     stream.Seek(0);
                     var decoder = await BitmapDecoder.CreateAsync(stream);
 
-                    var sbmp = await decoder.GetSoftwareBitmapAsync();
-                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + sbmp.PixelHeight + ", PixelWidth = " + sbmp.PixelWidth);
+                    var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + softwareBitmap.PixelHeight + ", PixelWidth = " + softwareBitmap.PixelWidth);
 
                     byte[] data = null;
                     uint resizeWidth = 0;
@@ -121,7 +121,7 @@ namespace Plugin.BravoRia
                         }
                     }
 
-                    sbmp = null;
+                    softwareBitmap = null;
                     decoder = null;
                     transform = null;
                 }
@@ -153,8 +153,7 @@ namespace Plugin.BravoRia
                                             int ditheringType,
                                             int compressType)
         {
-            var result = await drawImageWithBase64(base64String, xPos, yPos, width, brightness, ditheringType == 1, compressType == 1);
-            return result;
+            return await drawImageWithBase64(base64String, xPos, yPos, width, brightness, ditheringType == 1, compressType == 1);
         }
 
         /// <summary>
@@ -170,7 +169,7 @@ namespace Plugin.BravoRia
         /// <returns></returns>
         async Task<int> drawPDFFile(string filePath, int pageNumber, int xPos, int yPos, int width, int ditheringType, int compressType)
         {
-            int result = 1000;
+            int result = MPosResult.MPOS_FAIL;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : filePath = " + filePath);
@@ -179,7 +178,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : END");
-                result = 1002;
+                result = MPosResult.MPOS_FAIL_NO_OPEN;
             }
             else
             {
@@ -226,7 +225,7 @@ namespace Plugin.BravoRia
                     // UnauthorizedAccessException
                     if (e.HResult == unchecked((int)0x80070005))
                     {
-                        result = 5001;
+                        result = MPosResult.MPOS_FAIL_NO_PERMISSION;
                         MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : UnauthorizedAccessException");
                     }
 
@@ -234,7 +233,7 @@ namespace Plugin.BravoRia
                     if (e.HResult == unchecked((int)0x80070002))
                     {
                         MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : FileNotFoundException");
-                        result = 1008;
+                        result = MPosResult.MPOS_FAIL_FILE_NOT_FOUND;
                     }
                 }
             }

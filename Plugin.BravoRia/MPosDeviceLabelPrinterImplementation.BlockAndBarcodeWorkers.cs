@@ -26,7 +26,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             bool[] validParameters = { true, true };
@@ -38,7 +38,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // correct parameters
@@ -109,10 +109,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
 
-            result = 0;
+            result = MPosResult.MPOS_SUCCESS;
 
             return result;
         }
@@ -134,7 +134,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             bool[] validParameters = { true, true };
@@ -146,7 +146,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // correct parameters
@@ -209,10 +209,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
 
-            result = 0;
+            result = MPosResult.MPOS_SUCCESS;
 
             return result;
         }
@@ -234,14 +234,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!(Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation)))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // correct parameters
@@ -304,10 +304,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
 
-            result = 0;
+            result = MPosResult.MPOS_SUCCESS;
 
             return result;
         }
@@ -326,14 +326,14 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBlock : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBlock : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!(Enum.GetValues(typeof(MPosLabelBlock)).Cast<int>().Any(x => x == option)))
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBlock : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBlock : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // correct parameters
@@ -385,10 +385,10 @@ namespace Plugin.BravoRia
 
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
 
-            result = 0;
+            result = MPosResult.MPOS_SUCCESS;
 
             return result;
         }

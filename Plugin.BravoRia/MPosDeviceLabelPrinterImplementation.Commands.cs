@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 namespace Plugin.BravoRia
 {
     /// <summary>
-    /// Implementation for label printer Implementation A.1 (cross-platform).
+    /// Implementation for the label printer (cross-platform).
     /// </summary>
     partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
     {
@@ -64,8 +64,8 @@ namespace Plugin.BravoRia
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 byte[] readModeCmdData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
-                byte[] mposHeaderID = MPosBgateCmdBuilder.addMPosHeaderData((uint)DeviceID, apiCommand);
-                apiCommand = MPosByteArrayHelper.concat(new byte[][] { readModeCmdData, mposHeaderID });
+                byte[] commandWithHeader = MPosBgateCmdBuilder.addMPosHeaderData((uint)DeviceID, apiCommand);
+                apiCommand = MPosByteArrayHelper.concat(new byte[][] { readModeCmdData, commandWithHeader });
             }
             await _MPosConnection.writeAsync(DeviceID, apiCommand, false, false, WRITE_TIMEOUT_ANK_INSTRUCTION);
 
@@ -452,8 +452,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcode1D : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcode1D : END");
@@ -539,8 +538,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePdf417 : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodePdf417 : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodePdf417 : END");
@@ -638,8 +636,7 @@ namespace Plugin.BravoRia
             printCommand += "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQr : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeQr : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeQr : END");
@@ -690,8 +687,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxicode : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeQr : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeQr : END");
@@ -801,8 +797,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeAztec : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeAztec : END");
@@ -879,8 +874,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePostnet : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodePostnet : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodePostnet : END");
@@ -968,8 +962,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMaxiCode : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMaxiCode : END");
@@ -1046,8 +1039,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPdf417 : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMicroPdf417 : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMicroPdf417 : END");
@@ -1129,8 +1121,7 @@ namespace Plugin.BravoRia
             printCommand += "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroQr : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMicroQr : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMicroQr : END");
@@ -1281,8 +1272,7 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRss : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeRss : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeRss : END");
@@ -1363,8 +1353,7 @@ namespace Plugin.BravoRia
             printCommand += "'\r\n";
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeGS1DigitalLink : printCommand = " + printCommand);
 
-            byte[] printCommandAscii = Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, printCommandAscii, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.UTF8.GetBytes(printCommand), true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeGS1DigitalLink : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeGS1DigitalLink : END");

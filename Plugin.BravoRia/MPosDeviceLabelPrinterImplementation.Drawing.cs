@@ -131,11 +131,8 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcode1D(barcodeType, data, xPos, yPos, widthNarrow,
+            return await drawBarcode1D(barcodeType, data, xPos, yPos, widthNarrow,
             widthWide, height, rotation, hri, quietZoneWidth);
-            return result;
         }
 
         /// <summary>
@@ -158,10 +155,7 @@ namespace Plugin.BravoRia
 
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodeMaxiCode(mode, data, xPos, yPos);
-            return result;
+            return await drawBarcodeMaxiCode(mode, data, xPos, yPos);
         }
 
         /// <summary>
@@ -201,12 +195,8 @@ namespace Plugin.BravoRia
             {
                 return -1;
             }
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodePDF417(rotation, data, xPos, yPos, maximumRowCount, maximumColumnCount,
+            return await drawBarcodePDF417(rotation, data, xPos, yPos, maximumRowCount, maximumColumnCount,
                 errorCorrectionLevel, dataCompressionMethod, hri, (char)barcodeOriginPoint, moduleWidth, barHeight);
-
-            return result;
         }
 
         /// <summary>
@@ -235,10 +225,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodeQRCode(rotation, data, xPos, yPos, size, (char)model, errorCorrectionLevel);
-            return result;
+            return await drawBarcodeQRCode(rotation, data, xPos, yPos, size, (char)model, errorCorrectionLevel);
         }
 
         /// <summary>
@@ -265,10 +252,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodeDataMatrix(rotation, data, xPos, yPos, size, reverse);
-            return result;
+            return await drawBarcodeDataMatrix(rotation, data, xPos, yPos, size, reverse);
         }
 
 
@@ -316,12 +300,8 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodeAztec(rotation, data, xPos, yPos, size, extendedChannel, errorCorrectionLevel,
+            return await drawBarcodeAztec(rotation, data, xPos, yPos, size, extendedChannel, errorCorrectionLevel,
                 menuSymbol, numberOfSymbols, optionalID);
-
-            return result;
         }
 
         /// <summary>
@@ -354,12 +334,8 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodeCode49(rotation, data, xPos, yPos, widthNarrow, widthWide, height, hri,
+            return await drawBarcodeCode49(rotation, data, xPos, yPos, widthNarrow, widthWide, height, hri,
                 startingMode);
-
-            return result;
         }
 
         /// <summary>
@@ -397,11 +373,8 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodeCodaBlock(mode, data, xPos, yPos, widthNarrow, widthWide,
+            return await drawBarcodeCodaBlock(mode, data, xPos, yPos, widthNarrow, widthWide,
                 height, securityLevel, numberOfCharactersPerRow, numberOfRowToEncode);
-            return result;
         }
 
         /// <summary>
@@ -430,10 +403,7 @@ namespace Plugin.BravoRia
                 return -1;
             }
 
-            int result = Common.Common.BPL_FAILURE;
-
-            result = await drawBarcodeMicroPDF(rotation, data, xPos, yPos, moduleWidth, moduleHeight, mode);
-            return result;
+            return await drawBarcodeMicroPDF(rotation, data, xPos, yPos, moduleWidth, moduleHeight, mode);
         }
 
         /// <summary>

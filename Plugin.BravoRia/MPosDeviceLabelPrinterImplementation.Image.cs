@@ -62,13 +62,13 @@ namespace Plugin.BravoRia
             }
 
             //make command
-            String _svalue = "CD";
-            _svalue = _svalue + startPosX.ToString() + ",";
-            _svalue = _svalue + startPosY.ToString() + ",";
-            _svalue = _svalue + sizeSelection.ToString() + ",";
-            _svalue = _svalue + multiplier.ToString();
+            String printCommand = "CD";
+            printCommand = printCommand + startPosX.ToString() + ",";
+            printCommand = printCommand + startPosY.ToString() + ",";
+            printCommand = printCommand + sizeSelection.ToString() + ",";
+            printCommand = printCommand + multiplier.ToString();
 
-            int writeLength = await _MPosConnection.writeAsync(this.DeviceID, Encoding.ASCII.GetBytes(_svalue + "\r\n"), true, true, 3000);
+            int writeLength = await _MPosConnection.writeAsync(this.DeviceID, Encoding.ASCII.GetBytes(printCommand + "\r\n"), true, true, 3000);
             MPosDebug.WriteLine("PrinterImplementation drawCircle : written bytes = " + writeLength);
             MPosDebug.WriteLine("PrinterImplementation drawCircle : END");
 

@@ -60,7 +60,7 @@ namespace Plugin.BravoRia
             {
                 return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
         catch (Exception exception)
         {
@@ -108,7 +108,7 @@ namespace Plugin.BravoRia
             {
                 return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
         catch (Exception exception)
         {
@@ -177,7 +177,7 @@ namespace Plugin.BravoRia
             {
                 return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
         catch (Exception exception)
         {
@@ -290,7 +290,7 @@ namespace Plugin.BravoRia
             {
                 return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
         catch (Exception exception)
         {
@@ -342,7 +342,7 @@ namespace Plugin.BravoRia
             {
                 return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
         catch (Exception exception)
         {
@@ -401,7 +401,7 @@ namespace Plugin.BravoRia
             {
                 return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
         catch (Exception exception)
         {
@@ -455,7 +455,7 @@ namespace Plugin.BravoRia
             {
                 return MPosResult.MPOS_FAIL_DEVICE_FAILURE;
             }
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
         catch (Exception exception)
         {

@@ -60,7 +60,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : MPosConnectionBuilder.Current.Build failed.");
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
-                return 1006;
+                return MPosResult.MPOS_FAIL_CONNECT;
             }
 
             try
@@ -109,14 +109,14 @@ namespace Plugin.BravoRia
                 _MPosConnection.removeConnectedEvent(onConnectedEvent);
                 await _MPosConnection.closeAsync(10);
                 _MPosConnection = null;
-                result = 1006;
+                result = MPosResult.MPOS_FAIL_CONNECT;
             }
             else
             {
-                result = 0;
+                result = MPosResult.MPOS_SUCCESS;
             }
 
-            if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (result == 0))
+            if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (result == MPosResult.MPOS_SUCCESS))
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -132,7 +132,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
-                result = 1;
+                result = MPosResult.MPOS_ALREADY_OPEN;
             }
             else
             {

@@ -75,7 +75,7 @@ namespace Plugin.BravoRia
             int writtenBytes = await _MPosConnection.writeAsync(DeviceID, Encoding.ASCII.GetBytes(printCommand), true, true, 3000u);
             MPosDebug.WriteLine("PrinterImplementation writeRFID : written bytes = "+ writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation writeRFID : END");
-            return writtenBytes <= 0 ? 1000 : Constants.MPOS_SUCCESS;
+            return writtenBytes <= 0 ? MPosResult.MPOS_FAIL_WRITE : Constants.MPOS_SUCCESS;
         }
 
         #endregion

@@ -28,7 +28,7 @@ namespace Plugin.BravoRia
          */
         public async Task<int> drawTextVectorFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool italic, bool rightToLeft, int alignment)
         {
-            int rc = 1000;
+            int rc = Abstractions.MPosResult.MPOS_FAIL;
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : START");
 
             Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
@@ -183,24 +183,24 @@ namespace Plugin.BravoRia
                     break;
                 case Abstractions.MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_KOREAN:
                     Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_KOREA_KS5601");
-                    dataBuf = this.getEncodedTextData(data, 949);
+                    dataBuf = this.getEncodedTextData(data, (int)Abstractions.MPosLabelCodePage.MPOS_CODEPAGE_KOREA_KS5601);
                     break;
                 case Abstractions.MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_CHINEASE_TRADITIONAL:
                     Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_CHINA_BIG5");
-                    dataBuf = this.getEncodedTextData(data, 950);
+                    dataBuf = this.getEncodedTextData(data, (int)Abstractions.MPosLabelCodePage.MPOS_CODEPAGE_CHINA_BIG5);
                     break;
                 case Abstractions.MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_CHINEASE_SIMPLIFIED:
                     Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_CHINA_GB2312");
-                    dataBuf = this.getEncodedTextData(data, 936);
+                    dataBuf = this.getEncodedTextData(data, (int)Abstractions.MPosLabelCodePage.MPOS_CODEPAGE_CHINA_GB2312);
                     break;
                 case Abstractions.MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_JAPENESE:
                     Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_JAPAN_SHIFTJIS");
-                    dataBuf = this.getEncodedTextData(data, 932);
+                    dataBuf = this.getEncodedTextData(data, (int)Abstractions.MPosLabelCodePage.MPOS_CODEPAGE_JAPAN_SHIFTJIS);
                     break;
                 case Abstractions.MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_OCR_A:
                 case Abstractions.MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_OCR_B:
                     Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_LABEL_VECTOR_FONT_OCR");
-                    dataBuf = this.getEncodedTextData(data, 1252);
+                    dataBuf = this.getEncodedTextData(data, (int)Abstractions.MPosLabelCodePage.MPOS_CODEPAGE_WPC1252);
                     break;
                 default:
                     break;
@@ -214,7 +214,7 @@ namespace Plugin.BravoRia
                 Abstractions.MPosDebug.WriteLine("PrinterImplementation drawTextVectorFont : written bytes = " + writtenBytes);
                 if (writtenBytes <= 0)
                 {
-                    rc = 1000;
+                    rc = Abstractions.MPosResult.MPOS_FAIL_WRITE;
                 }
             }
 
@@ -264,7 +264,7 @@ namespace Plugin.BravoRia
 
             if (string.IsNullOrEmpty(this._FirmwareVersion))
             {
-                return 1000;
+                return Abstractions.MPosResult.MPOS_FAIL;
             }
 
             versionDelegate?.Invoke(this._FirmwareVersion);
@@ -312,7 +312,7 @@ namespace Plugin.BravoRia
 
             if (string.IsNullOrEmpty(this._ModelName))
             {
-                return 1000;
+                return Abstractions.MPosResult.MPOS_FAIL;
             }
 
             modelDelegate?.Invoke(this._ModelName);
@@ -330,7 +330,7 @@ namespace Plugin.BravoRia
             }
 
             byte[] getPrinterInformationCmd = new byte[32];
-            int nRet = 1000;
+            int nRet = Abstractions.MPosResult.MPOS_FAIL;
 
             if (this._ModelName.Contains("SPP") || this._ModelName.Contains("XM7") || this._ModelName.Contains("SRP-S3000_LABEL"))
             {
@@ -386,7 +386,7 @@ namespace Plugin.BravoRia
 
             if (nRet != ResultCode.MPOS_SUCCESS || string.IsNullOrEmpty(this._PrinterStatus))
             {
-                return 1000;
+                return Abstractions.MPosResult.MPOS_FAIL;
             }
 
             infoDelegate?.Invoke(this._PrinterStatus);

@@ -7,8 +7,7 @@ using Plugin.BravoRia.Abstractions;
 
 namespace Plugin.BravoRia
 {
-    // Workers that the public facades (MPosDeviceLabelPrinterImplementation.Drawing.cs) call and that no
-    // other file of the label printer holds, in the command layout of their siblings ("B1", "B2", "B3", "V").
+    // Workers that the public facades (MPosDeviceLabelPrinterImplementation.Drawing.cs) call to build and send the "T", "B1", "B2" and "B3" commands.
     partial class MPosDeviceLabelPrinterImplementation
     {
         private const uint WRITE_TIMEOUT_ANK_INSTRUCTION = 3000;

@@ -99,10 +99,7 @@ namespace Plugin.BravoRia
             
         public async Task<int> openService(uint timeout = 5)
         {
-            int result = MPosResult.MPOS_SUCCESS;
-
-            result = await connect(timeout);
-            return result;
+            return await connect(timeout);
         }
 
 

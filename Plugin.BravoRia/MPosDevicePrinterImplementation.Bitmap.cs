@@ -20,8 +20,8 @@ namespace Plugin.BravoRia
         {
             int resultCode = DEFEnum.MPOS_ERROR_WRITE;
 
-            byte[] rr = null;
-            int rr1 = 0;
+            byte[] printData = null;
+            int writtenBytes = 0;
 
             MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
 
@@ -96,20 +96,20 @@ namespace Plugin.BravoRia
                 {
                     BitmapDecoder decoder = await BitmapDecoder.CreateAsync(imageEncoderId, imageStream);
 
-                    rr = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
+                    printData = await getPrintImageData(decoder, width, isCompress, brightness, alignment, isDithering);
 
-                    if (rr != null)
+                    if (printData != null)
                     {
-                        rr1 = await _MPosConnection.writeAsync(DeviceID, rr, true, true, DEFEnum.MPOS_PRINTER_WRITE_TIME_DEFAULT);
+                        writtenBytes = await _MPosConnection.writeAsync(DeviceID, printData, true, true, DEFEnum.MPOS_PRINTER_WRITE_TIME_DEFAULT);
                     }
 
-                    MPosDebug.WriteLine("PrinterImplementation printBitmapFile : written bytes = " + rr1);
+                    MPosDebug.WriteLine("PrinterImplementation printBitmapFile : written bytes = " + writtenBytes);
 
                     // if successful?
                     resultCode = 0;
 
-                    // checking rr is null
-                    if (((rr == null) || rr1 != rr.Length))
+                    // checking printData is null
+                    if (((printData == null) || writtenBytes != printData.Length))
                     {
                         resultCode = DEFEnum.MPOS_ERROR_WRITE;
                     }
@@ -145,8 +145,8 @@ namespace Plugin.BravoRia
         public async Task<int> printBitmap(object platformImage, int width, int alignment, int threshold, int ditheringType, int compressType)
         {
             int ret = DEFEnum.MPOS_SUCCESS;
-            byte[] rr = null;
-            int rr1 = 0;
+            byte[] printData = null;
+            int writtenBytes = 0;
 
             MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
 
@@ -194,7 +194,7 @@ namespace Plugin.BravoRia
                         isDithering = false;
                     }
 
-                    rr = await this.getPrintImageData(platformImage as WriteableBitmap, width, compressType, alignment, isDithering, threshold);
+                    printData = await this.getPrintImageData(platformImage as WriteableBitmap, width, compressType, alignment, isDithering, threshold);
                 }
                 else if (platformImage is BitmapImage)
                 {
@@ -211,7 +211,7 @@ namespace Plugin.BravoRia
 
                         BitmapDecoder decoder = await BitmapDecoder.CreateAsync(bitmapImageStream);
 
-                        rr = await getPrintImageData(decoder, width, compressType, 50, alignment, threshold, isDithering);
+                        printData = await getPrintImageData(decoder, width, compressType, 50, alignment, threshold, isDithering);
                     }
                     finally
                     {
@@ -227,20 +227,20 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation printBitmap : Exception = " + e.ToString());
             }
 
-            if (rr != null)
+            if (printData != null)
             {
-                rr1 = await _MPosConnection.writeAsync(DeviceID, rr, true, true, DEFEnum.MPOS_PRINTER_WRITE_TIME_DEFAULT);
+                writtenBytes = await _MPosConnection.writeAsync(DeviceID, printData, true, true, DEFEnum.MPOS_PRINTER_WRITE_TIME_DEFAULT);
             }
 
-            MPosDebug.WriteLine("PrinterImplementation printBitmap : written bytes = " + rr1);
+            MPosDebug.WriteLine("PrinterImplementation printBitmap : written bytes = " + writtenBytes);
 
             MPosDebug.WriteLine("PrinterImplementation printBitmap : END");
 
             // if successful?
             ret = 0;
 
-            // checking rr is null
-            if (((rr == null) || rr1 != rr.Length))
+            // checking printData is null
+            if (((printData == null) || writtenBytes != printData.Length))
             {
                 ret = DEFEnum.MPOS_ERROR_WRITE;
             }

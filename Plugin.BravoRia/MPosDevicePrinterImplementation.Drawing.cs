@@ -21,7 +21,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDrawing : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDrawing : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!_MPosConnection._PageModeInOut)
@@ -35,7 +35,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDrawing : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDrawing : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             int left = Math.Min(param[0], param[2]);
@@ -103,7 +103,7 @@ namespace Plugin.BravoRia
             if (!IsOpen || _MPosConnection == null)
             {
                 MPosDebug.WriteLine("PrinterImplementation printDataMatrix : MPOS_FAIL_NO_OPEN");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             byte[] encodedData = Encoding.UTF8.GetBytes(data ?? "");
@@ -119,7 +119,7 @@ namespace Plugin.BravoRia
             int written = await _MPosConnection.writeAsync(DeviceID, cmd, true, true, 3000);
             MPosDebug.WriteLine("PrinterImplementation printDataMatrix : written bytes = " + written);
 
-            return written <= 0 ? 1000 : 0;
+            return written <= 0 ? MPosResult.MPOS_FAIL_WRITE : MPosResult.MPOS_SUCCESS;
         }
     }
 }

@@ -171,7 +171,7 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("PrinterImplementation onDisconnectedEvent");
 
-            fireStatusUpdateEvent(0x08);
+            fireStatusUpdateEvent(MPosResult.MPOS_STATUS_OFFLINE);
         }
 
         private void onDataReadEvent(int deviceId, byte[] data)
@@ -187,7 +187,7 @@ namespace Plugin.BravoRia
             switch (CommandMode)
             {
                 case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
-                    if (deviceId != DeviceID && deviceId != -1)
+                    if (deviceId != DeviceID && deviceId != MPosResult.MPOS_ALL_DEVICE_ID)
                     {
                         return;
                     }
@@ -336,12 +336,12 @@ namespace Plugin.BravoRia
 
                 MPosDebug.WriteLine("PrinterImplementation PrintBitmapWithBase64 : START");
 
-                var softwareBitmap = base64String;
+                var base64Image = base64String;
                 var errCode = MPosResult.MPOS_FAIL;
 
                 try
                 {
-                    errCode = await printBitmapWithBase64(width, alignment, brightness, isDithering, isCompress, softwareBitmap);
+                    errCode = await printBitmapWithBase64(width, alignment, brightness, isDithering, isCompress, base64Image);
                 }
                 catch (Exception e)
                 {
@@ -473,7 +473,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setTextEncoding : MPOS_FAIL_NO_OPEN", _DebugId);
                 MPosDebug.WriteLine("PrinterImplementation setTextEncoding : END", _DebugId);
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             // If a device is connected, set the code page value
             else
@@ -501,7 +501,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePrintArea : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePrintArea : END");
 
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!(_MPosConnection._PageModeInOut))
@@ -542,7 +542,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : END");
 
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!(_MPosConnection._PageModeInOut))
@@ -573,7 +573,7 @@ namespace Plugin.BravoRia
 
                 default:
                     MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : END");
-                    return 1004;
+                    return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : END");

@@ -188,7 +188,7 @@ namespace Plugin.BravoRia {
         /// <param name="deviceId">status device id</param>
         /// <param name="data">status data</param>
         public async void onStatusUpdateEvent(int deviceId, byte[] data) {
-            MPosDevicePrinterImplementation b = this;
+            MPosDevicePrinterImplementation self = this;
             MPosDebug.WriteLine("PrinterImplementation onStatusUpdateEvent : deviceId = " + deviceId + ", DeviceID = " + DeviceID);
 
             if (data != null && data.Length >= 4) {
@@ -198,7 +198,7 @@ namespace Plugin.BravoRia {
                     uint status = interpreteStatusData(data);
                     if (_lastStatus != status) {
                         await Task.Run(() => {
-                            b.fireStatusUpdateEvent(status, false);
+                            self.fireStatusUpdateEvent(status, false);
                         });
                     }
                 }
@@ -213,7 +213,7 @@ namespace Plugin.BravoRia {
             if (!IsOpen || _MPosConnection == null) {
                 MPosDebug.WriteLine("PrinterImplementation openDrawer : MPosResult.MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation openDrawer : END");
-                ret = 1002;
+                ret = MPosResult.MPOS_FAIL_NO_OPEN;
             }
             if (ret == 0) {
                 cmd = new byte[5] { 0x1B, 0x70, (byte)pinNumber, (byte)onTimePulse, (byte)offTimePulse };
@@ -224,7 +224,7 @@ namespace Plugin.BravoRia {
                 if (size == cmd.Length) {
                     ret = 0;
                 } else {
-                    ret = 1000;
+                    ret = MPosResult.MPOS_FAIL_WRITE;
                 }
             }
 

@@ -228,7 +228,7 @@ namespace Plugin.BravoRia
 			MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START");
 			MPosDebug.WriteLine("PrinterImplementation getPrintImageData : WriteableBitmap");
 
-			uint[] pixels = new uint[2];
+			uint[] imageSize = new uint[2];
 			byte[] pixelData = null;
 			byte[] printCmdData = null;
 			Windows.Storage.StorageFile tempFile = null;
@@ -277,7 +277,7 @@ namespace Plugin.BravoRia
 				tempFile = await MPosImagePrintCommand.writeableBitmapToStorageFile(wb, BitmapEncoderGuid);
 				if (tempFile != null)
 				{
-					pixelData = await MPosImagePrintCommand.getResizedPixelData(tempFile, BitmapDecoderGuid, width, pixels);
+					pixelData = await MPosImagePrintCommand.getResizedPixelData(tempFile, BitmapDecoderGuid, width, imageSize);
 					await MPosImagePrintCommand.deleteTempImageFile();
 				}
 
@@ -286,15 +286,15 @@ namespace Plugin.BravoRia
 				{
 					if (compressType == 1)
 					{
-						printCmdData = MPosImagePrintCommand.getRleCmd(pixelData, pixels[0], pixels[1], 50, alignment, isDithering, threshold);
+						printCmdData = MPosImagePrintCommand.getRleCmd(pixelData, imageSize[0], imageSize[1], 50, alignment, isDithering, threshold);
 					}
 					else if (compressType == 2)
 					{
-						printCmdData = MPosImagePrintCommand.getLZMACmd(pixelData, pixels[0], pixels[1], 50, alignment, isDithering, threshold);
+						printCmdData = MPosImagePrintCommand.getLZMACmd(pixelData, imageSize[0], imageSize[1], 50, alignment, isDithering, threshold);
 					}
 					else
 					{
-						printCmdData = MPosImagePrintCommand.getGSv0Cmd(pixelData, pixels[0], pixels[1], 50, alignment, isDithering, threshold);
+						printCmdData = MPosImagePrintCommand.getGSv0Cmd(pixelData, imageSize[0], imageSize[1], 50, alignment, isDithering, threshold);
 					}
 					break;
 				}

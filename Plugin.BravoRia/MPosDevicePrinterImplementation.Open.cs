@@ -66,9 +66,7 @@ namespace Plugin.BravoRia
 
 			if (writeData != null)
 			{
-				var written_bytes = await _MPosConnection.writeAsync(this.DeviceID, writeData, true, true, 3000);
-
-				writtenBytes = written_bytes;
+				writtenBytes = await _MPosConnection.writeAsync(this.DeviceID, writeData, true, true, 3000);
 			}
 
 			MPosDebug.WriteLine("PrinterImplementation printBitmap : written bytes = " + writtenBytes);
@@ -119,8 +117,7 @@ namespace Plugin.BravoRia
 			{
 				if (writeData != null)
 				{
-					var written_bytes = await _MPosConnection.writeAsync(this.DeviceID, writeData, true, true, 3000);
-					writtenBytes = written_bytes;
+					writtenBytes = await _MPosConnection.writeAsync(this.DeviceID, writeData, true, true, 3000);
 				}
 			}
 			catch (Exception e)
@@ -148,9 +145,7 @@ namespace Plugin.BravoRia
 				return MPosDeviceErrorCode.MPOS_ALREADY_OPEN;
 			}
 
-			var result = await openService(DeviceID, timeout);
-
-			return result;
+			return await openService(DeviceID, timeout);
 		}
 
 		public new async Task<int> openService(int deviceId, uint timeout)
@@ -176,7 +171,7 @@ namespace Plugin.BravoRia
 				MPosDebug.WriteLine("PrinterImplementation openService : MPosConnectionBuilder.Current.Build failed.", _DebugId);
 				MPosDebug.WriteLine("PrinterImplementation openService : END", _DebugId);
 
-				return 1006;
+				return MPosResult.MPOS_FAIL_CONNECT;
 			}
 
 			try
@@ -257,7 +252,7 @@ namespace Plugin.BravoRia
 				await _MPosConnection.closeAsync(10);
 				_MPosConnection = null;
 
-				retcode = 1006;
+				retcode = MPosResult.MPOS_FAIL_CONNECT;
 			}
 			else
 			{

@@ -35,7 +35,7 @@ namespace Plugin.BravoRia
     internal async Task<int> printPDF417(int symbology, int alignment, int eccLevel, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, string data)
     {
       byte[] bcHeader;
-      byte[] trailer;
+      byte[] command;
 
       MPosDebug.WriteLine("PrinterImplementation printPDF417 : START");
 
@@ -176,11 +176,11 @@ namespace Plugin.BravoRia
         Buffer.BlockCopy(dataBarcode, 0, bcHeader, dataBuffer.Length, dataBarcode.Length);
         Buffer.BlockCopy(headerBuffer, 0, bcHeader, dataBuffer.Length + dataBarcode.Length, headerBuffer.Length);
 
-        trailer = new byte[bcHeader.Length + byteString.Length];
-        Buffer.BlockCopy(byteString, 0, trailer, 0, byteString.Length);
-        Buffer.BlockCopy(bcHeader, 0, trailer, byteString.Length, bcHeader.Length);
+        command = new byte[bcHeader.Length + byteString.Length];
+        Buffer.BlockCopy(byteString, 0, command, 0, byteString.Length);
+        Buffer.BlockCopy(bcHeader, 0, command, byteString.Length, bcHeader.Length);
 
-        writeDataResult = await this._MPosConnection.writeAsync(this.DeviceID, trailer, true, true, 3000);
+        writeDataResult = await this._MPosConnection.writeAsync(this.DeviceID, command, true, true, 3000);
       }
       catch (Exception e)
       {

@@ -18,7 +18,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePosition : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation setPagemodePosition : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if(!_MPosConnection._PageModeInOut)
@@ -48,7 +48,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> printBitmapWithBase64(int width, int alignment, int brightness, bool isDithering, bool isCompress, string base64String)
         {
-            int ret = 1000;
+            int ret = MPosResult.MPOS_FAIL;
             byte [] imgPrintCmd = null;
 
             MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : START");
@@ -57,7 +57,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : width = " + width.ToString() + ", alignment = " + alignment.ToString() + ", brightness = " + brightness.ToString());
@@ -65,8 +65,8 @@ namespace Plugin.BravoRia
 
             try
             {
-                InMemoryRandomAccessStream ras = new InMemoryRandomAccessStream();
-                using (DataWriter dataWriter = new DataWriter(ras))
+                InMemoryRandomAccessStream imageStream = new InMemoryRandomAccessStream();
+                using (DataWriter dataWriter = new DataWriter(imageStream))
                 {
                     dataWriter.WriteBytes(Convert.FromBase64String(base64String));
 
@@ -74,8 +74,8 @@ namespace Plugin.BravoRia
                     await dataWriter.StoreAsync();
                     #pragma warning restore 4014
 
-                    ras.Seek(0);
-                    var decoder = await BitmapDecoder.CreateAsync(ras);
+                    imageStream.Seek(0);
+                    var decoder = await BitmapDecoder.CreateAsync(imageStream);
                     var orgBmp = await decoder.GetSoftwareBitmapAsync();
 
                     MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : PixelHeight = " + orgBmp.PixelHeight.ToString() + ", PixelWidth = " + orgBmp.PixelWidth.ToString());
@@ -119,11 +119,11 @@ namespace Plugin.BravoRia
                                                                     (uint)brightness, alignment, isDithering, 128);
                         }
                         
-                        int rs = await _MPosConnection.writeAsync(DeviceID, imgPrintCmd, true, true, 3000);
+                        int writtenBytes = await _MPosConnection.writeAsync(DeviceID, imgPrintCmd, true, true, 3000);
 
-                        MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : written bytes = " + rs.ToString() + ", imgPrintCmd = " + imgPrintCmd.Length.ToString());
+                        MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : written bytes = " + writtenBytes.ToString() + ", imgPrintCmd = " + imgPrintCmd.Length.ToString());
 
-                        if (rs == imgPrintCmd.Length)
+                        if (writtenBytes == imgPrintCmd.Length)
                         {
                             ret = 0;
                         }
@@ -133,7 +133,7 @@ namespace Plugin.BravoRia
             catch (Exception e)
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : ex = " + e.Message);
-                ret = 5003;
+                ret = MPosResult.MPOS_FAIL_IMAGE;
             }
 
             MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : END");
@@ -148,7 +148,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation asbEnable : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation asbEnable : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             
             byte[] cmdData = {0x1d, 0x61, 0xff};
@@ -161,7 +161,7 @@ namespace Plugin.BravoRia
                     _AsbEnable = false;
                     MPosDebug.WriteLine("PrinterImplementation asbEnable : failed to write ASB-Enable data");
                     MPosDebug.WriteLine("PrinterImplementation asbEnable : END");
-                    return 1000;
+                    return MPosResult.MPOS_FAIL_WRITE;
                 }
                 else
                 {
@@ -185,7 +185,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("PrinterImplementation checkBattStatus : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation checkBattStatus : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if((_lastStatus & 64) != 0)

@@ -30,7 +30,7 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("PrinterImplementation printText : MPOS_FAIL_NO_OPEN", _DebugId);
                     MPosDebug.WriteLine("PrinterImplementation printText : END", _DebugId);
-                    ret = 1002;
+                    ret = MPosResult.MPOS_FAIL_NO_OPEN;
                     break;
                 }
 
@@ -118,7 +118,7 @@ namespace Plugin.BravoRia
 
                 if (written <= 0)
                 {
-                    ret = 1000;
+                    ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
                 ret = 0;
@@ -146,7 +146,7 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("PrinterImplementation printText : MPOS_FAIL_NO_OPEN", _DebugId);
                     MPosDebug.WriteLine("PrinterImplementation printText : END");
-                    ret = 1002;
+                    ret = MPosResult.MPOS_FAIL_NO_OPEN;
                     break;
                 }
 
@@ -171,7 +171,7 @@ namespace Plugin.BravoRia
 
                 if (written <= 0)
                 {
-                    ret = 1000;
+                    ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
                 ret = 0;
@@ -203,7 +203,7 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("PrinterImplementation printQRCode : MPOS_FAIL_NO_OPEN");
                     MPosDebug.WriteLine("PrinterImplementation printQRCode : END");
-                    ret = 1002;
+                    ret = MPosResult.MPOS_FAIL_NO_OPEN;
                     break;
                 }
 
@@ -233,7 +233,7 @@ namespace Plugin.BravoRia
                         {
                             MPosDebug.WriteLine("PrinterImplementation printQRCode : MPOS_FAIL_INVALID_PARAMETER");
                             MPosDebug.WriteLine("PrinterImplementation printQRCode : END");
-                            ret = 1004;
+                            ret = MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                             return ret;
                         }
                 }
@@ -312,7 +312,7 @@ namespace Plugin.BravoRia
 
                 if (writtenBytes <= 0)
                 {
-                    ret = 1000;
+                    ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
                 ret = 0;
@@ -346,7 +346,7 @@ namespace Plugin.BravoRia
                 if (!isValidEnum)
                 {
                     MPosDebug.WriteLine("PrinterImplementation setCharacterset : END", _DebugId);
-                    ret = 1004;
+                    ret = MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                     break;
                 }
 
@@ -354,7 +354,7 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("PrinterImplementation setCharacterset : MPOS_FAIL_NO_OPEN", _DebugId);
                     MPosDebug.WriteLine("PrinterImplementation setCharacterset : END", _DebugId);
-                    ret = 1002;
+                    ret = MPosResult.MPOS_FAIL_NO_OPEN;
                     break;
                 }
 
@@ -372,7 +372,7 @@ namespace Plugin.BravoRia
 
                 if (cmd != null && written <= 0)
                 {
-                    ret = 1000;
+                    ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
 
@@ -401,7 +401,7 @@ namespace Plugin.BravoRia
                 if (!Enum.GetValues(typeof(MPosICS)).Cast<int>().Any(x => x == internationalCharacterset))
                 {
                     MPosDebug.WriteLine("PrinterImplementation setInternationalCharacterset : END", _DebugId);
-                    ret = 1004;
+                    ret = MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                     break;
                 }
 
@@ -409,7 +409,7 @@ namespace Plugin.BravoRia
                 {
                     MPosDebug.WriteLine("PrinterImplementation setInternationalCharacterset : MPOS_FAIL_NO_OPEN", _DebugId);
                     MPosDebug.WriteLine("PrinterImplementation setInternationalCharacterset : END", _DebugId);
-                    ret = 1002;
+                    ret = MPosResult.MPOS_FAIL_NO_OPEN;
                     break;
                 }
 
@@ -423,7 +423,7 @@ namespace Plugin.BravoRia
 
                 if (written <= 0)
                 {
-                    ret = 1000;
+                    ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
 
@@ -440,9 +440,7 @@ namespace Plugin.BravoRia
         /// <returns>MPOS_SUCCESS if there's no error</returns>
         public async Task<int> setPageMode(int pageMode)
         {
-            int ret = await setPagemode(pageMode);
-
-            return ret;
+            return await setPagemode(pageMode);
         }
     }
 }

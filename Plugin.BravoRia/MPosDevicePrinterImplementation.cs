@@ -142,7 +142,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
             MPosDebug.WriteLine("PrinterImplementation selectInterface : END", _DebugId);
 
-            return 1004;
+            return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         public int selectCommandMode(int commandMode)
@@ -162,7 +162,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation selectCommandMode : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
             MPosDebug.WriteLine("PrinterImplementation selectCommandMode : END", _DebugId);
 
-            return 1004;
+            return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         public bool isOpen()
@@ -209,8 +209,8 @@ namespace Plugin.BravoRia
                         case "fT":    // {ESC}\n -> {Font command}
                             {
                                 data = data.Substring(digitLength + 2, (data.Length - (digitLength + 2)));
-                                int feedCount = int.Parse(n);
-                                switch (feedCount)
+                                int fontType = int.Parse(n);
+                                switch (fontType)
                                 {
                                     case 0:
                                         return new byte[] { 0x8, 0x4d, 0, 0x41 };

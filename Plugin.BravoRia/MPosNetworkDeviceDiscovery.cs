@@ -235,10 +235,10 @@ namespace Plugin.BravoRia
 							}
 							endOfChar++;
 						}
-						byte[] bsysname = new byte[endOfChar];
+						byte[] systemNameBytes = new byte[endOfChar];
 						MPosDebug.WriteLine("networkInfoReceived : endOfChar = " + endOfChar.ToString());
-						Array.Copy(sendNetworkInfo.SystemName, bsysname, bsysname.Length);
-						connectionInfo.Name = Encoding.ASCII.GetString(bsysname);
+						Array.Copy(sendNetworkInfo.SystemName, systemNameBytes, systemNameBytes.Length);
+						connectionInfo.Name = Encoding.ASCII.GetString(systemNameBytes);
 						connectionInfo.Name = connectionInfo.Name.Trim();
 						connectionInfo.Name += "(" + connectionInfo.MacAddress + ")";
 					}

@@ -191,12 +191,12 @@ namespace Plugin.BravoRia
 
         public async Task<int> setTransaction(int transactionMode)
         {
-            return 1003;
+            return MPosResult.MPOS_FAIL_NOT_SUPPORT;
         }
 
         public async Task<int> directIO(byte[] data)
         {
-            return 1003;
+            return MPosResult.MPOS_FAIL_NOT_SUPPORT;
         }
 
         public async Task<int[]> searchDevices()

@@ -42,7 +42,7 @@ namespace Plugin.BravoRia
         #region Public methods
         public async Task<int> requestPairing(string printerName, string pinCode,int timeout = 5)
         {
-            return 1000;
+            return MPosResult.MPOS_FAIL;
         }
 
         // Refresh the device collection of the specified interface
@@ -224,9 +224,9 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("MposLookupImplementation refreshDevicesList : END");
 
             if(count > 0)
-                return 0;
+                return MPosResult.MPOS_SUCCESS;
             else
-                return 5000;
+                return MPosResult.MPOS_FAIL_NO_PRINTER;
         }
         #endregion
 

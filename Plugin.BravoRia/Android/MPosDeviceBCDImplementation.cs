@@ -151,7 +151,7 @@ namespace Plugin.BravoRia
                 }
 
                 MPosDebug.WriteLine("BCDImplementation openService : END");
-                if (ret_Long == 0)
+                if (ret_Long == Abstractions.MPosResult.MPOS_SUCCESS)
                 {
                     //open ok
                     //receiving port
@@ -195,7 +195,7 @@ namespace Plugin.BravoRia
                 }
 
                 MPosDebug.WriteLine("BCDImplementation openService : END");
-                if (ret_Long == 0)
+                if (ret_Long == Abstractions.MPosResult.MPOS_SUCCESS)
                 {
                     //open ok
                     //receiving port
@@ -380,7 +380,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("BCDImplementation isOpen : END");
 
-            return (bool)ret_Bool;
+            return ret_Bool;
 
         }
 

@@ -236,7 +236,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("MPosDeviceConfigImplementation isOpen : END");
 
-            return (bool)ret_Bool;
+            return ret_Bool;
 
         }
 

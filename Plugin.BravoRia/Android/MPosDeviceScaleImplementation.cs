@@ -79,7 +79,7 @@ namespace Plugin.BravoRia
                 }
 
                 MPosDebug.WriteLine("MPosDeviceScaleImplementation openService : END");
-                if (ret == 0)
+                if (ret == MPosResult.MPOS_SUCCESS)
                 {
                     IsOpen = true;
                     enableDataEvent(true);
@@ -108,7 +108,7 @@ namespace Plugin.BravoRia
                 }
 
                 MPosDebug.WriteLine("MPosDeviceScaleImplementation openService : END");
-                if (ret == 0)
+                if (ret == MPosResult.MPOS_SUCCESS)
                 {
                     IsOpen = true;
                     enableDataEvent(true);

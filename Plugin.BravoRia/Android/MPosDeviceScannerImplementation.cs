@@ -58,7 +58,7 @@ namespace Plugin.BravoRia
 
 				MPosDebug.WriteLine("MPosDeviceScannerImplementation openService : END");
 
-				if (result == 0)
+				if (result == Abstractions.MPosResult.MPOS_SUCCESS)
 				{
 					enableDataEvent(true);
 				}
@@ -91,7 +91,7 @@ namespace Plugin.BravoRia
 
 				MPosDebug.WriteLine("MPosDeviceScannerImplementation openService : END");
 
-				if (result == 0)
+				if (result == Abstractions.MPosResult.MPOS_SUCCESS)
 				{
 					enableDataEvent(true);
 				}
