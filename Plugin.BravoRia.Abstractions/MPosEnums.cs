@@ -1,7 +1,7 @@
 namespace Plugin.BravoRia.Abstractions
 {
     /// <summary>
-    /// Named by the printer and the label printer through "using static": the label printer reads ResultCode from it.
+    /// Result codes of MPosResult under the names ResultCode.*, for files that import this class with "using static".
     /// </summary>
     internal static class MPosEnums
     {

@@ -720,8 +720,8 @@ namespace Plugin.BravoRia.Abstractions
                     binary[i] = (byte)character[i];
                 else
                 {
-                    ushort Str_Bin = character[i];
-                    switch (Str_Bin)
+                    ushort charCode = character[i];
+                    switch (charCode)
                     {
                         case 0x6F0: binary[i] = 0x80; break;
                         case 0x6F1: binary[i] = 0x81; break;
@@ -999,26 +999,26 @@ namespace Plugin.BravoRia.Abstractions
         {
             string[] word_Splits = charData.Split(new Char[] { '\n' });
             int lineCount = word_Splits.Length - 1;
-            string[] replacedString0 = charData.Split('\n');
-            string[] replacedString1 = new string[lineCount + 1];
-            if (replacedString0.Length == 0)
+            string[] splitLines = charData.Split('\n');
+            string[] reversedLines = new string[lineCount + 1];
+            if (splitLines.Length == 0)
             {
-                for (int i = 0; i < replacedString1.Length; i++)
+                for (int i = 0; i < reversedLines.Length; i++)
                 {
-                    replacedString1[i] = "\n";
+                    reversedLines[i] = "\n";
                 }
             }
             else
             {
-                for (int j = 0; j < replacedString0.Length; j++)
+                for (int j = 0; j < splitLines.Length; j++)
                 {
-                    replacedString1[replacedString0.Length - 1 - j] = replacedString0[j];
+                    reversedLines[splitLines.Length - 1 - j] = splitLines[j];
                 }
-                for (int i = 0; i < replacedString1.Length; i++)
+                for (int i = 0; i < reversedLines.Length; i++)
                 {
-                    if (replacedString1[i].Length == 0)
+                    if (reversedLines[i].Length == 0)
                     {
-                        replacedString1[i] = "\n";
+                        reversedLines[i] = "\n";
                     }
                 }
             }
@@ -1026,12 +1026,12 @@ namespace Plugin.BravoRia.Abstractions
             MemoryStream binStream = new MemoryStream();
             BinaryWriter w = new BinaryWriter(binStream);
 
-            for (int i = 0; i < replacedString1.Length; i++)
+            for (int i = 0; i < reversedLines.Length; i++)
             {
-                string oneLine = replacedString1[i];
+                string oneLine = reversedLines[i];
                 string unconvertedWords = "";
-                bool isHangul = false;
-                bool prevHangul = false;
+                bool isEnglishChar = false;
+                bool prevEnglishChar = false;
                 char[] wordArray = oneLine.ToCharArray();
                 byte[] charbin = null;
                 //--------------------------------------------------------------------------------------
@@ -1043,16 +1043,16 @@ namespace Plugin.BravoRia.Abstractions
                     {
                         if (isEnglish(wordArray[j]))
                         {
-                            isHangul = true;
-                            if (!prevHangul)
+                            isEnglishChar = true;
+                            if (!prevEnglishChar)
                             {
                                 charbin = getFarsiEncodingBytes(unconvertedWords, false);
                             }
                         }
                         else
                         {
-                            isHangul = false;
-                            if (prevHangul)
+                            isEnglishChar = false;
+                            if (prevEnglishChar)
                             {
                                 charbin = getFarsiEncodingBytes(unconvertedWords, true);
                             }
@@ -1069,13 +1069,13 @@ namespace Plugin.BravoRia.Abstractions
                         {
                             if (wordArray[k] != ' ')
                             {
-                                if (isEnglish(wordArray[k]) == isHangul)
+                                if (isEnglish(wordArray[k]) == isEnglishChar)
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    charbin = getFarsiEncodingBytes(unconvertedWords, isHangul);
+                                    charbin = getFarsiEncodingBytes(unconvertedWords, isEnglishChar);
                                     if (charbin != null)
                                     {
                                         w.Write(charbin);
@@ -1090,11 +1090,11 @@ namespace Plugin.BravoRia.Abstractions
                     //--------------------------------------------------------------------------------------
 
                     unconvertedWords = unconvertedWords + wordArray[j];
-                    prevHangul = isHangul;
+                    prevEnglishChar = isEnglishChar;
 
                     if (j == 0)
                     {
-                        if (isHangul == true)
+                        if (isEnglishChar == true)
                         {
                             charbin = getFarsiEncodingBytes(unconvertedWords, true);
 

@@ -21,7 +21,7 @@ namespace Plugin.BravoRia.Abstractions
 
         private byte[] unicodeToVISCII(string dataToPrint)
         {
-            byte[] paramArOfByte = new byte[]
+            byte[] encodedBytes = new byte[]
             {
             192, 196, 195, 193, 128, 131, 135, 200, 203, 136, 201, 137, 142, 204, 155, 206, 205, 152, 210, 153, 160, 211, 154, 147,
             150, 151, 179, 149, 148, 217, 156, 157, 197, 194, 202, 212, 180, 191, 208, 229, 226, 234, 244, 189, 223, 240, 130, 224,
@@ -31,7 +31,7 @@ namespace Plugin.BravoRia.Abstractions
             220, 143, 218, 158, 187, 188, 255, 186, 185, 159, 221
 
             };
-            char[] paramArOfChar = new char[]
+            char[] unicodeChars = new char[]
             {
             'À', 'Ả', 'Ã', 'Á', 'Ạ', 'Ặ', 'Ậ', 'È', 'Ẻ', 'Ẽ', 'É', 'Ẹ', 'Ệ', 'Ì', 'Ỉ', 'Ĩ', 'Í', 'Ị', 'Ò', 'Ỏ', 'Õ', 'Ó', 'Ọ', 'Ộ', 'Ờ', 'Ở', 'Ỡ', 'Ớ', 'Ợ', 'Ù', 'Ủ', 'Ũ', 'Ă', 'Â', 'Ê', 'Ô', 'Ơ',
             'Ư', 'Đ', 'ă', 'â', 'ê', 'ô', 'ơ', 'ư', 'đ', 'Ằ', 'à', 'ả', 'ã', 'á', 'ạ', 'Ẳ', 'ằ', 'ẳ', 'ẵ', 'ắ', 'Ẵ', 'Ắ', 'Ầ', 'Ẩ', 'Ẫ', 'Ấ', 'Ề', 'ặ', 'ầ', 'ẩ', 'ẫ', 'ấ', 'ậ', 'è',
@@ -51,11 +51,11 @@ namespace Plugin.BravoRia.Abstractions
             }
             for (int j = 0; j < i; j++)
             {
-                for (int k = 0; k < paramArOfChar.Length; k++)
+                for (int k = 0; k < unicodeChars.Length; k++)
                 {
-                    if (paramArOfChar[k] == dataToPrint[j])
+                    if (unicodeChars[k] == dataToPrint[j])
                     {
-                        arrayOfByte[j] = paramArOfByte[k];
+                        arrayOfByte[j] = encodedBytes[k];
                     }
                 }
             }
@@ -64,7 +64,7 @@ namespace Plugin.BravoRia.Abstractions
 
         private byte[] unicodeToTCVN3(string dataToPrint)
         {
-            byte[] paramArOfByte = new byte[]
+            byte[] encodedBytes = new byte[]
             {
             181, 182, 183, 184, 185, 63, 203, 204, 206, 207, 208, 209, 214, 215, 216, 220, 221, 222, 223, 225, 226,
             227, 228, 233, 234, 235, 236, 237, 238, 239, 241, 242, 161, 162, 170, 171, 172, 173, 167, 168, 169, 170, 171, 172,
@@ -73,7 +73,7 @@ namespace Plugin.BravoRia.Abstractions
             227, 228, 229, 230, 231, 232, 233, 234, 235, 236, 237, 238, 239, 63, 241, 242, 243, 244, 245, 246, 247, 248, 249, 250,
             251, 252, 253, 254, 232, 243, 244, 245, 246, 247, 248, 249, 250, 251, 252, 253, 254
             };
-            char[] paramArOfChar = new char[]
+            char[] unicodeChars = new char[]
             {
             'À', 'Ả', 'Ã', 'Á', 'Ạ', 'Ặ', 'Ậ', 'È', 'Ẻ', 'Ẽ', 'É', 'Ẹ', 'Ệ', 'Ì', 'Ỉ', 'Ĩ', 'Í', 'Ị', 'Ò', 'Ỏ', 'Õ', 'Ó', 'Ọ', 'Ộ',
             'Ờ', 'Ở', 'Ỡ', 'Ớ', 'Ợ', 'Ù', 'Ủ', 'Ũ', 'Ă', 'Â', 'Ê', 'Ô','Ơ','Ư','Đ','ă','â','ê','ô','ơ','ư','đ',
@@ -97,11 +97,11 @@ namespace Plugin.BravoRia.Abstractions
             }
             for (int j = 0; j < i; j++)
             {
-                for (int k = 0; k < paramArOfChar.Length; k++)
+                for (int k = 0; k < unicodeChars.Length; k++)
                 {
-                    if (paramArOfChar[k] == dataToPrint[j])
+                    if (unicodeChars[k] == dataToPrint[j])
                     {
-                        arrayOfByte[j] = paramArOfByte[k];
+                        arrayOfByte[j] = encodedBytes[k];
                     }
                 }
             }
