@@ -12,7 +12,7 @@ namespace Plugin.BravoRia
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : MPOS_FAIL_NO_OPEN");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : END");
-                return 1002;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_NO_OPEN;
             }
             bool[] validParameters = new bool[] { true, true };
             validParameters[0] = System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<int>(System.Enum.GetValues(typeof(Plugin.BravoRia.Abstractions.MPosLabelCodaBlockMode))), x => x == mode);
@@ -20,7 +20,7 @@ namespace Plugin.BravoRia
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : MPOS_FAIL_INVALID_PARAMETER");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : END");
-                return 1004;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0) xPos = 0;
             if (yPos < 0) yPos = 0;
@@ -53,14 +53,14 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : printCommand = " + printCommand);
             byte[] commandBytes = System.Text.Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, 3000u);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeCodaBlock : written bytes = " + writtenBytes.ToString());
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeCodaBlock : END");
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_WRITE;
             }
-            return 0;
+            return Plugin.BravoRia.Abstractions.MPosResult.MPOS_SUCCESS;
         }
         private async System.Threading.Tasks.Task<int> drawBarcodeDataMatrix(int rotation, string data, int xPos, int yPos, int size, bool reverse)
         {
@@ -72,13 +72,13 @@ namespace Plugin.BravoRia
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : MPOS_FAIL_NO_OPEN");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : END");
-                return 1002;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_NO_OPEN;
             }
             if (!System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<int>(System.Enum.GetValues(typeof(Plugin.BravoRia.Abstractions.MPosLabelRotation))), x => x == rotation))
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : MPOS_FAIL_INVALID_PARAMETER");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : END");
-                return 1004;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0) xPos = 0;
             if (yPos < 0) yPos = 0;
@@ -93,14 +93,14 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : printCommand = " + printCommand);
             byte[] commandBytes = System.Text.Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, 3000u);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeDataMatrix : written bytes = " + writtenBytes.ToString());
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeDataMatrix : END");
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_WRITE;
             }
-            return 0;
+            return Plugin.BravoRia.Abstractions.MPosResult.MPOS_SUCCESS;
         }
         private async System.Threading.Tasks.Task<int> drawBarcodeIMB(int rotation, string data, int xPos, int yPos, bool hri)
         {
@@ -111,13 +111,13 @@ namespace Plugin.BravoRia
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : MPOS_FAIL_NO_OPEN");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : END");
-                return 1002;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_NO_OPEN;
             }
             if (!System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<int>(System.Enum.GetValues(typeof(Plugin.BravoRia.Abstractions.MPosLabelRotation))), x => x == rotation))
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : MPOS_FAIL_INVALID_PARAMETER");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : END");
-                return 1004;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0) xPos = 0;
             if (yPos < 0) yPos = 0;
@@ -129,14 +129,14 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : printCommand = " + printCommand);
             byte[] commandBytes = System.Text.Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, 3000u);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeIMB : written bytes = " + writtenBytes.ToString());
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeIMB : END");
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_WRITE;
             }
-            return 0;
+            return Plugin.BravoRia.Abstractions.MPosResult.MPOS_SUCCESS;
         }
         private async System.Threading.Tasks.Task<int> drawBarcodeMaxiCode(int mode, string data, int xPos, int yPos)
         {
@@ -146,13 +146,13 @@ namespace Plugin.BravoRia
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : MPOS_FAIL_NO_OPEN");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : END");
-                return 1002;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_NO_OPEN;
             }
             if (!System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<int>(System.Enum.GetValues(typeof(Plugin.BravoRia.Abstractions.MPosLabelMaxicodeMode))), x => x == mode))
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : MPOS_FAIL_INVALID_PARAMETER");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : END");
-                return 1004;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0) xPos = 0;
             if (yPos < 0) yPos = 0;
@@ -163,14 +163,14 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : printCommand = " + printCommand);
             byte[] commandBytes = System.Text.Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, 3000u);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeMaxiCode : written bytes = " + writtenBytes.ToString());
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeMaxiCode : END");
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_WRITE;
             }
-            return 0;
+            return Plugin.BravoRia.Abstractions.MPosResult.MPOS_SUCCESS;
         }
         private async System.Threading.Tasks.Task<int> drawBarcodeMicroPDF(int rotation, string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode)
         {
@@ -182,13 +182,13 @@ namespace Plugin.BravoRia
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : MPOS_FAIL_NO_OPEN");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : END");
-                return 1002;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_NO_OPEN;
             }
             if (!System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<int>(System.Enum.GetValues(typeof(Plugin.BravoRia.Abstractions.MPosLabelRotation))), x => x == rotation))
             {
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : MPOS_FAIL_INVALID_PARAMETER");
                 Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : END");
-                return 1004;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0) xPos = 0;
             if (yPos < 0) yPos = 0;
@@ -208,14 +208,14 @@ namespace Plugin.BravoRia
             printCommand += "'" + data + "'\r\n";
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : printCommand = " + printCommand);
             byte[] commandBytes = System.Text.Encoding.UTF8.GetBytes(printCommand);
-            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, 3000u);
+            int writtenBytes = await _MPosConnection.writeAsync(DeviceID, commandBytes, true, true, WRITE_TIMEOUT_ANK_INSTRUCTION);
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeMicroPDF : written bytes = " + writtenBytes.ToString());
             Plugin.BravoRia.Abstractions.MPosDebug.WriteLine("PrinterImplementation drawBarcodeMicroPDF : END");
             if (writtenBytes <= 0)
             {
-                return 1000;
+                return Plugin.BravoRia.Abstractions.MPosResult.MPOS_FAIL_WRITE;
             }
-            return 0;
+            return Plugin.BravoRia.Abstractions.MPosResult.MPOS_SUCCESS;
         }
     }
 }

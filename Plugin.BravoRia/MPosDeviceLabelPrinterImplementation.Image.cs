@@ -16,7 +16,7 @@ namespace Plugin.BravoRia
     {
         public async Task<int> drawCircle(int startPosX, int startPosY, int sizeSelection, int multiplier)
         {
-            int result = 1000;
+            int result = MPosResult.MPOS_FAIL;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : startPosX = " + startPosX.ToString() + ", startPosY = " + startPosY.ToString() + ", sizeSelection = " + sizeSelection.ToString() + ", multiplier = " + multiplier.ToString());
@@ -26,7 +26,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : END");
 
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             //allow value : (MPosLabelCircle)Enum.GetValues(typeof(MPosLabelCircle))
@@ -36,7 +36,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawCircle : END");
 
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             //1 step X
@@ -74,17 +74,17 @@ namespace Plugin.BravoRia
 
             if (writeLength <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
 
-            result = 0;
+            result = MPosResult.MPOS_SUCCESS;
 
             return result;
         }
 
         public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int brightness, bool isDithering, bool isCompress)
         {
-            int result = 1000;
+            int result = MPosResult.MPOS_FAIL;
 
             try
             {
@@ -96,7 +96,7 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_NO_OPEN");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
 
-                    return 1002;
+                    return MPosResult.MPOS_FAIL_NO_OPEN;
                 }
 
                 //check
@@ -106,14 +106,14 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
 
-                    return 1004;
+                    return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                 }
                 if (width == 0)
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
 
-                    return 1004;
+                    return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 // support 6 file-formats
@@ -191,11 +191,11 @@ namespace Plugin.BravoRia
 
                         if (writeLength <= 0)
                         {
-                            result = 1000;
+                            result = MPosResult.MPOS_FAIL_WRITE;
                         }
                         else
                         {
-                            result = 0;
+                            result = MPosResult.MPOS_SUCCESS;
                         }
 
                         //releases memory
@@ -236,7 +236,7 @@ namespace Plugin.BravoRia
 
         public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int threshold, int ditheringType, int compressType)
         {
-            int result = 1000;
+            int result = MPosResult.MPOS_FAIL;
 
             try
             {
@@ -248,7 +248,7 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_NO_OPEN");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
 
-                    return 1002;
+                    return MPosResult.MPOS_FAIL_NO_OPEN;
                 }
 
                 //check
@@ -258,14 +258,14 @@ namespace Plugin.BravoRia
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
 
-                    return 1004;
+                    return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                 }
                 if (width == 0)
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
 
-                    return 1004;
+                    return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 // support 6 file-formats
@@ -355,11 +355,11 @@ namespace Plugin.BravoRia
 
                         if (writeLength <= 0)
                         {
-                            result = 1000;
+                            result = MPosResult.MPOS_FAIL_WRITE;
                         }
                         else
                         {
-                            result = 0;
+                            result = MPosResult.MPOS_SUCCESS;
                         }
 
                         //releases memory

@@ -21,7 +21,7 @@ namespace Plugin.BravoRia
                                        ", startPosY = " + startPosY.ToString());
             #endregion DebugMessage
 
-            int ret = 1000;
+            int ret = MPosResult.MPOS_FAIL;
 
             #region Check Parameter
             if (false == IsOpen)
@@ -29,7 +29,7 @@ namespace Plugin.BravoRia
                 #region DebugMessage
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
                 #endregion DebugMessage
             }
 
@@ -60,7 +60,7 @@ namespace Plugin.BravoRia
                 #region DebugMessage
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                 #endregion DebugMessage
             }
             #endregion Check Parameter
@@ -97,11 +97,11 @@ namespace Plugin.BravoRia
 
                     if (writtenBytes <= 0)
                     {
-                        ret = 1000;
+                        ret = MPosResult.MPOS_FAIL_WRITE;
                     }
                     else
                     {
-                        ret = 0;
+                        ret = MPosResult.MPOS_SUCCESS;
                     }
                 }
                 arrSizeOut = null;
@@ -153,7 +153,7 @@ namespace Plugin.BravoRia
                                        ", startPosY = " + startPosY.ToString());
             #endregion DebugMessage
 
-            int ret = 1000;
+            int ret = MPosResult.MPOS_FAIL;
 
             #region Check Parameter
             if (false == IsOpen)
@@ -161,7 +161,7 @@ namespace Plugin.BravoRia
                 #region DebugMessage
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
                 #endregion DebugMessage
             }
 
@@ -191,7 +191,7 @@ namespace Plugin.BravoRia
                 #region DebugMessage
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
                 #endregion DebugMessage
             }
             #endregion Check Parameter
@@ -237,11 +237,11 @@ namespace Plugin.BravoRia
 
                     if (writtenBytes <= 0)
                     {
-                        ret = 1000;
+                        ret = MPosResult.MPOS_FAIL_WRITE;
                     }
                     else
                     {
-                        ret = 0;
+                        ret = MPosResult.MPOS_SUCCESS;
                     }
                 }
                 arrSizeOut = null;

@@ -15,7 +15,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             String printCommand = ">RFLK,";
@@ -26,7 +26,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation lockRFID : written bytes = " + iResult);
 
             MPosDebug.WriteLine("PrinterImplementation lockRFID : END");
-            return (iResult <= 0) ? 1000 : 0;
+            return (iResult <= 0) ? MPosResult.MPOS_FAIL_WRITE : MPosResult.MPOS_SUCCESS;
         }
 
 
@@ -150,7 +150,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation printBuffer : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (1 > numberOfCopies)
@@ -170,7 +170,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation printBuffer : written bytes = " + iResult);
 
             MPosDebug.WriteLine("PrinterImplementation printBuffer : END");
-            return (iResult <= 0) ? 1000 : 0;
+            return (iResult <= 0) ? MPosResult.MPOS_FAIL_WRITE : MPosResult.MPOS_SUCCESS;
         }
 
         public async Task<int> printRawData(byte[] data)
@@ -193,7 +193,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setAutoCutter : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (period <= 0)
@@ -216,7 +216,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setAutoCutter : written bytes = " + iResult);
 
             MPosDebug.WriteLine("PrinterImplementation setAutoCutter : END");
-            return (iResult <= 0) ? 1000 : 0;
+            return (iResult <= 0) ? MPosResult.MPOS_FAIL_WRITE : MPosResult.MPOS_SUCCESS;
         }
 
         public async Task<int> setBackFeedOption(bool bEnable, int stepQuantity)
@@ -229,7 +229,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             String printCommand = "SF";
@@ -247,7 +247,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setBackFeedOption : written bytes = " + iResult);
 
             MPosDebug.WriteLine("PrinterImplementation setBackFeedOption : END");
-            return (iResult <= 0) ? 1000 : 0;
+            return (iResult <= 0) ? MPosResult.MPOS_FAIL_WRITE : MPosResult.MPOS_SUCCESS;
         }
 
         public async Task<int> setBufferMode(bool doubleBufferEnable)
@@ -259,7 +259,7 @@ namespace Plugin.BravoRia
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation setBufferMode : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             String printCommand = "SB";
@@ -276,7 +276,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation setBufferMode : written bytes = " + iResult);
 
             MPosDebug.WriteLine("PrinterImplementation setBufferMode : END");
-            return (iResult <= 0) ? 1000 : 0;
+            return (iResult <= 0) ? MPosResult.MPOS_FAIL_WRITE : MPosResult.MPOS_SUCCESS;
         }
     }
 }

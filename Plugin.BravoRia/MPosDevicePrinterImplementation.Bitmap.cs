@@ -237,7 +237,7 @@ namespace Plugin.BravoRia
             MPosDebug.WriteLine("PrinterImplementation printBitmap : END");
 
             // if successful?
-            ret = 0;
+            ret = MPosResult.MPOS_SUCCESS;
 
             // checking printData is null
             if (((printData == null) || writtenBytes != printData.Length))

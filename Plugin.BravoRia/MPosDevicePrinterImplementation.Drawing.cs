@@ -91,7 +91,7 @@ namespace Plugin.BravoRia
             _MPosConnection.setBufferStored(cmd, true);
 
             MPosDebug.WriteLine("PrinterImplementation setPagemodeDrawing : END");
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         /// <summary>

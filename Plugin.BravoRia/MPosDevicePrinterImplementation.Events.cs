@@ -484,7 +484,7 @@ namespace Plugin.BravoRia
                 MPosDebug.WriteLine("PrinterImplementation setTextEncoding : END", _DebugId);
             }
 
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
 
@@ -529,7 +529,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("PrinterImplementation setPagemodePrintArea : END");
 
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         public int setPagemodeDirection(int direction)
@@ -578,7 +578,7 @@ namespace Plugin.BravoRia
 
             MPosDebug.WriteLine("PrinterImplementation setPagemodeDirection : END");
 
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
     }

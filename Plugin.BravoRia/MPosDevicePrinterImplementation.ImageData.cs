@@ -207,7 +207,7 @@ namespace Plugin.BravoRia {
 
         public async Task<int> openDrawer(int pinNumber = cyrovia_drawer.CYROVIA_DRAWER_1, int onTimePulse = 0x32, int offTimePulse = 0xC8) {
             MPosDebug.WriteLine("PrinterImplementation openDrawer : START");
-            int ret = 0;
+            int ret = MPosResult.MPOS_SUCCESS;
             byte[] cmd = null;
 
             if (!IsOpen || _MPosConnection == null) {
@@ -222,7 +222,7 @@ namespace Plugin.BravoRia {
                 MPosDebug.WriteLine("PrinterImplementation openDrawer : written bytes = " + size);
                 MPosDebug.WriteLine("PrinterImplementation openDrawer : END", _DebugId);
                 if (size == cmd.Length) {
-                    ret = 0;
+                    ret = MPosResult.MPOS_SUCCESS;
                 } else {
                     ret = MPosResult.MPOS_FAIL_WRITE;
                 }

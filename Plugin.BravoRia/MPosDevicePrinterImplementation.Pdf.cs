@@ -34,7 +34,7 @@ namespace Plugin.BravoRia
     /// <returns>NaN：HResult.MPOS_FAIL_NO_OPEN, NaN：HResult.MPOS_FAIL_COMMUNICATION, NaN：HResult.MPOS_FAIL_INVALID_PARAMETER</returns>
     internal async Task<int> printPDF417(int symbology, int alignment, int eccLevel, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, string data)
     {
-      byte[] bcHeader;
+      byte[] barcodeCommand;
       byte[] command;
 
       MPosDebug.WriteLine("PrinterImplementation printPDF417 : START");
@@ -53,7 +53,7 @@ namespace Plugin.BravoRia
 
       // マルチバイト文字の送信データを作成
       byte[] dataBuffer = new byte[] { 0x1d, 0x28, 0x6b, 0x00, 0x00, 0x30, 0x50, 0x30 };
-      byte[] headerBuffer = new byte[] { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x30, 0x51, 0x30 };
+      byte[] printSymbolBuffer = new byte[] { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x30, 0x51, 0x30 };
       byte[] byteString = new byte[] { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x30, 0x41, 0x00,
                                          0x1d, 0x28, 0x6b, 0x03, 0x00, 0x30, 0x42, 0x00,
                                          0x1d, 0x28, 0x6b, 0x03, 0x00, 0x30, 0x43, 0x03,
@@ -171,14 +171,14 @@ namespace Plugin.BravoRia
 
       try
       {
-        bcHeader = new byte[dataBuffer.Length + dataBarcode.Length + headerBuffer.Length];
-        Buffer.BlockCopy(dataBuffer, 0, bcHeader, 0, dataBuffer.Length);
-        Buffer.BlockCopy(dataBarcode, 0, bcHeader, dataBuffer.Length, dataBarcode.Length);
-        Buffer.BlockCopy(headerBuffer, 0, bcHeader, dataBuffer.Length + dataBarcode.Length, headerBuffer.Length);
+        barcodeCommand = new byte[dataBuffer.Length + dataBarcode.Length + printSymbolBuffer.Length];
+        Buffer.BlockCopy(dataBuffer, 0, barcodeCommand, 0, dataBuffer.Length);
+        Buffer.BlockCopy(dataBarcode, 0, barcodeCommand, dataBuffer.Length, dataBarcode.Length);
+        Buffer.BlockCopy(printSymbolBuffer, 0, barcodeCommand, dataBuffer.Length + dataBarcode.Length, printSymbolBuffer.Length);
 
-        command = new byte[bcHeader.Length + byteString.Length];
+        command = new byte[barcodeCommand.Length + byteString.Length];
         Buffer.BlockCopy(byteString, 0, command, 0, byteString.Length);
-        Buffer.BlockCopy(bcHeader, 0, command, byteString.Length, bcHeader.Length);
+        Buffer.BlockCopy(barcodeCommand, 0, command, byteString.Length, barcodeCommand.Length);
 
         writeDataResult = await this._MPosConnection.writeAsync(this.DeviceID, command, true, true, 3000);
       }

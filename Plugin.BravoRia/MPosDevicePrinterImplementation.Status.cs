@@ -37,7 +37,7 @@ namespace Plugin.BravoRia
             _MPosConnection.setBufferStored(cmdData, true);
 
             MPosDebug.WriteLine("PrinterImplementation setPagemodePosition : END");
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
 
@@ -125,7 +125,7 @@ namespace Plugin.BravoRia
 
                         if (writtenBytes == imgPrintCmd.Length)
                         {
-                            ret = 0;
+                            ret = MPosResult.MPOS_SUCCESS;
                         }
                     }
                 }
@@ -170,7 +170,7 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine("PrinterImplementation asbEnable : END");
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         public async Task<uint> checkBattStatus()
@@ -317,7 +317,7 @@ namespace Plugin.BravoRia
             }
 
             MPosDebug.WriteLine("PrinterImplementation closeService : END", _DebugId);
-            return 0;
+            return MPosResult.MPOS_SUCCESS;
         }
     }
 }

@@ -121,7 +121,7 @@ namespace Plugin.BravoRia
                     ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
-                ret = 0;
+                ret = MPosResult.MPOS_SUCCESS;
 
             } while(false);
 
@@ -174,7 +174,7 @@ namespace Plugin.BravoRia
                     ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
-                ret = 0;
+                ret = MPosResult.MPOS_SUCCESS;
             } while (false);
 
             return ret;
@@ -207,9 +207,9 @@ namespace Plugin.BravoRia
                     break;
                 }
 
-                byte[] cmdModelSelection = { 0x1d, 0x28, 0x6b, 0x00, 0x00, 0x31, 0x50, 0x30 };
-                byte[] cmdDataTransfer = { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x51, 0x30 };
-                byte[] cmdPrint = { 0x1d, 0x28, 0x6b, 0x04, 0x00, 0x31, 0x41, 0x31, 0x00, 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x43, 0x03, 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x45, 0x30, 0x1b, 0x61, 0x00 };
+                byte[] cmdDataTransfer = { 0x1d, 0x28, 0x6b, 0x00, 0x00, 0x31, 0x50, 0x30 };
+                byte[] cmdPrint = { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x51, 0x30 };
+                byte[] cmdSymbolSettings = { 0x1d, 0x28, 0x6b, 0x04, 0x00, 0x31, 0x41, 0x31, 0x00, 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x43, 0x03, 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x45, 0x30, 0x1b, 0x61, 0x00 };
 
                 MPosDebug.WriteLine("PrinterImplementation printQRCode : data = " + data);
                 MPosDebug.WriteLine("PrinterImplementation printQRCode : model = " + model);
@@ -221,12 +221,12 @@ namespace Plugin.BravoRia
                 {
                     case MPos2dCodeType.MPOS_BARCODE_QRCODE_MODEL1:
                         {
-                            cmdPrint[7] = 0x31;
+                            cmdSymbolSettings[7] = 0x31;
                             break;
                         }
                     case MPos2dCodeType.MPOS_BARCODE_QRCODE_MODEL2:
                         {
-                            cmdPrint[7] = 0x32;
+                            cmdSymbolSettings[7] = 0x32;
                             break;
                         }
                     default:
@@ -238,66 +238,66 @@ namespace Plugin.BravoRia
                         }
                 }
 
-                cmdPrint[16] = (byte)moduleSize;
-                if (cmdPrint[16] < 1)
+                cmdSymbolSettings[16] = (byte)moduleSize;
+                if (cmdSymbolSettings[16] < 1)
                 {
-                    cmdPrint[16] = 1;
+                    cmdSymbolSettings[16] = 1;
                 }
-                else if (cmdPrint[16] > 8)
+                else if (cmdSymbolSettings[16] > 8)
                 {
-                    cmdPrint[16] = 8;
+                    cmdSymbolSettings[16] = 8;
                 }
 
                 switch ((MPosQRCodeECCLevel)eccLevel)
                 {
                     case MPosQRCodeECCLevel.MPOS_QR_CODE_ECC_LEVEL_L:
-                        cmdPrint[24] = 0x30;
+                        cmdSymbolSettings[24] = 0x30;
                         break;
                     case MPosQRCodeECCLevel.MPOS_QR_CODE_ECC_LEVEL_M:
-                        cmdPrint[24] = 0x31;
+                        cmdSymbolSettings[24] = 0x31;
                         break;
                     case MPosQRCodeECCLevel.MPOS_QR_CODE_ECC_LEVEL_Q:
-                        cmdPrint[24] = 0x32;
+                        cmdSymbolSettings[24] = 0x32;
                         break;
                     case MPosQRCodeECCLevel.MPOS_QR_CODE_ECC_LEVEL_H:
-                        cmdPrint[24] = 0x33;
+                        cmdSymbolSettings[24] = 0x33;
                         break;
                 }
 
                 switch ((MPosAlignment)alignment)
                 {
                     case MPosAlignment.MPOS_ALIGNMENT_LEFT:
-                        cmdPrint[cmdPrint.Length - 1] = 0x00;
+                        cmdSymbolSettings[cmdSymbolSettings.Length - 1] = 0x00;
                         break;
                     case MPosAlignment.MPOS_ALIGNMENT_CENTER:
-                        cmdPrint[cmdPrint.Length - 1] = 0x01;
+                        cmdSymbolSettings[cmdSymbolSettings.Length - 1] = 0x01;
                         break;
                     case MPosAlignment.MPOS_ALIGNMENT_RIGHT:
-                        cmdPrint[cmdPrint.Length - 1] = 0x02;
+                        cmdSymbolSettings[cmdSymbolSettings.Length - 1] = 0x02;
                         break;
                     default:
-                        cmdPrint[cmdPrint.Length - 2] = 0x00;
-                        cmdPrint[cmdPrint.Length - 3] = 0x00;
+                        cmdSymbolSettings[cmdSymbolSettings.Length - 2] = 0x00;
+                        cmdSymbolSettings[cmdSymbolSettings.Length - 3] = 0x00;
                         break;
                 }
 
                 byte[] encodedData = System.Text.Encoding.UTF8.GetBytes(data);
 
-                cmdModelSelection[3] = (byte)((encodedData.Length + 3) % 256);
-                cmdModelSelection[4] = (byte)((encodedData.Length + 3) / 256);
+                cmdDataTransfer[3] = (byte)((encodedData.Length + 3) % 256);
+                cmdDataTransfer[4] = (byte)((encodedData.Length + 3) / 256);
 
                 int writtenBytes = 0;
 
                 try
                 {
-                    byte[] dataCmd = new byte[cmdModelSelection.Length + encodedData.Length + cmdDataTransfer.Length];
-                    System.Buffer.BlockCopy(cmdModelSelection, 0, dataCmd, 0, cmdModelSelection.Length);
-                    System.Buffer.BlockCopy(encodedData, 0, dataCmd, cmdModelSelection.Length, encodedData.Length);
-                    System.Buffer.BlockCopy(cmdDataTransfer, 0, dataCmd, cmdModelSelection.Length + encodedData.Length, cmdDataTransfer.Length);
+                    byte[] dataCmd = new byte[cmdDataTransfer.Length + encodedData.Length + cmdPrint.Length];
+                    System.Buffer.BlockCopy(cmdDataTransfer, 0, dataCmd, 0, cmdDataTransfer.Length);
+                    System.Buffer.BlockCopy(encodedData, 0, dataCmd, cmdDataTransfer.Length, encodedData.Length);
+                    System.Buffer.BlockCopy(cmdPrint, 0, dataCmd, cmdDataTransfer.Length + encodedData.Length, cmdPrint.Length);
 
-                    byte[] fCmd = new byte[dataCmd.Length + cmdPrint.Length];
-                    System.Buffer.BlockCopy(cmdPrint, 0, fCmd, 0, cmdPrint.Length);
-                    System.Buffer.BlockCopy(dataCmd, 0, fCmd, cmdPrint.Length, dataCmd.Length);
+                    byte[] fCmd = new byte[dataCmd.Length + cmdSymbolSettings.Length];
+                    System.Buffer.BlockCopy(cmdSymbolSettings, 0, fCmd, 0, cmdSymbolSettings.Length);
+                    System.Buffer.BlockCopy(dataCmd, 0, fCmd, cmdSymbolSettings.Length, dataCmd.Length);
 
 
                     writtenBytes = await _MPosConnection.writeAsync(DeviceID, fCmd, true, true, 3000);
@@ -315,7 +315,7 @@ namespace Plugin.BravoRia
                     ret = MPosResult.MPOS_FAIL_WRITE;
                     break;
                 }
-                ret = 0;
+                ret = MPosResult.MPOS_SUCCESS;
             } while (false);
 
             return ret;
@@ -378,7 +378,7 @@ namespace Plugin.BravoRia
 
                 _TextEncoding = characterset;
 
-                ret = 0;
+                ret = MPosResult.MPOS_SUCCESS;
 
             } while(false);
 
@@ -427,7 +427,7 @@ namespace Plugin.BravoRia
                     break;
                 }
 
-                ret = 0;
+                ret = MPosResult.MPOS_SUCCESS;
             } while (false);
 
             return ret;

@@ -174,24 +174,24 @@ namespace Plugin.BravoRia
 			{
 				if (byData.Length >= 30 && byData[0] == 'I' && byData[1] == 'M' && byData[2] == 'I' && byData[3] == 'N')   //Ethernet Information
 				{
-					var sendNetworkInfo = new MPosEthernetInfo(byData);
+					var receivedNetworkInfo = new MPosEthernetInfo(byData);
 					MposConnectionInformation connectionInfo = new MposConnectionInformation();
 					connectionInfo.IntefaceType = MPosInterfaceType.MPOS_INTERFACE_ETHERNET;
 					for (int inx = 0; inx < 4; inx++)
 					{
-						connectionInfo.IpAddress += sendNetworkInfo.Ip[inx] + ".";
+						connectionInfo.IpAddress += receivedNetworkInfo.Ip[inx] + ".";
 					}
 
 					for (int inx = 0; inx < 6; inx++)
 					{
-						connectionInfo.MacAddress += sendNetworkInfo.MacAddr[inx].ToString("X2") + ":";
+						connectionInfo.MacAddress += receivedNetworkInfo.MacAddr[inx].ToString("X2") + ":";
 					}
 
 					MPosDebug.WriteLine("networkInfoReceived : IpAddress = " + connectionInfo.IpAddress + ", MacAddress = " + connectionInfo.MacAddress);
 
 					connectionInfo.IpAddress = connectionInfo.IpAddress.Remove(connectionInfo.IpAddress.Length - 1, 1);
 					connectionInfo.MacAddress = connectionInfo.MacAddress.Remove(connectionInfo.MacAddress.Length - 1, 1);
-					connectionInfo.PortNumber = ((sendNetworkInfo.Port[0] * 256) + sendNetworkInfo.Port[1]).ToString();
+					connectionInfo.PortNumber = ((receivedNetworkInfo.Port[0] * 256) + receivedNetworkInfo.Port[1]).ToString();
 					connectionInfo.Name = "Ethernet (" + connectionInfo.MacAddress + ")";
 
 					await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
@@ -205,29 +205,29 @@ namespace Plugin.BravoRia
 				}
 				else if (byData.Length >= 47 && byData[0] == '_' && byData[1] == '_' && byData[2] == '[' && byData[3] == 'I' && byData[4] == '_' && byData[5] == 'F' && byData[6] == ']' && byData[7] == '_' && byData[8] == '_' && byData[9] == '[' && byData[10] == 'R' && byData[11] == 'E' && byData[12] == 'G' && byData[13] == '_' && byData[14] == 'R' && byData[15] == 'S' && byData[16] == 'P' && byData[17] == ']')   //Wi-Fi Dongle Information
 				{
-					MPosWifiInfo sendNetworkInfo = new MPosWifiInfo(byData);
+					MPosWifiInfo receivedNetworkInfo = new MPosWifiInfo(byData);
 					MposConnectionInformation connectionInfo = new MposConnectionInformation();
 					connectionInfo.IntefaceType = MPosInterfaceType.MPOS_INTERFACE_WIFI;
 					for (int inx = 0; inx < 4; inx++)
 					{
-						connectionInfo.IpAddress += sendNetworkInfo.Ip[inx] + ".";
+						connectionInfo.IpAddress += receivedNetworkInfo.Ip[inx] + ".";
 					}
 
 					for (int inx = 0; inx < 6; inx++)
 					{
-						connectionInfo.MacAddress += sendNetworkInfo.MacAddr[inx].ToString("X2") + ":";
+						connectionInfo.MacAddress += receivedNetworkInfo.MacAddr[inx].ToString("X2") + ":";
 					}
 
 					connectionInfo.IpAddress = connectionInfo.IpAddress.Remove(connectionInfo.IpAddress.Length - 1, 1);
 					connectionInfo.MacAddress = connectionInfo.MacAddress.Remove(connectionInfo.MacAddress.Length - 1, 1);
-					connectionInfo.PortNumber = ((sendNetworkInfo.Port[0] * 256) + sendNetworkInfo.Port[1]).ToString();
+					connectionInfo.PortNumber = ((receivedNetworkInfo.Port[0] * 256) + receivedNetworkInfo.Port[1]).ToString();
 					connectionInfo.Name = "WiFi (" + connectionInfo.MacAddress + ")";
 
-					if (sendNetworkInfo.SystemName != null)
+					if (receivedNetworkInfo.SystemName != null)
 					{
 						connectionInfo.Name = "";
 						int endOfChar = 0;
-						foreach (byte bch in sendNetworkInfo.SystemName)
+						foreach (byte bch in receivedNetworkInfo.SystemName)
 						{
 							if (bch == 0)
 							{
@@ -237,7 +237,7 @@ namespace Plugin.BravoRia
 						}
 						byte[] systemNameBytes = new byte[endOfChar];
 						MPosDebug.WriteLine("networkInfoReceived : endOfChar = " + endOfChar.ToString());
-						Array.Copy(sendNetworkInfo.SystemName, systemNameBytes, systemNameBytes.Length);
+						Array.Copy(receivedNetworkInfo.SystemName, systemNameBytes, systemNameBytes.Length);
 						connectionInfo.Name = Encoding.ASCII.GetString(systemNameBytes);
 						connectionInfo.Name = connectionInfo.Name.Trim();
 						connectionInfo.Name += "(" + connectionInfo.MacAddress + ")";

@@ -17,9 +17,9 @@ namespace Plugin.BravoRia
 
         private ObservableCollection<MposConnectionInformation> _pairedDeviceCollection = new ObservableCollection<MposConnectionInformation>();
 
-        private ObservableCollection<MposConnectionInformation> _networkDeviceCollection = new ObservableCollection<MposConnectionInformation>();
+        private ObservableCollection<MposConnectionInformation> _ethernetDeviceCollection = new ObservableCollection<MposConnectionInformation>();
 
-        // Wi-Fi results; _networkDeviceCollection holds the Ethernet ones (each list its own interface's devices)
+        // Wi-Fi results (each list holds its own interface's devices)
         private ObservableCollection<MposConnectionInformation> _wifiDeviceCollection = new ObservableCollection<MposConnectionInformation>();
 
         private MposLookupImplementation()
@@ -157,14 +157,14 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : START");
 
-            _networkDeviceCollection.Clear();
+            _ethernetDeviceCollection.Clear();
 
             MPosNetworkDeviceDiscovery discovery = 
                 new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_INTERFACE_ETHERNET, timeout);
 
             await discovery.startDiscover();
             foreach (MposConnectionInformation info in MPosNetworkDeviceDiscovery.networkDeviceCollection.ToArray())
-                _networkDeviceCollection.Add(info);
+                _ethernetDeviceCollection.Add(info);
 
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : Count = " +
                 MPosNetworkDeviceDiscovery.networkDeviceCollection.Count.ToString() );
@@ -248,18 +248,18 @@ namespace Plugin.BravoRia
         {
             MPosDebug.WriteLine("MposLookupImplementation getEthernetDeviceList : START");
             MPosDebug.WriteLine("MposLookupImplementation getEthernetDeviceList : Count = " +
-                _networkDeviceCollection.Count.ToString() );
+                _ethernetDeviceCollection.Count.ToString() );
             MPosDebug.WriteLine("MposLookupImplementation getEthernetDeviceList : END");
 
-            if( _networkDeviceCollection.Count > 0)
+            if( _ethernetDeviceCollection.Count > 0)
             {
-                if( _networkDeviceCollection[0].IntefaceType != MPosInterfaceType.MPOS_INTERFACE_ETHERNET)
+                if( _ethernetDeviceCollection[0].IntefaceType != MPosInterfaceType.MPOS_INTERFACE_ETHERNET)
                 {
                     return null;
                     
                 }
 
-                return _networkDeviceCollection;
+                return _ethernetDeviceCollection;
             }
             else
                 return null;
